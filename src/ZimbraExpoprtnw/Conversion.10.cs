@@ -1,0 +1,353 @@
+/*
+ * Turns extracted contact metadata into vCard files. For each selected archive folder it reads
+ * every .meta file from a matching folder under the temp directory and parses the JSON. It then
+ * slices name, address, e-mail, phone, company and job title out of the metadata text by keyword
+ * search. Each contact is saved under a per-archive, per-folder VCF output tree. Progress, pause,
+ * stop and licence state all travel through shared static fields on global_var, which the caller
+ * sets before the call and which this code resets on exit.
+ */
+using System;
+using System.Windows.Forms;
+using System.Linq;
+using System.IO;
+using System.Net.Mail;
+using ZimbraExpoprtnw.EML_SINGLE;
+using Aspose.Email.Outlook;
+using NReco.PdfGenerator;
+using System.Drawing.Printing;
+using SharpCompress.Readers;
+using Aspose.Email.Outlook.Pst;
+using Newtonsoft.Json;
+using Aspose.Email;
+using System.Text.RegularExpressions;
+using System.Diagnostics.Eventing.Reader;
+namespace ZimbraExpoprtnw
+{
+    partial class Conversion
+    {
+        /// <summary>
+        /// Built once, when the class is first touched, from the current user's temp folder; the
+        /// value is fixed for the rest of the process.
+        /// </summary>
+        public static string tmp = Path.GetTempPath() + @"\PDF_Attachments\";
+        public static string embd = Path.GetTempPath() + @"\TGZ_PDF_Attachments\";
+        
+        /// <summary>
+        /// Runs the whole conversion synchronously and blocks until the final message box is
+        /// dismissed. The caller must set global_var.pos, chk_folder, output, output_name,
+        /// chk_file_extnsn and convert_format2 first. Work only happens when convert_format2 is
+        /// "VCF" and chk_file_extnsn is "META".
+        /// </summary>
+        public static void vsf_vcard()
+        {
+            // The licence is loaded from the working directory on every call, before any Aspose
+            // type is created below.
+            Aspose.Email.License license = new Aspose.Email.License();
+            license.SetLicense("Aspose.Email.lic");
+            // If stop is already set, nothing runs and no message appears, but convert_format2 is
+            // still cleared at the end.
+            if (global_var.stop == false)
+            {
+                try
+                {
+                    int i = 0;
+                   
+                    string tempt = Path.GetTempPath();
+                    if (global_var.convert_format2 == "VCF")
+                    {
+                        if (global_var.chk_file_extnsn == "META")
+                        {
+                            // chk_folder is read along its diagonal: [i, i] holds the archive path
+                            // and [i, i+1] holds the folder name, for i from 0 to pos-1.
+                            for (i = 0; i < global_var.pos; i++)
+                            {
+                                if (global_var.stop == true) { break; }
+                                // tgz_name is the archive file name without extension, and it
+                                // names both the temp source folder and the output subfolder.
+                                global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[i, i]);
+                                global_var.chk_folder_name = global_var.chk_folder[i, i];
+                                // Creates output\output_name\VCF\tgz_name\folder, including any
+                                // missing parents, before contacts are written into it.
+                                DirectoryInfo dr = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1]);
+                                string pathh = (global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name +"\\" + global_var.chk_folder[i, i+ 1] + "\\");
+                                // The source folder name is trimmed here but not in the output
+                                // path above, so a folder name with stray spaces keeps them on the
+                                // output side.
+                                DirectoryInfo dtm = new DirectoryInfo(tempt + @"BelvotoZimbraExport\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
+                                FileInfo[] ddtm = dtm.GetFiles("*.meta");
+                                // Both counters restart for every folder, so total_count and the
+                                // trial limit below apply per folder, not per run.
+                                global_var.total_count = 0;
+                                global_var.mail_count = 0;
+                                global_var.total_count = dtm.GetFiles("*.meta").Length;
+
+                                foreach (FileInfo row in ddtm)
+                                {
+                                    // Keeps only files whose extension is exactly ".meta"; the
+                                    // comparison is case-sensitive.
+                                    if (row.Extension == ".meta")
+                                    {
+                                        // Ends this folder's loop; the check at the top of the
+                                        // outer loop then ends the remaining folders.
+                                        if (global_var.stop == true) { break; }
+                                        // For either of these two licence values, at most 20
+                                        // counted items per folder are processed before moving to
+                                        // the next folder.
+                                        if (global_var.lic == "ZGVtbw" || global_var.lic == "Expired")
+                                        {
+                                            if (global_var.mail_count >= 20) { break; }
+                                        }
+
+                                        if (global_var.stop == false)
+                                        {
+                                            // While paused, the loop keeps calling
+                                            // Application.DoEvents so the form still handles
+                                            // clicks and a resume can clear the flag; this spins
+                                            // the CPU until it does.
+                                            while (global_var.pause == true)
+                                            {
+                                                Application.DoEvents();
+                                            }
+                                            string sub1 = row.Name;
+                                            string lines = System.IO.File.ReadAllText(tempt + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + sub1);
+                                            // The JSON is parsed dynamically, so a file without a
+                                            // "metadata" string value throws here and is skipped
+                                            // by the outer catch without being counted.
+                                            dynamic stuff = JsonConvert.DeserializeObject(lines);
+                                            string curcity1 = stuff["subject"]; string ss = stuff["sender"]; string z = stuff["date"]; string y = stuff["metadata"];
+                                            string fName = ""; string LName = "";
+                                            string Address = "";
+                                            string line1 = ""; string C = "";
+                                            string add1 = ""; string Email = "";
+                                            string pn = ""; string add2 = "";
+                                            string jb = "";
+                                            // Files whose metadata mentions none of these keys
+                                            // produce no contact and do not count toward
+                                            // mail_count or the trial limit.
+                                            if (y.Contains("firstName") || y.Contains("lastName") || y.Contains("homeCity") || y.Contains("homeCountry") || y.Contains("homeStreet") || y.Contains("email") || y.Contains("mobilePhone") || y.Contains("company") || y.Contains("jobTitle"))
+                                            {
+                                                // Any exception that escapes the per-field handlers
+                                                // abandons this contact silently, but the item is
+                                                // still counted below.
+                                                try
+                                                {
+                                                    try
+                                                    {
+                                                        // The slice runs from the key, uses the key's
+                                                        // position as its length, and takes the text between
+                                                        // the first and second colon. Example:
+                                                        // "firstName:Anna9:lastName" gives "Anna9", and
+                                                        // stripping all digits leaves "Anna".
+                                                        int a = y.IndexOf("firstName");
+                                                        string string1 = y.Substring(a, a);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                    }
+                                                    catch
+                                                    {
+                                                        // Fallback with a fixed 20-character window. If the
+                                                        // key is absent, IndexOf returns -1 and both slices
+                                                        // throw, which skips the whole contact.
+                                                        int a = y.IndexOf("firstName");
+                                                        string string1 = y.Substring(a, 20);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                    }
+                                                    // A lastName failure is swallowed and leaves LName
+                                                    // empty, so the display name and file name end with
+                                                    // a space.
+                                                    try
+                                                    {
+                                                        int b = y.IndexOf("lastName");
+                                                        string string1 = y.Substring(b, 20);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        LName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                    }                                                    
+                                                    catch { }
+                                                    // IndexOf cannot throw, so c is found outside the
+                                                    // try; -1 makes the Substring inside it throw and
+                                                    // selects the fallback.
+                                                    int c = y.IndexOf("homeCity");
+                                                    try
+                                                    {
+                                                        line1 = y.Substring(c, c);
+                                                        string[] tmp1 = line1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        // \d+$ strips only trailing digits, unlike the name
+                                                        // fields, which drop every digit. Example:
+                                                        // "Lyon4,Rhône" stays as is, while "Lyon4" becomes
+                                                        // "Lyon". Commas then turn into spaces.
+                                                        string pattern = @"\d+$";
+                                                        string replacement = "";
+                                                        System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
+                                                        string result = rgx.Replace(tmp2, replacement);
+                                                        add1 = result.Replace(",", " ");
+                                                    }
+                                                    catch
+                                                    {
+                                                        // The "Not Available" fallbacks are real values and
+                                                        // are written into the saved contact.
+                                                        add1 = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        int d = y.IndexOf("homeCountry");
+                                                        string string1 = y.Substring(d, d);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        string pattern = @"\d+$";
+                                                        string replacement = "";
+                                                        System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
+                                                        C = rgx.Replace(tmp2, replacement);
+
+                                                    }
+                                                    catch
+                                                    {
+                                                        C = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        int e = y.IndexOf("homeStreet");
+                                                        // The street slice uses a fixed 50-character window,
+                                                        // so it throws and falls back when the key sits
+                                                        // within 50 characters of the end of the text.
+                                                        string string1 = y.Substring(e, 50);
+                                                        string[] tmp1 = string1.Split(':');
+
+                                                        string tmp2 = tmp1[1];
+                                                        string pattern = @"\d+$";
+                                                        string replacement = "";
+                                                        System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
+                                                        string result = rgx.Replace(tmp2, replacement);
+                                                        add2 = result.Replace(",", " ");
+                                                    }
+                                                    catch
+                                                    {
+                                                        add2 = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        int f = y.IndexOf("email");
+                                                        // The window length is the key's position plus 30.
+                                                        // Every digit is removed from the result, including
+                                                        // any digits in the address itself.
+                                                        string string1 = y.Substring(f, f + 30);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        Email = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+
+                                                    }
+                                                    catch
+                                                    {
+                                                        Email = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        int g = y.IndexOf("mobilePhone");
+                                                        // The phone segment is kept raw, digits included,
+                                                        // and is stored as the business number, not a mobile
+                                                        // one.
+                                                        string string1 = y.Substring(g, 24);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        pn = tmp1[1];
+                                                    }
+                                                    catch
+                                                    {
+                                                        pn = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        // The company text lands in the variable Address. It
+                                                        // feeds the professional info, not the postal
+                                                        // address.
+                                                        int h = y.IndexOf("company");
+                                                        string string1 = y.Substring(h, 50);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        string pattern = @"\d+$";
+                                                        string replacement = "";
+                                                        System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
+                                                        Address = rgx.Replace(tmp2, replacement);
+                                                    }
+                                                    catch
+                                                    {
+                                                        Address = "Not Available";
+                                                    }
+                                                    try
+                                                    {
+                                                        int i1 = y.IndexOf("jobTitle");
+                                                        string string1 = y.Substring(i1, 50);
+                                                        string[] tmp1 = string1.Split(':');
+                                                        string tmp2 = tmp1[1];
+                                                        string pattern = @"\d+$";
+                                                        string replacement = "";
+                                                        System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
+                                                        jb = rgx.Replace(tmp2, replacement);
+                                                    }
+                                                    catch
+                                                    {
+                                                        jb = "Not Available";
+                                                    }
+                                                    MapiContact contacts = new MapiContact();
+                                                    // CompanyName is set again explicitly a few lines
+                                                    // down, whatever this constructor does with its
+                                                    // arguments.
+                                                    contacts.ProfessionalInfo = new MapiContactProfessionalPropertySet(Address, jb);
+                                                    contacts.NameInfo.DisplayName = fName + " " + LName;
+                                                    contacts.Telephones.BusinessTelephoneNumber = pn;
+                                                    contacts.ProfessionalInfo.CompanyName = Address;
+                                                    contacts.ElectronicAddresses.Email1 = Email;
+                                                    // The parts are joined with no separator. Example:
+                                                    // "Lyon" + " 5 Main St" + "France" gives "Lyon 5
+                                                    // Main StFrance".
+                                                    contacts.PhysicalAddresses.HomeAddress.Address = add1 + add2 + C;
+                                                    // The file name comes straight from the parsed name,
+                                                    // so two contacts with the same name map to the same
+                                                    // path.
+                                                    string vcfPath = pathh + fName + " " + LName + ".vcf";
+                                                    string outputDir = Path.GetFullPath(pathh);
+                                                    // Saves only when the resolved path stays inside the
+                                                    // folder's output directory; otherwise the contact
+                                                    // is dropped silently and still counted.
+                                                    if (Path.GetFullPath(vcfPath).StartsWith(outputDir, StringComparison.OrdinalIgnoreCase))
+                                                    {
+                                                        contacts.Save(vcfPath, ContactSaveFormat.VCard);
+                                                    }
+                                                  
+                                                }
+                                                catch { }
+                                                // Counts every file that reached parsing, whether or
+                                                // not its vCard was written, and this count is what
+                                                // the trial limit checks.
+                                                global_var.mail_count += 1;
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    
+                }
+                catch { }
+                
+                // Shown whenever stop was not set at entry, even after a stop, a trial cut-off or
+                // an exception swallowed by the outer catch.
+                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                // Resets the shared counter so the next run starts its progress and trial count
+                // from zero.
+                global_var.mail_count = 0;
+                global_var.frmclose = false;
+            }
+            // Cleared on every path, so the caller must set the format again before the next call.
+            global_var.convert_format2 = "";
+            
+        }
+        
+       
+
+    }
+}

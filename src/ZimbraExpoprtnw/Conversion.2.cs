@@ -1,0 +1,530 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using System.IO;
+using SharpCompress.Archives;
+using SharpCompress.Common;
+
+
+using System.Text.RegularExpressions;
+using System.Runtime.InteropServices;
+
+
+using Aspose.Email.Mail;
+using Aspose.Email.Exchange;
+using Aspose.Email.Outlook;
+using System.Globalization;
+using NReco.PdfGenerator;
+using iTextSharp.text.pdf;
+using Newtonsoft.Json;
+
+
+namespace ZimbraExpoprtnw
+{
+    partial class Conversion
+    {
+        public static void pdf_convert()
+        {
+            Aspose.Email.License lic_asp = new Aspose.Email.License();
+            lic_asp.SetLicense("Aspose.Email.lic");            
+            if (!global_var.stop)
+            {
+                string tempDir = System.IO.Path.GetTempPath();
+                System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments");
+                string attch_path = System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments\\";
+                StringBuilder title_name = new StringBuilder();
+                for (int k = 0; k < global_var.pos; k++)
+                {
+                    if (global_var.stop)
+                    {
+                        break;
+                    }
+                    global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[k, k]);
+                    string output_path = "";
+                    global_var.chk_folder_name = global_var.chk_folder[k, k];
+                    global_var.tgz_folder_name = global_var.chk_folder[k, k + 1];
+                    if (!global_var.chk_folder[k, k + 1].Trim().Contains("Calendar") && !global_var.chk_folder[k, k + 1].Trim().Contains("Contacts"))
+                    {
+                        System.IO.DirectoryInfo di2 = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]);
+                    }
+                    output_path = global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\";
+                    string pdf_del = output_path;
+                    string output1 = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
+                    string att_path = global_var.output + global_var.output_name + "\\Attachments\\";
+                    string del_path = System.IO.Path.GetTempPath() + "BelvoTo-PDF\\";
+                    global_var.total_count = 0;
+                    global_var.mail_count = 0;
+                    if (global_var.chk_folder[k, k + 1] == "Calendar")
+                    {
+                    }
+                    else if (global_var.chk_folder[k, k + 1] == "Contacts")
+                    {
+                    }
+                    else
+                    {
+                        DirectoryInfo d = new DirectoryInfo(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\");
+                        int message_count = 0;
+                        int count = 0;
+                        Directory.CreateDirectory(System.IO.Path.Combine(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]));
+                        FileInfo[] Files = d.GetFiles("*.eml").Union(d.GetFiles("*.meta")).Union(d.GetFiles("*.ics")).ToArray();
+                        global_var.total_count = d.GetFiles("*.eml").Union(d.GetFiles("*.meta")).Union(d.GetFiles("*.ics")).ToArray().Length;
+                        string str = "";
+                        foreach (FileInfo file in Files)
+                        {
+                            if (file.Extension == ".eml")
+                            {
+                                if (global_var.stop)
+                                {
+                                    break;
+                                }
+                                if (global_var.lic == "ZGVtbw" || global_var.lic == "Expired")
+                                {
+                                    if (global_var.mail_count >= 20)
+                                    {
+                                        break;
+                                    }
+                                }
+                                if (!global_var.stop)
+                                {
+                                    while (global_var.pause)
+                                    {
+                                        Application.DoEvents();
+                                    }
+                                    str = file.Name;
+                                    MailMessage eml_msg = MailMessage.Load(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
+                                    var subject = eml_msg.Subject;
+                                    var to = eml_msg.To;
+                                    var from = eml_msg.From;
+                                    var sentDate = eml_msg.HtmlBody;
+                                    var dt = eml_msg.Date;
+                                    var body = eml_msg.Body;
+                                    if (from == null)
+                                    {
+                                        from = "email@email.com";
+                                    }
+                                    string mail_subject = eml_msg.Subject;
+                                    for (int i = 0; i < mail_subject.Length; i++)
+                                    {
+                                        if ((mail_subject[i] >= '0' && mail_subject[i] <= '9') || (mail_subject[i] >= 'A' && mail_subject[i] <= 'Z') || (mail_subject[i] >= 'a' && mail_subject[i] <= 'z') || mail_subject[i] == '.' || mail_subject[i] == '_' || mail_subject[i] == ' ' || mail_subject[i] == '-')
+                                        {
+                                            title_name.Append(mail_subject[i]);
+                                        }
+                                    }
+                                    string htmldata = "<span class='headerLineTitle'><b>From :</b></span><span class='headerLineText'>" + from + " &lt;" + from + "&gt;</span><br/><span class='headerLineTitle'><b>Sent :</b></span><span class='headerLineText'>" + dt + "</span><br/><span class='headerLineTitle'><b>To :</b></span><span class='headerLineText'>" + to + " &lt;" + to + "&gt;</span><br/><span class='headerLineTitle'><b>Subject :</b></span><span class='headerLineText'>&quot;" + subject + "&quot</span><br/><br/><br><center></center><br><hr>" + sentDate;
+
+                                    HtmlSaveOptions htmlsave = new HtmlSaveOptions()
+                                    {
+                                        HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress
+                                    };
+                                    eml_msg.Save(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html", htmlsave);
+                                    var html_doc_detail = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html");
+                                    var htmlToPdfConverter = new NReco.PdfGenerator.HtmlToPdfConverter();
+                                    var pdfBytes = htmlToPdfConverter.GeneratePdf(html_doc_detail);
+                                    if (global_var.email_optn == "ALL_OPTION")
+                                    {
+                                        if (global_var.email_format == "ORIGINAL")
+                                        {
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + global_var.tgz_name + count, attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                            System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + count + ".pdf", pdfBytes);
+                                        }
+                                        else if(global_var.email_format == "SUBJECT")
+                                        {
+                                            if (System.IO.File.Exists(output_path + title_name.ToString() + ".pdf") == true)
+                                            {
+                                                int find = 1;
+                                                while (System.IO.File.Exists(output_path + title_name.ToString() + "(" + find.ToString() + ")" + ".pdf"))
+                                                {
+                                                    find++;
+                                                }
+                                                System.IO.File.WriteAllBytes(output_path + title_name.ToString() + "(" + find.ToString() + ")" + ".pdf", pdfBytes);
+                                            }
+                                            else
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + title_name.ToString() + ".pdf", pdfBytes);
+                                            }
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + title_name.ToString(), attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "SUBDATE")
+                                        {
+                                            string date = dt.ToString("dd/MM/yyyy");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            System.IO.File.WriteAllBytes(output_path + title_name.ToString() + date + ".pdf", pdfBytes);
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "F_S_Dy")
+                                        {
+                                            string date = dt.ToString("yyyy/MM/dd");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            var str2 = from.ToString().Split('<');
+                                            try
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + date + ".pdf", pdfBytes);
+                                            }
+                                            catch
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + from.ToString().Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + date + ".pdf", pdfBytes);
+                                            }
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + str2[1].Replace(">", "") + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "D_F_S")
+                                        {
+                                            string date = dt.ToString("dd/MM/yyyy");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            string[] str2 = null;
+                                            if (from.ToString() != null)
+                                            {
+                                                str2 = from.ToString().Split('<');
+                                            }
+                                            try
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + ".pdf", pdfBytes);
+                                            }
+                                            catch
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + from.ToString().Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + ".pdf", pdfBytes);
+                                            }
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + str2[1].Replace(">", "") + title_name.ToString() , attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "D_S_F")
+                                        {
+                                            string date = dt.ToString("MM/dd/yyyy");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            var str2 = from.ToString().Split('<');
+                                            try
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + ".pdf", pdfBytes);
+                                            }
+                                            catch
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + from.ToString().Replace("\\", "").Replace(">", "").Replace("<", "") + ".pdf", pdfBytes);
+                                            }
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + str2[1].Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "Dy_S_F")
+                                        {
+                                            string date = dt.ToString("yyyy/MM/dd");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            var str2 = from.ToString().Split('<');
+                                            try
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + str2[1].Replace("\\", "").Replace(">", "") + ".pdf", pdfBytes);
+                                            }
+                                            catch
+                                            {
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + from.ToString().Replace("\\", "").Replace(">", "").Replace("<", "") + ".pdf", pdfBytes);
+                                            }
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + str2[1].Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                        else if (global_var.email_format == "Dy_S")
+                                        {
+                                            string date = dt.ToString("yyyy/MM/dd");
+                                            date = date.Replace("/", "-").Replace("\\", "-");
+                                            var str2 = from.ToString().Split('<');
+                                            System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + ".pdf", pdfBytes);
+                                            foreach (Attachment attachment_file in eml_msg.Attachments)
+                                            {
+                                                if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                {
+                                                    try
+                                                    {
+                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                    }
+                                                    catch
+                                                    {
+                                                    }
+                                                }
+                                                if (global_var.email_att == "EMBED_ATT")
+                                                {
+                                                    attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString(), attch_path + att_file_name(attachment_file));
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else if (global_var.email_optn == "NO_OPTION")
+                                    {
+                                        System.IO.File.WriteAllBytes(output_path + title_name.ToString() + count + ".pdf", pdfBytes);
+                                        foreach (Attachment attachment_file in eml_msg.Attachments)
+                                        {
+                                            attachment_file.Save(att_path + att_file_name(attachment_file));
+                                        }
+                                    }
+                                    count++;
+                                    global_var.mail_count++;
+                                    title_name.Clear();
+                                }
+                                if (global_var.email_optn == "NO_OPTION")
+                                {
+                                    mrg_pdf(pdf_del, global_var.tgz_name);
+                                    System.IO.Directory.Delete(pdf_del, true);
+                                    System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
+                                    if (System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\"))
+                                    {
+                                        if (global_var.email_att == "EMBED_ATT")
+                                        {
+                                            mrg_attch((global_var.output + global_var.output_name + "\\" + global_var.tgz_name), (global_var.output + global_var.output_name + "\\Attachments"));
+                                        }
+                                    }
+                                }
+                            }
+                            else if (file.Extension == ".meta")
+                            {
+                                if (global_var.stop)
+                                {
+                                    break;
+                                }
+                                if (global_var.lic == "ZGVtbw" || global_var.lic == "Expired")
+                                {
+                                    if (global_var.mail_count >= 20)
+                                    {
+                                        break;
+                                    }
+                                }
+                                if (!global_var.stop)
+                                {
+                                    while (global_var.pause)
+                                    {
+                                        Application.DoEvents();
+                                    }
+                                    if (global_var.chk_folder[k, k + 1] == "Briefcase")
+                                    {
+                                        str = file.Name;
+                                        string txt1 = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
+                                        dynamic stuff = JsonConvert.DeserializeObject(txt1);
+                                        string Bsubject = stuff["subject"];
+                                        string Bdate = stuff["date"];
+                                        string Bsender = stuff["sender"];
+                                        string Bbody = stuff["metadata"];
+                                        string Bpath = stuff["Path"];
+                                        string[] Bpath2 = Bpath.Split('/');
+                                        if (Bpath.Contains("Briefcase"))
+                                        {
+                                            MailMessage mail1 = new MailMessage();
+                                            mail1.To = Bsender;
+                                            mail1.From = Bsender;
+                                            mail1.Subject = Bsubject;
+                                            HtmlSaveOptions htmlsave = new HtmlSaveOptions()
+                                            {
+                                                HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress
+                                            };
+                                            mail1.Save(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html", htmlsave);
+                                            var html_doc_detail = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html");
+                                            var htmlToPdfConverter = new NReco.PdfGenerator.HtmlToPdfConverter();
+                                            var pdfBytes = htmlToPdfConverter.GeneratePdf(html_doc_detail);
+                                            if (global_var.email_format == "SUBJECT")
+                                            {
+                                                foreach (Attachment attachment_file in mail1.Attachments)
+                                                {
+                                                    if (global_var.email_att == "SAVE_ATT_FOLDER")
+                                                    {
+                                                        try
+                                                        {
+                                                            attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        }
+                                                        catch
+                                                        {
+                                                        }
+                                                    }
+                                                    if (global_var.email_att == "EMBED_ATT")
+                                                    {
+                                                        attachment_file.Save(attch_path + att_file_name(attachment_file));
+                                                        attachment(output_path + global_var.tgz_name + count, attch_path + att_file_name(attachment_file));
+                                                    }
+                                                }
+                                                System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + "(" + count + ")" + ".pdf", pdfBytes);
+                                            }
+                                            else
+                                            {
+                                                MessageBox.Show("Please select SUBJECT naming format", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                break;
+                                            }
+                                        }
+                                    }
+                                    else if (global_var.chk_folder[k, k + 1] == "Tasks")
+                                    {
+                                        str = file.Name;
+                                        string txt1 = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
+                                        dynamic stuff = JsonConvert.DeserializeObject(txt1);
+                                        string Bbody = stuff["metadata"];
+                                        if (Bbody.Contains("VALUE=DATE"))
+                                        {
+                                            string Bsubject = stuff["subject"];
+                                            Regex vc_data = new Regex(@"VALUE=DATE");
+                                            int index_count = 0;
+                                            string[] date_value = new string[50];
+                                            foreach (Match match1 in vc_data.Matches(Bbody))
+                                            {
+                                                int vc_value = Bbody.IndexOf("VALUE=DATE");
+                                                string new_text = Bbody.Substring(match1.Index, (vc_value - 100));
+                                                string[] date_strip = new_text.Split(':');
+                                                string first_date = date_strip[1];
+                                                string start_date_val = first_date.Substring(0, 4) + "-" + first_date.Substring(4, 2) + "-" + first_date.Substring(6, 2);
+                                                date_value[index_count] = start_date_val;
+                                                index_count++;
+                                            }
+                                            string date_val1 = date_value[0];
+                                            string date_val2 = date_value[1];
+                                            DateTime start_date = Convert.ToDateTime(date_val1);
+                                            DateTime end_date = Convert.ToDateTime(date_val2);
+                                            var mail1 = new MailMessage();
+                                            mail1.Date = start_date;
+                                            mail1.Date = end_date;
+                                            mail1.Subject = Bsubject;
+                                            if (global_var.email_format == "SUBJECT")
+                                            {
+                                                MapiTask msg = new MapiTask(Bsubject, "", start_date, end_date);
+                                                msg.Save(output_path + global_var.tgz_name + "(" + count + ")" + ".msg", TaskSaveFormat.Msg);
+                                            }
+                                            else
+                                            {
+                                                MessageBox.Show("Please select SUBJECT naming format", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                                                break;
+                                            }
+                                        }
+                                        count++;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                foreach (string dir in System.IO.Directory.GetDirectories(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\"))
+                {
+                    DirectoryInfo dri = new DirectoryInfo(dir);
+                    FileInfo[] files = dri.GetFiles("*.pdf");
+                    if (files.Length == 0)
+                    {
+                        Directory.Delete(dir);
+                    }
+                }
+                MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                global_var.frmclose = false;
+            }
+        }
+
+        private static string att_file_name(Attachment attachment_file)
+        {
+            return System.IO.Path.GetFileName(attachment_file.Name.Replace(":", ""));
+        }
+    }
+}

@@ -1,0 +1,177 @@
+/*
+ * Rewrites mail PDFs with iTextSharp so that they carry embedded attachments, and joins a folder
+ * of PDFs into one file. The two embedding methods share the static tmp folder and a scratch copy
+ * named attachment.pdf, so tmp must be set before either runs. Each copies the target PDF to the
+ * scratch file, reads pages from that copy and builds a new document in memory, then overwrites
+ * the target. Every method swallows exceptions, so a failure ends it silently.
+ */
+using System;
+using System.Linq;
+using System.IO;
+using Aspose.Email;
+using iTextSharp;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+
+
+namespace ZimbraExpoprtnw
+{
+    class Conversion
+    {
+        /// <summary>
+        /// Folder prefix for the scratch copy; it is joined directly to "attachment.pdf", so it
+        /// must end with a path separator.
+        /// </summary>
+        public static string tmp; 
+       
+        public static void attachment(string path,string file_name)
+        {
+            // The Aspose license is loaded from the working directory on every call, before any
+            // PDF work.
+            License license = new License();
+            license.SetLicense("Aspose.Email.lic");
+            try
+            {
+                if (File.Exists(tmp + "attachment.pdf"))
+                    File.Delete(tmp + "attachment.pdf");
+                // The PDF is read from the scratch copy rather than from path + ".pdf", which is
+                // overwritten with the new bytes once the document is built.
+                File.Copy(path + ".pdf", tmp + "attachment.pdf");
+                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                Document document = new Document();
+                MemoryStream memoryStream = new MemoryStream();
+                PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
+                document.Open();
+                document.AddDocListener(pdfWriter);
+
+                for (int i = 1; i <= pdfReader.NumberOfPages; i++)
+                {
+                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.NewPage();
+                    PdfContentByte cb = pdfWriter.DirectContent;
+                    PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
+                    int rotation = pdfReader.GetPageRotation(i);
+                    // Pages rotated 90 or 270 degrees are drawn with a quarter-turn matrix that is
+                    // shifted up by the rotated page height. Other pages are copied unchanged with
+                    // the identity matrix.
+                    if (rotation == 90 || rotation == 270)
+                        cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else
+                        cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
+                }
+                // The path given in file_name is used as both the file to read and the name shown
+                // in the PDF.
+                PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, file_name, file_name, null);
+                pdfWriter.AddFileAttachment(fileSpec);
+                document.Close();
+                File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
+                memoryStream.Close();
+                // The source file is deleted only after the rewritten PDF has been saved, so an
+                // earlier exception leaves both files in place.
+                File.Delete(file_name);
+               
+            }
+            catch 
+            { 
+                       
+            }
+        }
+
+        /// <summary>
+        /// Concatenates every page of every PDF in path1, in the order Directory.GetFiles returns
+        /// them, into global_var.output + global_var.output_name + "\\" + f_name + ".pdf". If the
+        /// folder holds no PDFs, the method returns without creating that file.
+        /// </summary>
+        public static void mrg_pdf(string path1,string f_name)
+        {
+            License license = new License();
+            license.SetLicense("Aspose.Email.lic");
+            string[] files = Directory.GetFiles(path1, "*.pdf");
+            if (files.Count() == 0)
+                return;
+
+            Document document = new Document();
+            PdfCopy copy = new PdfCopy(document, new FileStream(global_var.output + global_var.output_name +"\\"+ f_name + ".pdf", FileMode.Create));
+
+            if (copy != null)
+            {
+                try
+                {
+                    document.Open();
+                    foreach (string file in files)
+                    {
+                        PdfReader reader = new PdfReader(file);
+                        // Named link targets are resolved on each source so that its links still
+                        // work after its pages are copied.
+                        reader.ConsolidateNamedDestinations();
+                        for (int i = 1; i <= reader.NumberOfPages; i++)
+                        {
+                            PdfImportedPage page = copy.GetImportedPage(reader, i);
+                            copy.AddPage(page);
+                        }
+                        reader.Close();
+                    }
+                    copy.Close();
+                    document.Close();
+                }
+                catch (Exception)
+                {
+
+                }
+            }
+        }
+
+        /// <summary>
+        /// Works like attachment, but embeds every file directly inside filePath (not subfolders)
+        /// and deletes none of them.
+        /// </summary>
+        public static void mrg_attch(string path, string filePath)
+        {
+            License license = new License();
+            license.SetLicense("Aspose.Email.lic");
+            try
+            {
+                if (File.Exists(tmp + "attachment.pdf"))
+                    File.Delete(tmp + "attachment.pdf");
+                File.Copy(path + ".pdf", tmp + "attachment.pdf");
+                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                Document document = new Document();
+                MemoryStream memoryStream = new MemoryStream();
+                PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
+                document.Open();
+                document.AddDocListener(pdfWriter);
+
+                string []l=Directory.GetFiles(filePath);
+                foreach (string files in l)
+                {
+                    // The full path of each file becomes its embedded name as well.
+                    PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, files, files, null);
+                    pdfWriter.AddFileAttachment(fileSpec);
+                }
+
+                for (int i = 1; i <= pdfReader.NumberOfPages; i++)
+                {
+                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.NewPage();
+                    PdfContentByte cb = pdfWriter.DirectContent;
+                    PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
+                    int rotation = pdfReader.GetPageRotation(i);
+                    if (rotation == 90 || rotation == 270)
+                        cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else
+                        cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
+
+                }
+                document.Close();
+                pdfReader.Close();
+                // path + ".pdf" is replaced only when everything above has succeeded.
+                File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
+                memoryStream.Close();
+            }
+            catch(Exception)
+            {
+            }
+        }
+
+    }
+}

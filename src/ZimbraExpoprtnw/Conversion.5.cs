@@ -1,0 +1,1038 @@
+/*
+ * Reads the per-folder export that an earlier step left under the temp directory and writes it
+ * into one or more Unicode PST files, all from one static method that shares its state through
+ * global_var. The outer loop walks the selected folders in global_var.chk_folder up to
+ * global_var.pos. For each folder it classifies the contents from their .meta files and then finds
+ * or creates the matching PST folder, held in fi_cal. The inner loop sends each file by extension:
+ * .eml becomes a mail item through a temporary MSG file, .meta becomes a briefcase item, task,
+ * contact or calendar entry built from its JSON, and .ics becomes an appointment. The stop, pause,
+ * licence and split-size globals are read between items, and the PST is disposed and a message box
+ * shown only after every folder has been tried.
+ */
+using Aspose.Email;
+using Aspose.Email.Mail;
+using Aspose.Email.Outlook;
+using Aspose.Email.Outlook.Pst;
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+
+namespace ZimbraExpoprtnw
+{
+    partial class Conversion
+    {
+        //Converting To PST
+
+        public static void pst_convert()
+        {
+            // Loads the library licence from a file path relative to the process working
+            // directory, before any other library call, so the rest of the method runs under it.
+            Aspose.Email.License license = new Aspose.Email.License();
+            license.SetLicense("Aspose.Email.lic");
+            // If stop is already set, nothing is created: no PST file is opened and no completion
+            // message appears.
+            if (global_var.stop == false)
+            {
+                // Holds the current PST size as text with a unit suffix, e.g. "512.40 MB". It is
+                // rebuilt before each split check and parsed back into a number for the
+                // comparison.
+                string pst_size = "";
+                // Suffix for the next split file. It starts at 1, so the first split-off file ends
+                // in "(1).pst", and it grows by one after each split.
+                int pst_count = 1;
+                Aspose.Email.Outlook.Pst.FolderInfo rfi = null;
+                // Collects the filename-safe characters of a mail subject to name that item's
+                // temporary MSG file. The builder is shared across items and cleared after each
+                // item is added.
+                StringBuilder filename_freq = new StringBuilder();
+                // Attachments are written here before they are re-attached. Path.GetTempPath
+                // already ends in a backslash, so the doubled separator is normalised later by
+                // Path.GetFullPath.
+                string attachment_path = System.IO.Path.GetTempPath() + "\\ZIMBRA_Attachments\\";
+                int j = 0;
+                string temp = System.IO.Path.GetTempPath();
+                // Intermediate MSG files go into this PST folder under the temp directory before
+                // they are read back into the output file. CreateDirectory does nothing when the
+                // folder already exists.
+                System.IO.Directory.CreateDirectory(temp + @"PST");
+                // fi_contact and fi_subcal are fallback targets: they receive contacts and
+                // calendar entries when adding to fi_cal throws.
+                Aspose.Email.Outlook.Pst.FolderInfo fi_contact = null;
+                Aspose.Email.Outlook.Pst.FolderInfo fi_cal = null;
+                Aspose.Email.Outlook.Pst.FolderInfo fi_subcal = null;
+                // Row j of chk_folder is read diagonally: entry [j, j] holds an archive path whose
+                // name without extension becomes tgz_name, and entry [j, j+1] holds the folder
+                // name. The first row is read here so the initial PST can be named before the loop
+                // starts.
+                global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[j, j]);
+                global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
+
+                // Creates the first output file as output + output_name + \PST\<archive>.pst in
+                // Unicode format. This variable is replaced whenever a split happens and is
+                // disposed after the loop.
+                Aspose.Email.Outlook.Pst.PersonalStorage personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst", FileFormatVersion.Unicode);
+                bool iscreate = true;
+                int val = 1;
+                string[] folders = new string[200];
+                bool cal_create = true;
+                // One pass per selected folder, with global_var.pos as the number of rows to read.
+                // The same diagonal row layout is re-read on each pass.
+                for (j = 0; j < global_var.pos; j++)
+                {
+                    // Everything for a folder sits inside this try. Any exception abandons the
+                    // rest of that folder's files, reports nothing, and moves on to the next
+                    // folder with the same open PST.
+                    try
+                    {
+                        string isCalendar = "";
+                        string isContact = "";
+                        // A stop request is honoured at the start of each folder as well as before
+                        // each item.
+                        if (global_var.stop == true)
+                        { break; }
+                        global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[j, j]);
+                        global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
+                        // The licence value chooses the path that the split check measures. The
+                        // first encoded value names the file after the archive; the other two use
+                        // one fixed file name. For any other value, pst_path keeps whatever it
+                        // held before.
+                        if (global_var.lic == "UGVyc29uYWw=")
+                        {
+                            global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst";
+                        }
+                        else if ((global_var.lic == "VGVjaG5pY2Fs") || (global_var.lic == "RW50ZXJwcmlzZQ=="))
+                        {
+                            global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST.pst";
+                        }
+                        // This is the extraction folder for the current archive and folder, built
+                        // from the same parts that the item loop uses later to load files.
+                        DirectoryInfo folder = new DirectoryInfo(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1] + "\\");
+
+                        // Classification pass: a .meta file whose text contains TZID marks the
+                        // folder as a calendar, and one containing firstName marks it as contacts.
+                        // The two checks are independent, so both flags can end up set.
+                        FileInfo[] meta_files = folder.GetFiles("*.meta");
+                        foreach (var metafiles_pst in meta_files)
+                        {
+                            string content = File.ReadAllText(metafiles_pst.FullName);
+                            if (metafiles_pst.Extension == ".meta")
+                            {
+                                // For folders whose name contains Inbox or Sent, the scan stops at
+                                // the first .meta file before testing any markers, so such folders
+                                // are never classed as calendar or contacts.
+                                if (global_var.chk_folder[j, j + 1].Contains("Inbox") == true || global_var.chk_folder[j, j + 1].Contains("Sent") == true)
+                                {
+                                    break;
+                                }
+                            }
+                            if (content.Contains("TZID"))
+                            {
+                                isCalendar = "Cal";
+                            }
+                            if (content.Contains("firstName"))
+                            {
+                                isContact = "Contact";
+                            }
+                        }
+                        // Calendar folders first try the predefined Appointments folder under the
+                        // folder's own name. If that call throws, an appointment-class folder is
+                        // added under the root and kept in fi_subcal for the fallback when
+                        // calendar entries are added.
+                        if (isCalendar == "Cal")
+                        {
+                            folders[val] = global_var.chk_folder[j, j + 1].ToString();
+                            try
+                            {
+                                fi_cal = personalStorage.CreatePredefinedFolder(global_var.chk_folder[j, j + 1].ToString(), Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
+                            }
+
+                            catch
+                            {
+                                try
+                                {
+                                    fi_subcal = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1].ToString(), "IPF.Appointment");
+                                }
+                                catch { }
+                            }
+
+                        }
+
+                        // Contact folders first try the predefined folder named Contacts. If that
+                        // throws and the name is not nested, a contact-class folder with the
+                        // folder's own name is added under the root and kept in fi_contact.
+                        if (isContact == "Contact")
+                        {
+                            try
+                            {
+                                fi_cal = personalStorage.CreatePredefinedFolder("Contacts", Aspose.Email.Outlook.Pst.StandardIpmFolder.Contacts);
+                            }
+                            catch
+                            {
+                                try
+                                {
+                                    if (!global_var.chk_folder[j, j + 1].Contains("\\"))
+                                    {
+                                        fi_contact = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1].ToString(), "IPF.Contact");
+                                    }
+                                }
+                                catch
+                                {
+
+                                }
+                            }
+                        }
+
+
+                        val++;
+                        // Only a folder named exactly Tasks gets the predefined Tasks folder. This
+                        // call has no try of its own, so an exception here skips the whole folder
+                        // through the outer catch.
+                        if (global_var.chk_folder[j, j + 1] == "Tasks")
+                        {
+
+                            fi_cal = personalStorage.CreatePredefinedFolder("Tasks", Aspose.Email.Outlook.Pst.StandardIpmFolder.Tasks);
+                        }
+                        // fi_cal is reset to the root-level folder with exactly this name, or null
+                        // when there is none. For flat names this decides the target; for nested
+                        // names the walk below replaces it.
+                        fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+
+                        // Both counters are per folder, so the trial cap of 20 items applies to
+                        // each folder separately rather than to the whole run.
+                        global_var.mail_count = 0;
+                        global_var.total_count = 0;
+                        // Nested names such as A\B\C are split on backslashes and walked from the
+                        // second segment, starting at the root-level folder named fs[1]. Each step
+                        // looks up a segment under fi_cal and adds missing levels. fi_cal, as left
+                        // after the walk, is where this folder's items are added.
+                        if (global_var.chk_folder[j, j + 1].Contains("\\"))
+                        {
+                            Aspose.Email.Outlook.Pst.FolderInfo fiaa, fii;
+                            Aspose.Email.Outlook.Pst.FolderInfo test = null;
+                            string[] fs = global_var.chk_folder[j, j + 1].Split('\\');
+                            int size = fs.Length;
+                            fi_cal = personalStorage.RootFolder.GetSubFolder(fs[1]);
+                            for (int k = 1; k < size; k++)
+                            {
+                                fiaa = fi_cal.GetSubFolder(fs[k]);
+                                // When the segment is missing under fi_cal, earlier segments are
+                                // tried as an existing parent. If none is found, a new folder is
+                                // added under fi_cal: contact-class for contact folders, otherwise
+                                // a plain folder that becomes fi_cal.
+                                if (fiaa == null)
+                                {
+                                    for (int a = 0; a < k; a++)
+                                    {
+                                        test = fi_cal.GetSubFolder(fs[a]);
+                                        if (test != null)
+                                            break; ;
+                                    }
+                                    if (test == null)
+                                    {
+                                        if (isContact == "Contact")
+                                        {
+                                            fi_contact = fi_cal.AddSubFolder(fs[k + 1], "IPF.Contact");
+
+                                        }
+                                        else
+                                        {
+                                            fi_cal = fi_cal.AddSubFolder(fs[k]);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        // An earlier segment exists as test, so fi_cal moves to
+                                        // this segment beneath it. Unless this is the last segment
+                                        // (size equal to k + 1), the following segment is added
+                                        // below it and becomes fi_cal.
+                                        fii = test.GetSubFolder(fs[k]);
+
+                                        fi_cal = test.GetSubFolder(fs[k]);
+                                        if (fii == null && size != (k + 1))
+                                        {
+                                            test.AddSubFolder(fs[k + 1]);
+                                            fi_cal = test.GetSubFolder(fs[k + 1]);
+                                        }
+                                        else if (size != (k + 1))
+                                        {
+                                            if (isContact == "Contact")
+                                            {
+                                                fi_contact = fii.AddSubFolder(fs[k + 1], "IPF.Contact");
+                                            }
+                                            fi_cal = fii.AddSubFolder(fs[k + 1]);
+                                            fi_cal = fii.GetSubFolder(fs[k + 1]);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    // The segment already exists, so the following segment is
+                                    // added beneath it if it is missing. On the last segment, fs[k
+                                    // + 1] lies past the end of the array, and the empty catch
+                                    // absorbs that.
+                                    try
+                                    {
+                                        fii = fiaa.GetSubFolder(fs[k + 1]);
+                                        if (fii == null)
+                                            fiaa = fiaa.AddSubFolder(fs[k + 1]);
+
+                                    }
+                                    catch { }
+                                }
+
+                            }
+                        }
+                        else
+                        {
+                            // A flat name not yet in the PST gets a plain folder under the root,
+                            // which becomes fi_cal. A folder named Calendar is left null here, and
+                            // the calendar branches pick their own target.
+                            if (fi_cal == null)
+                            {
+                                if ((global_var.chk_folder[j, j + 1] != "Calendar")) personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
+                                if ((global_var.chk_folder[j, j + 1] != "Calendar")) fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                            }
+                        }
+                        global_var.total_count = 0;
+                        // Builds an MSG output path for this archive and folder from the output
+                        // settings. chk_folder_name receives the archive entry of the current row.
+                        string path = global_var.output + global_var.output_name + "\\MSG\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\";
+                        global_var.chk_folder_name = global_var.chk_folder[j, j];
+                        int count = 0;
+                        // CreateDirectory returns the existing folder unchanged, or creates it
+                        // when it is missing, so the listing below never hits a missing directory.
+                        DirectoryInfo dInfo = System.IO.Directory.CreateDirectory(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\");
+                        // Items are handled in the order .eml, then .meta, then .ics, with each
+                        // group in the order the file system lists it.
+                        FileInfo[] files = ((DirectoryInfo)dInfo).GetFiles("*.eml").Union(dInfo.GetFiles("*.meta")).Union(dInfo.GetFiles("*.ics")).ToArray();
+
+                        string filename = "";
+
+                        // Lists the folder again only to store the item total in a global. It
+                        // counts the same three patterns.
+                        global_var.total_count = dInfo.GetFiles("*.eml").Union(dInfo.GetFiles("*.meta")).Union(dInfo.GetFiles("*.ics")).ToArray().Length;
+                       
+                        foreach (FileInfo file in files)
+                        {
+                            if ((file.Extension == ".eml"))
+                            {
+                                // Before each mail, stop ends this folder's item loop. Under the
+                                // trial or expired licence values, the loop also ends once 20
+                                // items have been counted for this folder.
+                                if (global_var.stop == true)
+                                {
+                                    break;
+                                }
+                                if ((global_var.lic == "ZGVtbw") || (global_var.lic == "Expired"))
+                                {
+                                    if (global_var.mail_count >= 20)
+                                    {
+                                        break;
+                                    }
+                                }
+                                if (global_var.stop == false)
+                                {
+                                    // While paused, the loop spins on Application.DoEvents so
+                                    // window messages keep being handled. It exits only when
+                                    // global_var.pause turns false, and stop is not checked inside
+                                    // it.
+                                    while (global_var.pause == true)
+                                    {
+                                        Application.DoEvents();
+                                    }
+                                    filename = file.Name;
+                                    // Loads the extracted message by rebuilding its path from the
+                                    // archive and folder names rather than using file.FullName.
+                                    Aspose.Email.Mail.MailMessage oMsg = Aspose.Email.Mail.MailMessage.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                    MailAddressCollection from = oMsg.To;
+                                    MailAddress To = oMsg.From;
+                                    string HtmlBody = oMsg.HtmlBody;
+                                    string Body = oMsg.Body;
+                                    string Subject = oMsg.Subject;
+                                    DateTime Date = oMsg.Date;
+                                    // Keeps only digits, ASCII letters, dot, underscore, space and
+                                    // hyphen from the subject. For example, "Re: Plan #2 (final)"
+                                    // yields "Re Plan 2 final" as the temporary file stem.
+                                    foreach (char c in oMsg.Subject)
+                                    {
+                                        if (((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '.' || c == '_') || (c == ' ' || c == '-')))
+                                            filename_freq.Append(c);
+                                    }
+                                    // A fresh MailMessage receives the recipients, sender, both
+                                    // bodies, subject and date. Attachments are added further
+                                    // down, after they have been written to disk.
+                                    MailMessage oMaila = new MailMessage();
+                                    oMaila.To = oMsg.To;
+                                    // If copying the sender throws, a fixed placeholder address is
+                                    // used. A subject copy that throws becomes "No_Subject" in the
+                                    // same way.
+                                    try
+                                    {
+                                        oMaila.From = oMsg.From;
+                                    }
+
+                                    catch
+                                    {
+                                        oMaila.From = "example@example.com";
+                                    }
+                                    oMaila.HtmlBody = oMsg.HtmlBody;
+                                    oMaila.Body = oMsg.Body;
+                                    try
+                                    {
+                                        oMaila.Subject = oMsg.Subject;
+                                    }
+                                    catch
+                                    {
+                                        oMaila.Subject = "No_Subject";
+                                    }
+                                    
+                                    oMaila.Date = oMsg.Date;
+                                    // An empty split_size means no splitting. Otherwise the file
+                                    // at pst_path is measured before each item is added.
+                                    if (global_var.split_size != "")
+                                    {
+                                        FileInfo pstfile = new FileInfo(global_var.pst_path);
+                                        // The unit comes from the text of split_size. With "MB"
+                                        // the length is divided by 1,048,576, with "GB" by
+                                        // 1,073,741,824, and the result is formatted with two
+                                        // decimals; 524,288,000 bytes gives "500.00 MB".
+                                        if (global_var.split_size.Contains("MB"))
+                                        {
+                                            pst_size = (Convert.ToDouble(pstfile.Length) / (1024 * 1024)).ToString(".00") + " MB";
+                                        }
+                                        else if (global_var.split_size.Contains("GB"))
+                                        {
+                                            pst_size = (Convert.ToDouble(pstfile.Length) / (1024 * 1024 * 1024)).ToString(".00") + " GB";
+                                        }
+                                        // Both strings lose their unit and are compared as
+                                        // numbers, so a split size of "500 MB" triggers once the
+                                        // file reaches 500.00 MB. A split_size with neither unit
+                                        // leaves pst_size as it was at the last check.
+                                        if (Convert.ToDouble(pst_size.Replace(" MB", "").Replace(" GB", "")) >= Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", "")))
+                                        {
+                                            // Disposing closes the current file before a new one
+                                            // is created with the counter suffix. The current
+                                            // folder name is re-added at the new root and fi_cal
+                                            // moves to it, so the rest of this folder continues in
+                                            // the new file.
+                                            personalStorage.Dispose();
+                                            personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst", FileFormatVersion.Unicode);
+                                            personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
+                                            fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                            // pst_path is pointed at the name used for future size
+                                            // checks, chosen by the same licence values as above.
+                                            // Only after that is pst_count increased, so the new
+                                            // file and the new path carry the same number.
+                                            if (global_var.lic == "UGVyc29uYWw=")
+                                            {
+                                                global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + "(" + pst_count + ").pst";
+                                            }
+                                            else if ((global_var.lic == "VGVjaG5pY2Fs") || (global_var.lic == "RW50ZXJwcmlzZQ=="))
+                                            {
+                                                global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst";
+                                            }
+
+                                            pst_count = pst_count + 1;
+
+                                        }
+                                    }
+                                    // Each attachment is saved under the attachment folder and
+                                    // re-attached from disk. A failure on any attachment ends this
+                                    // loop silently, and the message is still added with the
+                                    // attachments copied so far.
+                                    try
+                                    {
+                                        foreach (Aspose.Email.Mail.Attachment attachment in oMsg.Attachments)
+                                        {
+                                            // Colons are removed, and Path.GetFileName drops any
+                                            // directory part of the attachment name, so a name
+                                            // such as "..\notes.txt" is written as notes.txt
+                                            // inside the attachment folder.
+                                            string attachment_file = System.IO.Path.GetFullPath(attachment_path + System.IO.Path.GetFileName(attachment.Name.Replace(":", "")));
+                                            // After resolving to a full path, a name that would
+                                            // land outside the attachment folder is skipped rather
+                                            // than saved. The prefix comparison ignores case,
+                                            // matching Windows path rules.
+                                            if (!attachment_file.StartsWith(System.IO.Path.GetFullPath(attachment_path), StringComparison.OrdinalIgnoreCase))
+                                            {
+                                                continue;
+                                            }
+                                            attachment.Save(attachment_file);
+                                            oMaila.Attachments.Add(new Aspose.Email.Mail.Attachment(attachment_file));
+
+                                        }
+                                    }
+                                    catch
+                                    {
+
+                                    }
+                            
+                                    try
+                                    {
+                                        // The message goes through disk: it is saved as a Unicode
+                                        // MSG under the temp PST folder, read back as a
+                                        // MapiMessage and added to fi_cal. The count suffix keeps
+                                        // names distinct within a folder, e.g. "Re Plan 2
+                                        // final0.msg", then "Re Plan 2 final1.msg" for the next
+                                        // item with the same subject.
+                                        oMaila.Save(temp + "PST\\" + filename_freq.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
+                                        
+                                        fi_cal.AddMessage(MapiMessage.FromFile(temp + "PST\\" + filename_freq.ToString() + count + ".msg"));
+                                        // Only a successful add raises mail_count, clears the
+                                        // subject stem and advances count. If any step throws, the
+                                        // empty catch skips this message.
+                                        global_var.mail_count = global_var.mail_count + 1;
+                                        filename_freq.Clear();
+                                        count = count + 1;
+                                    }
+                                    catch
+                                    {
+                                    }
+                                }
+
+                            }
+
+
+
+                            else if ((file.Extension == ".meta"))
+                            {
+                                // Same stop check, trial cap and pause handling as the mail
+                                // branch, applied to every .meta item.
+                                if (global_var.stop == true)
+                                {
+                                    break;
+                                }
+                                if ((global_var.lic == "ZGVtbw") || (global_var.lic == "Expired"))
+                                {
+                                    if (global_var.mail_count >= 20)
+                                    {
+                                        break;
+                                    }
+                                }
+                                if (global_var.stop == false)
+                                {
+
+                                    while (global_var.pause == true)
+                                    {
+                                        Application.DoEvents();
+                                    }
+                                    // Briefcase items come only from a folder named exactly
+                                    // Briefcase. The JSON fields are read by key from the
+                                    // deserialised object, and an absent key yields null.
+                                    if (global_var.chk_folder[j, j + 1] == "Briefcase")
+                                    {
+                                        filename = file.Name;
+                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
+                                        string subject = jsonObj["subject"];
+                                        string date = jsonObj["date"];
+                                        string sender = jsonObj["sender"];
+                                        string a = jsonObj["metadata"];
+                                        string item_path = jsonObj["Path"];
+                                        string[] b = item_path.Split('/');
+
+                                        // Only entries whose Path value contains Briefcase become
+                                        // items: a message with the sender as both To and From,
+                                        // the subject, and no body or date.
+                                        if (item_path.Contains("Briefcase") == true)
+                                        {
+                                            Aspose.Email.Mail.MailMessage oMaila = new Aspose.Email.Mail.MailMessage();
+                                            oMaila.To = sender;
+                                            oMaila.From = sender;
+                                            oMaila.Subject = subject;
+                                            // Same size-based split as the mail branch, but the
+                                            // new file is named with a different fixed prefix, and
+                                            // pst_path always uses the archive name.
+                                            if (global_var.split_size != "")
+                                            {
+                                                FileInfo pstfile = new FileInfo(global_var.pst_path);
+
+                                                if (global_var.split_size.Contains("MB"))
+                                                {
+                                                    pst_size = (Convert.ToDouble(pstfile.Length) / (1024 * 1024)).ToString(".00") + " MB";
+                                                }
+                                                else if (global_var.split_size.Contains("GB"))
+                                                {
+                                                    pst_size = (Convert.ToDouble(pstfile.Length) / (1024 * 1024 * 1024)).ToString(".00") + " GB";
+                                                }
+                                                if (Convert.ToDouble(pst_size.Replace(" MB", "").Replace(" GB", "")) >= Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", "")))
+                                                {
+                                                    personalStorage.Dispose();
+                                                    personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto(" + pst_count + ").pst", FileFormatVersion.Unicode);
+                                                    personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
+                                                    fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                                    global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + "(" + pst_count + ").pst";
+                                                    pst_count = pst_count + 1;
+
+                                                }
+                                            }
+
+                                            try
+                                            {
+                                                // Added through a temporary MSG file exactly as mail
+                                                // is. The name is built from the shared subject stem
+                                                // and count.
+                                                oMaila.Save(temp + "PST\\" + filename_freq.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
+                                                fi_cal.AddMessage(MapiMessage.FromFile(temp + "PST\\" + filename_freq.ToString() + count + ".msg"));
+
+                                                global_var.mail_count = global_var.mail_count + 1;
+                                                filename_freq.Clear();
+                                                count = count + 1;
+                                            }
+                                            catch
+                                            {
+
+                                            }
+                                        }
+                                    }
+
+                                    else if (global_var.chk_folder[j, j + 1].Contains("Tasks"))
+                                    {
+                                        DirectoryInfo dInfo1 = System.IO.Directory.CreateDirectory(temp + "pst_mapitask");
+                                        int count1 = 0;
+                                        filename = file.Name;
+                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
+                                        string subject = jsonObj["metadata"];
+                                        if(subject.Contains("VALUE=DATE"))
+                                        {
+                                            string Subject = jsonObj["subject"];
+                                            Regex regex = new Regex("VALUE=DATE");
+                                            int part = 0;
+                                            string[] array = new string[50];
+                                            // For each VALUE=DATE occurrence, a substring is cut
+                                            // from the match and split on colons. The first eight
+                                            // characters after the first colon are read as
+                                            // YYYYMMDD and rewritten as YYYY-MM-DD for
+                                            // Convert.ToDateTime.
+                                            foreach (Match match in regex.Matches(subject))
+                                            {
+                                                int pos = subject.IndexOf("VALUE=DATE");
+                                                string ab = subject.Substring(match.Index, pos - 100);
+                                                string[] abc = ab.Split(':');
+                                                string ab1 = abc[1];
+                                                string ab2 = ab1.Substring(0, 4) + "-" + ab1.Substring(4, 2) + "-" + ab1.Substring(6, 2) ;
+                                                array[part] = ab2;
+                                                part = part + 1;
+                                            }
+                                            // The first parsed date becomes the task start and the
+                                            // second the due date. With only one occurrence,
+                                            // array[1] is null and Convert.ToDateTime returns
+                                            // DateTime.MinValue.
+                                            string asText1 = array[0];
+                                            string asText2 = array[1];
+
+                                            DateTime asInteger = Convert.ToDateTime(asText1);
+                                            DateTime asInteger2 = Convert.ToDateTime(asText2);
+                                            // The task carries the subject with an empty body, is
+                                            // marked assigned and personal, and is stamped with
+                                            // the current time. A copy is saved to the temp folder
+                                            // as an MSG named after the archive and count, and
+                                            // then the task is added to fi_cal.
+                                            MapiTask tk2 = new MapiTask(Subject, "", asInteger, asInteger2);
+                                            tk2.History = MapiTaskHistory.Assigned;
+                                            tk2.LastUpdate = System.DateTime.Now;
+                                            tk2.Sensitivity = MapiSensitivity.Personal;
+                                            tk2.EstimatedEffort = 5;
+                                            tk2.Save((temp + global_var.tgz_name + "(" + count + ").msg"), TaskSaveFormat.Msg);
+                                            fi_cal.AddMapiMessageItem(tk2);
+                                            global_var.mail_count = global_var.mail_count + 1;
+                                            count = count + 1;
+                                            FolderInfo fi_task = rfi.GetSubFolder("Tasks");
+                                            fi_task.AddMapiMessageItem(tk2);
+                                        }
+                                        
+                                        
+
+                                    }
+                                    else if (isContact == "Contact")
+                                    {
+                                        filename = file.Name;
+                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
+                                        string getdata = jsonObj["metadata"];
+                                        string firstName = "";
+                                        string lastName = "";
+                                        string HomeCity = "";
+                                        string HomeCountry = "";
+                                        string HomeStreet = "";
+                                        string Email = "";
+                                        string Mobile = "";
+                                        string Company = "";
+                                        string Title = "";
+
+                                        // A contact is built only when the metadata contains at
+                                        // least one of the listed keys; company or jobTitle alone
+                                        // is not enough.
+                                        if ((getdata.Contains("firstName")) || (getdata.Contains("lastName")) || (getdata.Contains("homeCity")) || (getdata.Contains("homeCountry")) || (getdata.Contains("homeStreet")) || (getdata.Contains("email")) || (getdata.Contains("mobilePhone")))
+                                        {
+
+
+                                            // Each field uses one scheme: find the key, cut a
+                                            // window starting at it, split on colons and take the
+                                            // second piece. That piece is the text after the key's
+                                            // first colon, up to the next colon or the end of the
+                                            // window. For firstName the window length equals the
+                                            // key's position, with a 20-character window tried
+                                            // next.
+                                            try
+                                            {
+                                                int first = getdata.IndexOf("firstName");
+                                                string First = getdata.Substring(first, first);
+                                                string[] person = First.Split(':');
+                                                string person1 = person[1];
+                                                // "[0-9]" strips digits anywhere in the value. The
+                                                // "\d+$" pattern used for the address fields strips
+                                                // only a trailing run, so "Main St 12" becomes "Main
+                                                // St ".
+                                                firstName = Regex.Replace(person1, "[0-9]", "");
+                                            }
+                                            catch
+                                            {
+                                                int first = getdata.IndexOf("firstName");
+                                                string First = getdata.Substring(first, 20);
+                                                string[] person = First.Split(':');
+                                                string person1 = person[1];
+                                                firstName = Regex.Replace(person1, "[0-9]", "");
+
+                                            }
+                                            try
+                                            {
+                                                // lastName uses a 20-character window. When the key
+                                                // is missing, IndexOf gives -1, Substring throws,
+                                                // and the name stays empty.
+                                                int pos2 = getdata.IndexOf("lastName");
+                                                string Last = getdata.Substring(pos2, 20);
+                                                string[] person2 = Last.Split(':');
+                                                string person3 = person2[1];
+                                                lastName = Regex.Replace(person3, "[0-9]", "");
+                                            }
+                                            catch
+                                            {
+                                            }
+
+                                            // For the address, email, phone, company and title
+                                            // fields, a missing key or a window running past the
+                                            // end of the metadata makes the field "Not Available".
+                                            int pos5 = getdata.IndexOf("homeCity");
+
+                                            try
+                                            {
+                                                string HomeCit = getdata.Substring(pos5, pos5);
+                                                string[] person5 = HomeCit.Split(':');
+                                                string person6 = person5[1];
+                                                string pattern = "\\d+$";
+                                                string replacement = "";
+                                                Regex rgx = new Regex(pattern);
+                                                string result = rgx.Replace(person6, replacement);
+                                                // Commas in the city value become spaces, so a
+                                                // comma-separated value reads as words when the
+                                                // address is joined later.
+                                                HomeCity = result.Replace(",", " ");
+                                            }
+                                            catch
+                                            {
+                                                HomeCity = "Not Available";
+                                            }
+
+                                            try
+                                            {
+                                                int pos8 = getdata.IndexOf("homeCountry");
+                                                string HomeCountr = getdata.Substring(pos8, pos8);
+                                                string[] person8 = HomeCountr.Split(':');
+                                                string person9 = person8[1];
+                                                string pattern = "\\d+$";
+                                                string replacement = "";
+                                                Regex rgx = new Regex(pattern);
+                                                HomeCountry = rgx.Replace(person9, replacement);
+
+                                            }
+                                            catch
+                                            {
+                                                HomeCountry = "Not Available";
+                                            }
+
+                                            try
+                                            {
+
+                                                int pos11 = getdata.IndexOf("homeStreet");
+                                                // The street window is a fixed 50 characters, so a
+                                                // longer street value is cut at the window end, and
+                                                // trailing digits and commas are handled as for the
+                                                // city.
+                                                string homestreet = getdata.Substring(pos11, 50);
+                                                string[] person11 = homestreet.Split(':');
+                                                string person12 = person11[1];
+                                                string pattern = "\\d+$";
+                                                string replacement = "";
+                                                Regex rgx = new Regex(pattern);
+                                                string result = rgx.Replace(person12, replacement);
+                                                HomeStreet = result.Replace(",", " ");
+                                            }
+                                            catch
+                                            {
+                                                HomeStreet = "Not Available";
+                                            }
+
+                                            try
+                                            {
+                                                int pos14 = getdata.IndexOf("email");
+                                                // The email window is the key's position plus 30
+                                                // characters long, and every digit is removed from
+                                                // the extracted value.
+                                                string Email1 = getdata.Substring(pos14, pos14 + 30);
+                                                string[] person14 = Email1.Split(':');
+                                                string person15 = person14[1];
+                                                Email = Regex.Replace(person15, "[0-9]", "");
+                                            }
+                                            catch
+                                            {
+                                                Email = "Not Available";
+                                            }
+                                            try
+                                            {
+                                                int pos16 = getdata.IndexOf("mobilePhone");
+                                                // The phone window is 24 characters, and its digits
+                                                // are kept because they are the value itself.
+                                                string Mobile1 = getdata.Substring(pos16, 24);
+                                                string[] person16 = Mobile1.Split(':');
+                                                Mobile = person16[1];
+                                            }
+                                            catch
+                                            {
+                                                Mobile = "Not Available";
+
+                                            }
+                                            try
+                                            {
+                                                int pos18 = getdata.IndexOf("company");
+                                                string Company1 = getdata.Substring(pos18, 50);
+                                                string[] person18 = Company1.Split(':');
+                                                string person19 = person18[1];
+                                                string pattern = "\\d+$";
+                                                string replacement = "";
+                                                Regex rgx = new Regex(pattern);
+                                                Company = rgx.Replace(person19, replacement);
+                                            }
+                                            catch
+                                            {
+                                                Company = "Not Available";
+                                            }
+
+                                            try
+                                            {
+                                                int pos21 = getdata.IndexOf("jobTitle");
+                                                string Title1 = getdata.Substring(pos21, 50);
+                                                string[] person21 = Title1.Split(':');
+                                                string person22 = person21[1];
+                                                string pattern = "\\d+$";
+                                                string replacement = "";
+                                                Regex rgx = new Regex(pattern);
+                                                Title = rgx.Replace(person22, replacement);
+                                            }
+                                            catch
+                                            {
+                                                Title = "Not Available";
+                                            }
+
+                                            // Fields map onto the contact as follows: the display
+                                            // name is first and last name joined by a space, and
+                                            // the mobile value is stored as the business
+                                            // telephone. The home address is city, street and
+                                            // country concatenated with no separator.
+                                            Aspose.Email.Outlook.MapiContact mc = new Aspose.Email.Outlook.MapiContact();
+                                            mc.ProfessionalInfo = new Aspose.Email.Outlook.MapiContactProfessionalPropertySet(Company, Title);
+                                            mc.NameInfo.DisplayName = firstName + " " + lastName;
+                                            mc.Telephones.BusinessTelephoneNumber = Mobile;
+                                            mc.ProfessionalInfo.CompanyName = Company;
+                                            mc.ElectronicAddresses.Email1 = Email;
+                                            mc.PhysicalAddresses.HomeAddress.Address = HomeCity + HomeStreet + HomeCountry;
+                                            // Adds to the root-level folder named after this
+                                            // folder. If that add throws, for instance because the
+                                            // lookup gave null, fi_contact from the setup step is
+                                            // used instead.
+                                            fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                            try
+                                            {
+                                                fi_cal.AddMapiMessageItem(mc);
+                                            }
+                                            catch
+                                            {
+                                                fi_contact.AddMapiMessageItem(mc);
+                                            }
+                                            
+                                        }
+                                        // count advances for every contact .meta file, whether or
+                                        // not a contact was added.
+                                        count = count + 1;
+                                    }
+                                    else if (isCalendar == "Cal")
+                                    {
+                                        int count1 = 0;
+
+                                        filename = file.Name;
+                                        // The calendar entry is read from the JSON object by key;
+                                        // subject and metadata drive what follows.
+                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
+                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
+                                        string subject = jsonObj["subject"];
+                                        string sender = jsonObj["sender"];
+                                        string date = jsonObj["date"];
+                                        string metadata = jsonObj["metadata"];
+                                        // Only metadata containing TZID in any letter case is
+                                        // processed, but the regex below searches for the
+                                        // upper-case form only.
+                                        if (metadata.ToUpper().Contains("TZID"))
+                                        {
+                                            Regex regex = new Regex("TZID");
+                                            int part = 0;
+                                            string[] array = new string[50];
+                                            string arrayText, arrayText2, path1;
+                                            DateTime asText1, asText2;
+
+                                            
+                                            // Each TZID occurrence yields one date-time. The text
+                                            // after the first colon is read as YYYYMMDDTHHMMSS,
+                                            // rearranged into "YYYY-MM-DD T HH:MM:SS", and the
+                                            // letter T is removed. A failing occurrence is skipped
+                                            // by its own try, so array holds only successful
+                                            // parses, in order.
+                                            foreach (Match match in regex.Matches(metadata))
+                                            {
+                                                int pos = metadata.IndexOf("TZID");
+                                                try
+                                                {
+                                                    path1 = metadata.Substring(match.Index, pos);
+                                                    string[] a = path1.Split(':');
+                                                    string a1 = a[1];
+                                                    string a2 = a1.Substring(0, 4) + "-" + a1.Substring(4, 2) + "-" + a1.Substring(6, 2) + " " + a1.Substring(8, 1) + " " + a1.Substring(9, 2) + ":"
+                                                        + a1.Substring(11, 2) + ":" + a1.Substring(13, 2);
+                                                    string a3 = a2.Replace("T", "");
+                                                    array[part] = a3;
+                                                    part = part + 1;
+                                                }
+
+                                                catch
+                                                {
+                                                }
+                                            }
+                                            // The first two stored values become the entry's two
+                                            // times. A missing value passes null to
+                                            // Convert.ToDateTime, which gives DateTime.MinValue.
+                                            arrayText = array[0];
+                                            asText1 = Convert.ToDateTime(arrayText);
+                                            arrayText2 = array[1];
+                                            asText2 = Convert.ToDateTime(arrayText2);
+
+                                            string location = "";
+                                            // Without a desc key in the metadata, no calendar
+                                            // entry is created at all. With one, a 100-character
+                                            // window starting at it supplies the text after its
+                                            // first colon, or null when the window contains
+                                            // <html>.
+                                            if (metadata.Contains("desc"))
+                                            {
+                                                
+                                                    int pos = metadata.IndexOf("desc");
+                                                    string metadata2 = metadata.Substring(pos, 100);
+                                                if (metadata2.Contains("<html>"))
+                                                {
+                                                    location = null;
+                                                }
+                                                else { 
+                                                    string[] check = metadata2.Split(':');
+                                                location = check[1];
+                                                
+                                                }
+
+                                                string checking = asText2.ToString();
+                                                string checking1 = asText1.ToString();
+
+                                                // The target is again the root-level folder with
+                                                // this folder's name. When adding there throws, the
+                                                // appointment folder kept in fi_subcal during setup
+                                                // is used.
+                                                fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                                MapiCalendar mc = new MapiCalendar("", subject, location, asText2, asText1);
+                                                   
+                                                    try
+                                                    {
+                                                        fi_cal.AddMapiMessageItem(mc);
+                                                    }
+                                                    catch
+                                                    {
+                                                        fi_subcal.AddMapiMessageItem(mc);
+                                                    }
+                                                }
+
+                                            }
+                                    }
+                                }
+                                // Every .meta file that reaches this point raises mail_count and
+                                // counts toward the trial cap, whichever branch handled it.
+                                global_var.mail_count = global_var.mail_count + 1;
+
+
+                            }
+                            else if ((file.Extension == ".ics"))
+                            {
+                                // .ics files are subject to the trial cap, but stop and pause are
+                                // not checked in this branch.
+                                if ((global_var.lic == "ZGVtbw") || (global_var.lic == "Expired"))
+                                {
+                                    if (global_var.mail_count >= 20)
+                                    {
+                                        break;
+                                    }
+                                }
+                                int count1 = 0;
+                                filename = file.Name;
+                                // The library's Appointment type parses the iCalendar file. Its
+                                // summary, location, description, start and end are copied into a
+                                // MapiCalendar.
+                                Aspose.Email.Mail.Appointment acs = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
+                                
+                                string subject = acs.Summary;
+                                string location = acs.Location;
+                                string description = acs.Description;
+                                DateTime asText1 = acs.StartDate;
+                                DateTime asText2 = acs.EndDate;
+                                string NewAsText1 = asText1.ToString();
+                                string NewAsText2 = asText2.ToString();
+
+                                // Every .ics item goes into the root-level folder named Calendars,
+                                // whichever selected folder it came from. If no such folder
+                                // exists, the add fails and the outer catch ends this folder.
+                                fi_cal = personalStorage.RootFolder.GetSubFolder("Calendars");
+                                MapiCalendar mc = new MapiCalendar(location, subject, description, asText1, asText2);
+                                fi_cal.AddMapiMessageItem(mc);
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+
+                    }
+                }
+                // Disposing writes out and closes the last open PST. The completion message
+                // follows even when folders were skipped through errors or the run was stopped.
+                personalStorage.Dispose();
+                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                // Resets the shared item counter and clears frmclose, so the globals start from
+                // the same values on another run.
+                global_var.mail_count = 0;
+                global_var.frmclose = false;
+
+            }
+        }
+    }
+
+
+
+
+}
