@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Linq;
 using System.IO;
 using System.Net.Mail;
-using ZimbraExpoprtnw.EML_SINGLE;
 using Aspose.Email.Outlook;
 using NReco.PdfGenerator;
 using System.Drawing.Printing;

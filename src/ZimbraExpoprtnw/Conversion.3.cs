@@ -1,7 +1,8 @@
 /*
  * Rewrites mail PDFs with iTextSharp so that they carry embedded attachments, and joins a folder
  * of PDFs into one file. The two embedding methods share the static tmp folder and a scratch copy
- * named attachment.pdf, so tmp must be set before either runs. Each copies the target PDF to the
+ * named attachment.pdf; tmp (declared in Conversion.10.cs) must end with a path separator and the
+ * folder must exist before either runs. Each copies the target PDF to the
  * scratch file, reads pages from that copy and builds a new document in memory, then overwrites
  * the target. Every method swallows exceptions, so a failure ends it silently.
  */
@@ -16,14 +17,8 @@ using iTextSharp.text.pdf;
 
 namespace ZimbraExpoprtnw
 {
-    class Conversion
+    partial class Conversion
     {
-        /// <summary>
-        /// Folder prefix for the scratch copy; it is joined directly to "attachment.pdf", so it
-        /// must end with a path separator.
-        /// </summary>
-        public static string tmp; 
-       
         public static void attachment(string path,string file_name)
         {
             // The Aspose license is loaded from the working directory on every call, before any

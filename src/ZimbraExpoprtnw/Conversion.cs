@@ -26,7 +26,7 @@ namespace ZimbraExpoprtnw
     /// Static-only holder for the conversion routine; it keeps no instance state, and everything it
     /// reads or writes lives in global_var or on disk.
     /// </summary>
-    class Conversion
+    partial class Conversion
     {
         /// <summary>
         /// Runs the whole conversion synchronously on the calling thread, which is why pausing has
