@@ -335,7 +335,6 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         mm.Save(eml_outputpath + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
-                                                    mm.Save(eml_outputpath + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
 
                                                 }
                                                 else if (global_var.email_format == "FROM_SUB_DATEy")
@@ -363,7 +362,6 @@ namespace ZimbraExpoprtnw
                                                         // '<', index 1 is out of range and the catch below
                                                         // builds the name from the whole text.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         if (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".msg"))
                                                         {
                                                             // Same probe as in SUBJECT: the first free name
@@ -415,7 +413,6 @@ namespace ZimbraExpoprtnw
                                                         // sender text without '<' sends control to the
                                                         // catch.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         if (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name, as in
@@ -464,7 +461,6 @@ namespace ZimbraExpoprtnw
                                                         // The bare address is the part after '<' with '>'
                                                         // removed; no '<' sends control to the catch.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         if (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -512,7 +508,6 @@ namespace ZimbraExpoprtnw
                                                         // Bare address extraction, as in the other
                                                         // sender-based schemes.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         if (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -557,7 +552,6 @@ namespace ZimbraExpoprtnw
                                                     {
 
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + dateString + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         // Probe for the first free numbered name.
                                                         if (File.Exists(eml_outputpath + dateString + sb.ToString() + ".msg"))
                                                         {
@@ -661,6 +655,7 @@ namespace ZimbraExpoprtnw
                                                             // Saved as "user1(n).msg", where n is the same
                                                             // per-folder count used for .eml files.
                                                             mm.Save(eml_outputpath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            count++;
                                                         }
                                                     }
                                                     else
@@ -844,6 +839,7 @@ namespace ZimbraExpoprtnw
                             FileInfo[] eemlfi = ((eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics"))).ToArray();
                             global_var.total_count = (eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics")).ToArray().Length;
                             string ag = "";
+                            int count2 = 0;
                             foreach (FileInfo file in eemlfi)
                             {
                                 // This extra check ends the folder before a file of any type is
@@ -1021,7 +1017,6 @@ namespace ZimbraExpoprtnw
                                                         // The bare address is the part after '<' with '>'
                                                         // removed; no '<' sends control to the catch.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         if (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -1066,7 +1061,6 @@ namespace ZimbraExpoprtnw
                                                         // Bare address extraction; no '<' sends control to
                                                         // the catch.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         if (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -1112,7 +1106,6 @@ namespace ZimbraExpoprtnw
                                                         string[] email_strin1 = emailfrom.ToString().Split('<');
                                                         // The name is date, subject, then address, e.g.
                                                         // "03-05-2024Re Q3Planaddr.eml".
-                                                        mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin1[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         if (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -1157,7 +1150,6 @@ namespace ZimbraExpoprtnw
                                                         // Bare address extraction, as in the other
                                                         // sender-based schemes.
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         if (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -1199,7 +1191,6 @@ namespace ZimbraExpoprtnw
                                                     {
 
                                                         string[] email_strin = emailfrom.ToString().Split('<');
-                                                        mm.Save(eml_outputpath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         if (File.Exists(eml_outputpath + dateString + sb.ToString() + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
@@ -1220,7 +1211,7 @@ namespace ZimbraExpoprtnw
                                                     catch
                                                     {
                                                         // If the try above fails, the plain date-and-subject
-                                                        // name is written again.
+                                                        // name is written.
                                                         mm.Save(eml_outputpath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
@@ -1241,9 +1232,9 @@ namespace ZimbraExpoprtnw
 
 
                                     }
+                                }
                                     else if (file.Extension == ".meta")
                                     {
-                                        int count2 = 0;
                                         if (global_var.stop == true)
                                         {
                                             break;
@@ -1300,6 +1291,7 @@ namespace ZimbraExpoprtnw
                                                             catch { }
                                                         }
                                                         mm.Save(eml_outputpath + global_var.tgz_name + "(" + count2 + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        count2++;
 
                                                     }
                                                     else
@@ -1383,25 +1375,22 @@ namespace ZimbraExpoprtnw
 
                                     }
 
-                                }
                                 k++;
                             }
 
                         }
 
                     }
-                    // Cleanup for the last archive's EML folder: any direct subfolder with no .eml
-                    // files is deleted.
+                    // Cleanup for the last archive's EML folder: any direct subfolder left empty is
+                    // deleted.
                     string[] directories1 = Directory.GetDirectories(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\");
                     foreach (var dir in directories1)
                     {
                         DirectoryInfo dir1 = new DirectoryInfo(dir);
-                        FileInfo[] f3 = dir1.GetFiles("*.eml");
+                        FileSystemInfo[] f3 = dir1.GetFileSystemInfos();
                         if (f3.Length == 0)
                         {
 
-                            // A non-recursive delete; it throws if the directory still holds any
-                            // file.
                             Directory.Delete(dir);
 
                         }

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SharpCompress.Common;
 using SharpCompress.Writers;
@@ -61,7 +62,7 @@ namespace ZimbraExpoprtnw.Tests
 
         /// <summary>
         /// Calls Program.Main with global_var as a fresh start has it, closing every message box
-        /// after it appears; returns the exit code and the texts of the boxes shown.
+        /// after it appears; returns the exit code and adds the caption and text of each box shown to boxes.
         /// </summary>
         internal static int Main(List<string> boxes, params string[] args)
         {
@@ -79,7 +80,9 @@ namespace ZimbraExpoprtnw.Tests
                 {
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
-                        boxes?.Add(string.Join(" ", form.Controls.Cast<Control>().Select(c => c.Text)));
+                        // Mono's message box draws its text, which it keeps in a private field.
+                        object text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                        boxes?.Add(form.Text + ": " + text);
                         form.Close();
                     }
                 };

@@ -103,7 +103,10 @@ namespace Aspose.Email.Mail
                 {
                     email.Recipients.AddTo(to.Address, to.DisplayName);
                 }
-                email.SentOn = Date.ToUniversalTime();
+                if (Date != DateTime.MinValue)
+                {
+                    email.SentOn = Date.ToUniversalTime();
+                }
                 email.BodyText = Body;
                 email.BodyHtml = HtmlBody;
                 foreach (Attachment attachment in Attachments)
