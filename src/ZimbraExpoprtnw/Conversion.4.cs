@@ -40,6 +40,7 @@ namespace ZimbraExpoprtnw
             {
                 string folder_temp = Path.GetTempPath();
                 string attachtemp = Path.GetTempPath() + @"\ZIMBRA_Attachments\";
+                DirectoryInfo att = Directory.CreateDirectory(attachtemp);
                 int j;
                 int count1 = 0;
                 j = 0;
@@ -182,6 +183,7 @@ namespace ZimbraExpoprtnw
                                                 test.HtmlBody = msgg.HtmlBody;
                                                 test.Body = msgg.Body;
                                                 test.Date = msgg.Date;
+                                                test.Subject = msgg.Subject;
                                                 // Each attachment is written to disk under its
                                                 // sanitised name and re-attached from that file. The
                                                 // first failure ends the loop for this message, and

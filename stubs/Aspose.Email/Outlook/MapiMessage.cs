@@ -44,7 +44,8 @@ namespace Aspose.Email.Outlook
                 {
                     message.Attachments.Add(new Attachment(attachment.FileName, attachment.Data));
                 }
-                return new MapiMessage(msg.Type.ToString(), message);
+                // 001A is PR_MESSAGE_CLASS, such as IPM.Note for a mail.
+                return new MapiMessage(msg.GetMapiProperty("001A") as string, message);
             }
         }
     }

@@ -30,14 +30,16 @@ namespace Aspose.Email.Formats.Mbox
 
         public override void WriteMessage(MailMessage message)
         {
+            MimeKit.MimeMessage mimeMessage = message.ToMime();
             string mime;
             using (MemoryStream text = new MemoryStream())
             {
-                message.ToMime().WriteTo(text);
+                mimeMessage.WriteTo(text);
                 mime = Encoding.UTF8.GetString(text.ToArray()).Replace("\r\n", "\n");
             }
             string sender = message.From?.Address;
-            string from = "From " + (string.IsNullOrEmpty(sender) ? "MAILER-DAEMON" : sender) + " " + message.Date.ToUniversalTime().ToString("ddd MMM dd HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
+            // The date of the "From " line is the Date header's, which is now for a message with none.
+            string from = "From " + (string.IsNullOrEmpty(sender) ? "MAILER-DAEMON" : sender) + " " + mimeMessage.Date.UtcDateTime.ToString("ddd MMM dd HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\n";
             string body = Regex.Replace(mime, "^(>*From )", ">$1", RegexOptions.Multiline);
             byte[] bytes = Encoding.UTF8.GetBytes(from + body.TrimEnd('\n') + "\n\n");
             stream.Write(bytes, 0, bytes.Length);
