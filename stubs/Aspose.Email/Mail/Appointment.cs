@@ -1,8 +1,8 @@
 /*
  * Stand-in for Aspose.Email's appointment: Load reads the first VEVENT of an iCalendar file
- * (SUMMARY, LOCATION, DESCRIPTION, DTSTART, DTEND) and Save writes a VCALENDAR with one VEVENT
- * holding what the constructor was given, the organizer and attendees as mailto addresses and the
- * dates in UTC. The iCalendar lines are read and written by hand.
+ * (SUMMARY, LOCATION, DESCRIPTION, DTSTART and DTEND in their TZID) and Save writes a VCALENDAR
+ * with one VEVENT holding what the constructor was given, the organizer and attendees as mailto
+ * addresses and the dates in UTC. The iCalendar lines are read and written by hand.
  */
 using System;
 using System.Collections.Generic;
@@ -49,9 +49,13 @@ namespace Aspose.Email.Mail
             // Continuation lines start with a space or a tab and are joined to the line before.
             string text = Regex.Replace(File.ReadAllText(path), @"\r?\n[ \t]", "");
             Dictionary<string, string> properties = new Dictionary<string, string>();
+            Dictionary<string, string> zones = new Dictionary<string, string>();
             bool inEvent = false;
+            int nested = 0;
             foreach (string line in Regex.Split(text, @"\r?\n"))
             {
+                // The name and parameters end at the first colon outside double quotes.
+                string head = Regex.Match(line, "^(?:[^:\"]|\"[^\"]*\")*").Value;
                 if (line == "BEGIN:VEVENT")
                 {
                     inEvent = true;
@@ -60,12 +64,22 @@ namespace Aspose.Email.Mail
                 {
                     break;
                 }
-                else if (inEvent && line.Contains(":"))
+                else if (inEvent && line.StartsWith("BEGIN:", StringComparison.OrdinalIgnoreCase))
                 {
-                    string name = line.Substring(0, line.IndexOf(':')).Split(';')[0].ToUpperInvariant();
+                    // Lines of a component inside the event (a VALARM) are not the event's.
+                    nested++;
+                }
+                else if (inEvent && line.StartsWith("END:", StringComparison.OrdinalIgnoreCase))
+                {
+                    nested--;
+                }
+                else if (inEvent && nested == 0 && head.Length < line.Length)
+                {
+                    string name = head.Split(';')[0].ToUpperInvariant();
                     if (!properties.ContainsKey(name))
                     {
-                        properties[name] = line.Substring(line.IndexOf(':') + 1);
+                        properties[name] = line.Substring(head.Length + 1);
+                        zones[name] = Regex.Match(head, ";TZID=\"?([^\";]*)", RegexOptions.IgnoreCase).Groups[1].Value;
                     }
                 }
             }
@@ -74,7 +88,7 @@ namespace Aspose.Email.Mail
                 throw new FormatException("No VEVENT in " + path);
             }
             return new Appointment(Text(properties, "LOCATION"), Text(properties, "SUMMARY"), Text(properties, "DESCRIPTION"),
-                Time(properties, "DTSTART"), Time(properties, "DTEND"), null, null);
+                Time(properties, zones, "DTSTART"), Time(properties, zones, "DTEND"), null, null);
         }
 
         public void Save(string path, AppointmentSaveFormat format)
@@ -110,7 +124,7 @@ namespace Aspose.Email.Mail
             return Regex.Replace(value, @"\\([nN,;\\])", m => m.Groups[1].Value == "n" || m.Groups[1].Value == "N" ? "\n" : m.Groups[1].Value);
         }
 
-        private static DateTime Time(Dictionary<string, string> properties, string name)
+        private static DateTime Time(Dictionary<string, string> properties, Dictionary<string, string> zones, string name)
         {
             string value;
             if (!properties.TryGetValue(name, out value))
@@ -125,7 +139,16 @@ namespace Aspose.Email.Mail
             {
                 return DateTime.ParseExact(value, "yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal).ToLocalTime();
             }
-            return DateTime.ParseExact(value, "yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+            DateTime time = DateTime.ParseExact(value, "yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+            try
+            {
+                // A time with a TZID is in that zone; one the system does not know stays local.
+                return zones[name] == "" ? time : TimeZoneInfo.ConvertTimeToUtc(time, TimeZoneInfo.FindSystemTimeZoneById(zones[name])).ToLocalTime();
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                return time;
+            }
         }
 
         private static string Utc(DateTime time)

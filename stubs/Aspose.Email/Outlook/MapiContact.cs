@@ -21,7 +21,7 @@ namespace Aspose.Email.Outlook
 
         public void Save(string path, ContactSaveFormat format)
         {
-            File.WriteAllText(path, ToVCard(), Encoding.UTF8);
+            File.WriteAllText(path, ToVCard(), new UTF8Encoding(false));
         }
 
         /// <summary>
