@@ -1,34 +1,32 @@
 /*
  * Stand-in for the Lotus Notes COM server's session class, which new NotesSession() creates. The
- * NSF issue makes it a plain file-backed stand-in; until then every member throws.
+ * server keeps its databases in a data directory: here the folder named by the NOTES_DATA
+ * environment variable, else notesdata beside the program, where the build puts the templates.
  */
 using System;
+using System.IO;
 
 namespace Domino
 {
     public class NotesSessionClass : NotesSession
     {
-        public bool ConvertMime
-        {
-            get { throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet"); }
-            set { throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet"); }
-        }
+        public bool ConvertMime { get; set; }
 
-        public string UserName => throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet");
+        public string UserName => Environment.UserName;
 
         public NotesDbDirectory GetDbDirectory(string pServer)
         {
-            throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet");
+            string data = Environment.GetEnvironmentVariable("NOTES_DATA");
+            return new NotesDbDirectoryClass(pServer, string.IsNullOrEmpty(data) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "notesdata") : data);
         }
 
         public void Initialize(string pPassword = "")
         {
-            throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet");
         }
 
         public NotesStream CreateStream()
         {
-            throw new NotSupportedException("NotesSession: the Notes stand-in is not written yet");
+            return new NotesStreamClass();
         }
     }
 }
