@@ -34,12 +34,8 @@ namespace ZimbraExpoprtnw
 			license.SetLicense("Aspose.Email.lic");
 			if (!global_var.stop)
 			{
-				// str2 holds the current database size text used by the split check. value becomes
-				// "Cal" once any scanned .meta file contains TZID, and it is not reset for later
-				// folders.
+				// str2 holds the current database size text used by the split check.
 				string str2 = "";
-				string value = "";
-				string str4 = "";
 				FolderInfo info = null;
 				string tempPath = Path.GetTempPath();
 				int index = 0;
@@ -172,7 +168,9 @@ namespace ZimbraExpoprtnw
 						DirectoryInfo info5 = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						DirectoryInfo info6 = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						// Scans the folder's .meta files only to set the calendar and contact
-						// markers.
+						// markers; value becomes "Cal" once one of them contains TZID.
+						string value = "";
+						string str4 = "";
 						FileInfo[] files = info6.GetFiles("*.meta");
 						string needle = "TZID";
 						string str17 = "firstName";
