@@ -440,6 +440,9 @@ namespace ZimbraExpoprtnw
 
                 string atsize = "";
                 string path = System.IO.Path.GetTempPath();
+                Domino.NotesDatabase databaseInfo;
+                databaseInfo = null;
+                Domino.NotesDatabase d = null;
 
                 // Clearing tgz_path makes sure the first row always creates a database.
                 global_var.tgz_path = "";
@@ -465,14 +468,11 @@ namespace ZimbraExpoprtnw
                         System.IO.DirectoryInfo directory1 = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
                         string tempPath = System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments\\";
                         string finalPath = global_var.output + global_var.output_name + "\\NSF\\";
-                        // A new Notes session and database directory are created on every row, so
-                        // handles from an earlier row are not reused.
+                        // A new Notes session and database directory are created on every row, while
+                        // the database of the archive carries over to its later rows.
                         Domino.NotesSession s = new Domino.NotesSession();
                         s.Initialize("");
-                        Domino.NotesDatabase databaseInfo;
                         Domino.NotesDbDirectory notesDir = null;
-                        databaseInfo = null;
-                        Domino.NotesDatabase d = null;
 
                         notesDir = s.GetDbDirectory("");
 
@@ -758,7 +758,7 @@ namespace ZimbraExpoprtnw
                                         string atcPath = System.IO.Path.GetFullPath(tempPath + System.IO.Path.GetFileName(atctemp.Name.Replace(":", "")));
                                         // An attachment is skipped if its resolved path does not
                                         // sit directly inside the temp attachment folder.
-                                        if (!string.Equals(System.IO.Path.GetDirectoryName(atcPath), System.IO.Path.GetFullPath(tempPath).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                                        if (!string.Equals(System.IO.Path.GetDirectoryName(atcPath), System.IO.Path.GetFullPath(tempPath).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
                                         {
                                             continue;
                                         }
