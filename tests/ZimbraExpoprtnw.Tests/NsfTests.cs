@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ZimbraExpoprtnw.Tests
+{
+    public class NsfTests
+    {
+        /// <summary>
+        /// The one saved document of the Notes stand-in's database text holding text, with the
+        /// folder line that names it.
+        /// </summary>
+        private static string Document(string database, string text)
+        {
+            return Regex.Matches(File.ReadAllText(database), @"^Document (\w+)\n(  .*\n)*End\n(Folder .*: \1\n)?", RegexOptions.Multiline)
+                .Cast<Match>().Single(m => m.Value.Contains(text)).Value;
+        }
+
+        [Fact]
+        public void NsfWritesMailTasksAndAppointmentsOfEveryFolder()
+        {
+            string folder = Run.Folder("nsf");
+            // A calendar entry kept in Inbox, a folder after Calendar, is not an appointment.
+            string archive = Run.Archive(folder, "nsfuser", new[] { "Calendar", "Inbox", "Sent", "Tasks" },
+                new Dictionary<string, string> { { "Inbox/4.meta", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "Calendar", "1.meta")).Replace("Standup", "Kept") } });
+
+            Assert.Equal(0, Run.Main("NSF", folder + "/out", archive));
+
+            string database = folder + "/out/NSF/nsfuser.nsf";
+            Assert.Equal(new List<string> { "NSF/nsfuser.nsf" }, Run.Files(folder + "/out"));
+            Assert.Equal(4, Regex.Matches(File.ReadAllText(database), "Item Form: Message").Count);
+            string report = Document(database, "Header Subject: Quarterly report");
+            Assert.Contains("Item Form: Message", report);
+            Assert.Contains("Header From: Alice Smith <alice@example.com>", report);
+            Assert.Contains("Header SendTo: Bob <bob@example.com>", report);
+            Assert.Contains("Item PostedDate: 2024-03-05", report);
+            Assert.Contains("Please find the report attached.", report);
+            Assert.Contains("File report.txt 27 bytes", report);
+            Assert.Contains("\nFolder Inbox: ", report);
+            Assert.Contains("\nFolder Sent: ", Document(database, "Header Subject: Re: Quarterly report"));
+            Assert.Contains("Header StartDate: ", Document(database, "Header Subject: Pay rent"));
+            Assert.Contains("Item Form: Task", Document(database, "Header Subject: Project review"));
+            Assert.Contains("Header Subject: Standup", Document(database, "Item Form: Appointment"));
+        }
+
+        [Fact]
+        public void NsfSeparateWritesOneDatabaseAnArchiveWithEveryFolder()
+        {
+            string folder = Run.Folder("nsfseparate");
+            string first = Run.Archive(folder, "sepa", new[] { "Inbox", "Sent" });
+            string second = Run.Archive(folder, "sepb", new[] { "Sent" });
+
+            Assert.Equal(0, Run.Main("NSF_SEPARATE", folder + "/out", first, second));
+
+            Assert.Equal(new List<string> { "NSF/sepa.nsf", "NSF/sepb.nsf" }, Run.Files(folder + "/out"));
+            Assert.Equal(4, Regex.Matches(File.ReadAllText(folder + "/out/NSF/sepa.nsf"), "Item Form: Message").Count);
+            string report = Document(folder + "/out/NSF/sepa.nsf", "Header Subject: Quarterly report");
+            Assert.Contains("File report.txt 27 bytes", report);
+            Assert.Contains("\nFolder Inbox: ", report);
+            Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepa.nsf", "Header Subject: Re: Quarterly report"));
+            Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepb.nsf", "Header Subject: Re: Quarterly report"));
+        }
+
+        [Fact]
+        public void NsfContactsWritesADocumentAContact()
+        {
+            string folder = Run.Folder("nsfcontacts");
+            string archive = Run.Archive(folder, "contuser", new[] { "Contacts", "Inbox" });
+
+            Assert.Equal(0, Run.Main("NSF_CONTACTS", folder + "/out", archive));
+
+            string database = folder + "/out/NSF/contacts.nsf";
+            Assert.Equal(new List<string> { "NSF/contacts.nsf" }, Run.Files(folder + "/out"));
+            Assert.Contains("Header LastName: Jones", Document(database, "Header FirstName: Bert"));
+            string anna = Document(database, "Header FirstName: Anna");
+            foreach (string header in new[] { "LastName: Smith", "JobTitle: Engineer", "CompanyName: Acme", "MailAddress: anna@example.com", "StreetAddress: 1 Main St", "Country: France", "City: Lyon" })
+            {
+                Assert.Contains("Header " + header + "\n", anna);
+            }
+            Assert.Contains("\nFolder Contacts: ", anna);
+        }
+
+        [Fact]
+        public void NsfWithoutTemplatesSaysNotesIsMissingAndWritesNothing()
+        {
+            string folder = Run.Folder("nsfnotemplate");
+            string archive = Run.Archive(folder, "notmpl", new[] { "Inbox" });
+            Directory.CreateDirectory(folder + "/notesdata");
+            // The boxes' captions: the text of a box is drawn, not a control.
+            Dictionary<Form, string> boxes = new Dictionary<Form, string>();
+
+            string data = Environment.GetEnvironmentVariable("NOTES_DATA");
+            Environment.SetEnvironmentVariable("NOTES_DATA", folder + "/notesdata");
+            try
+            {
+                using (Timer timer = new Timer { Interval = 50 })
+                {
+                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(form => boxes[form] = form.Text);
+                    timer.Start();
+                    Assert.Equal(0, Run.Main("NSF", folder + "/out", archive));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NOTES_DATA", data);
+            }
+
+            // Only the box of the missing Notes, captioned as the code has it; no completion box.
+            Assert.Equal(new[] { "MBOX Export" }, boxes.Values);
+            Assert.Empty(Run.Files(folder + "/out"));
+        }
+    }
+}
