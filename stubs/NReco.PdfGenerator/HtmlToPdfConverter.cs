@@ -1,8 +1,11 @@
 /*
- * Stand-in for NReco.PdfGenerator's HTML to PDF converter. The PDF issue makes it render through
- * iTextSharp; until then it throws.
+ * Stand-in for NReco.PdfGenerator's HTML to PDF converter: it renders the HTML with iTextSharp's
+ * simple HTML parser (HtmlWorker) onto A4 pages and returns the PDF's bytes.
  */
-using System;
+using System.IO;
+using iTextSharp.text;
+using iTextSharp.text.html.simpleparser;
+using iTextSharp.text.pdf;
 
 namespace NReco.PdfGenerator
 {
@@ -10,7 +13,15 @@ namespace NReco.PdfGenerator
     {
         public byte[] GeneratePdf(string htmlContent)
         {
-            throw new NotSupportedException("HtmlToPdfConverter.GeneratePdf: the PDF stand-in is not written yet");
+            using (MemoryStream pdf = new MemoryStream())
+            {
+                Document document = new Document(PageSize.A4);
+                PdfWriter.GetInstance(document, pdf);
+                document.Open();
+                new HtmlWorker(document).Parse(new StringReader(htmlContent));
+                document.Close();
+                return pdf.ToArray();
+            }
         }
     }
 }
