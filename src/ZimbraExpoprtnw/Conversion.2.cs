@@ -33,6 +33,7 @@ namespace ZimbraExpoprtnw
                 string tempDir = System.IO.Path.GetTempPath();
                 System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments");
                 string attch_path = System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments\\";
+                System.IO.Directory.CreateDirectory(tmp);
                 StringBuilder title_name = new StringBuilder();
                 for (int k = 0; k < global_var.pos; k++)
                 {
@@ -52,6 +53,8 @@ namespace ZimbraExpoprtnw
                     string pdf_del = output_path;
                     string output1 = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
                     string att_path = global_var.output + global_var.output_name + "\\Attachments\\";
+                    System.IO.Directory.CreateDirectory(output1);
+                    System.IO.Directory.CreateDirectory(att_path);
                     string del_path = System.IO.Path.GetTempPath() + "BelvoTo-PDF\\";
                     global_var.total_count = 0;
                     global_var.mail_count = 0;
@@ -125,6 +128,7 @@ namespace ZimbraExpoprtnw
                                     {
                                         if (global_var.email_format == "ORIGINAL")
                                         {
+                                            System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + count + ".pdf", pdfBytes);
                                             foreach (Attachment attachment_file in eml_msg.Attachments)
                                             {
                                                 if (global_var.email_att == "SAVE_ATT_FOLDER")
@@ -143,7 +147,6 @@ namespace ZimbraExpoprtnw
                                                     attachment(output_path + global_var.tgz_name + count, attch_path + att_file_name(attachment_file));
                                                 }
                                             }
-                                            System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + count + ".pdf", pdfBytes);
                                         }
                                         else if(global_var.email_format == "SUBJECT")
                                         {
@@ -155,6 +158,7 @@ namespace ZimbraExpoprtnw
                                                     find++;
                                                 }
                                                 System.IO.File.WriteAllBytes(output_path + title_name.ToString() + "(" + find.ToString() + ")" + ".pdf", pdfBytes);
+                                                title_name.Append("(" + find.ToString() + ")");
                                             }
                                             else
                                             {
@@ -373,19 +377,6 @@ namespace ZimbraExpoprtnw
                                     global_var.mail_count++;
                                     title_name.Clear();
                                 }
-                                if (global_var.email_optn == "NO_OPTION")
-                                {
-                                    mrg_pdf(pdf_del, global_var.tgz_name);
-                                    System.IO.Directory.Delete(pdf_del, true);
-                                    System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
-                                    if (System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\"))
-                                    {
-                                        if (global_var.email_att == "EMBED_ATT")
-                                        {
-                                            mrg_attch((global_var.output + global_var.output_name + "\\" + global_var.tgz_name), (global_var.output + global_var.output_name + "\\Attachments"));
-                                        }
-                                    }
-                                }
                             }
                             else if (file.Extension == ".meta")
                             {
@@ -459,6 +450,7 @@ namespace ZimbraExpoprtnw
                                                 break;
                                             }
                                         }
+                                        count++;
                                     }
                                     else if (global_var.chk_folder[k, k + 1] == "Tasks")
                                     {
@@ -506,12 +498,26 @@ namespace ZimbraExpoprtnw
                                 }
                             }
                         }
+                        if (global_var.email_optn == "NO_OPTION" && global_var.mail_count > 0)
+                        {
+                            mrg_pdf(pdf_del, global_var.tgz_name);
+                            System.IO.Directory.Delete(pdf_del, true);
+                            System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
+                            if (System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\"))
+                            {
+                                if (global_var.email_att == "EMBED_ATT")
+                                {
+                                    mrg_attch((global_var.output + global_var.output_name + "\\" + global_var.tgz_name), (global_var.output + global_var.output_name + "\\Attachments"));
+                                }
+                            }
+                        }
                     }
                 }
+                if (System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\"))
                 foreach (string dir in System.IO.Directory.GetDirectories(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\"))
                 {
                     DirectoryInfo dri = new DirectoryInfo(dir);
-                    FileInfo[] files = dri.GetFiles("*.pdf");
+                    FileSystemInfo[] files = dri.GetFileSystemInfos();
                     if (files.Length == 0)
                     {
                         Directory.Delete(dir);

@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using iTextSharp.text.pdf;
+using Xunit;
+
+namespace ZimbraExpoprtnw.Tests
+{
+    public class PdfTests
+    {
+        [Fact]
+        public void EmbedAttWritesAPdfAMailWithTheAttachmentInside()
+        {
+            string folder = Run.Folder("pdfembed");
+            string archive = Run.Archive(folder, "pdfembed", new[] { "Inbox" });
+            // The embedding scratch folder is left by earlier runs; the conversion must make it.
+            if (Directory.Exists(Conversion.tmp))
+            {
+                Directory.Delete(Conversion.tmp, true);
+            }
+
+            Assert.Equal(0, Run.Main("PDF", folder + "/out", archive, "email_att=EMBED_ATT"));
+
+            string inbox = folder + "/out/PDF/pdfembed/Inbox/";
+            Assert.Equal(new List<string> { "pdfembed0.pdf", "pdfembed1.pdf", "pdfembed2.pdf" }, Run.Files(inbox));
+            string report = Run.Files(inbox).Select(f => inbox + f).Single(f => Content(f).Contains("( Quarterly report)"));
+            Assert.All(new[] { "(From:)", "( Alice Smith <alice@example.com>)", "(Sent:)", "(To:)", "( Bob <bob@example.com>)", "(Subject:)", "(Please find the report attached.)" },
+                line => Assert.Contains(line, Content(report)));
+            KeyValuePair<string, string> attachment = Assert.Single(Embedded(report));
+            Assert.EndsWith("report.txt", attachment.Key);
+            Assert.Equal("Revenue grew by 7 percent.\n", attachment.Value);
+            Assert.All(Run.Files(inbox).Select(f => inbox + f).Where(f => f != report), f => Assert.Empty(Embedded(f)));
+        }
+
+        [Fact]
+        public void SaveAttFolderWritesEveryItemAndTheAttachment()
+        {
+            string folder = Run.Folder("pdfsave");
+            string archive = Run.Archive(folder, "pdfsave", new[] { "Inbox", "Briefcase", "Tasks" });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_format=SUBJECT"));
+
+            Assert.Equal(new List<string>
+            {
+                "PDF/Attachments/report.txt", "PDF/pdfsave/Briefcase/pdfsave(0).pdf", "PDF/pdfsave/Briefcase/pdfsave(1).pdf",
+                "PDF/pdfsave/Inbox/Lunch plans(1).pdf", "PDF/pdfsave/Inbox/Lunch plans.pdf", "PDF/pdfsave/Inbox/Quarterly report.pdf",
+                "PDF/pdfsave/Tasks/pdfsave(0).msg", "PDF/pdfsave/Tasks/pdfsave(1).msg",
+            }, Run.Files(folder + "/out"));
+            Assert.Equal("Revenue grew by 7 percent.\n", File.ReadAllText(folder + "/out/PDF/Attachments/report.txt"));
+            Assert.Contains("(Please find the report attached.)", Content(folder + "/out/PDF/pdfsave/Inbox/Quarterly report.pdf"));
+            Assert.Single(boxes);
+        }
+
+        [Fact]
+        public void NoOptionMergesTheMailsIntoOnePdf()
+        {
+            string folder = Run.Folder("pdfmerge");
+            string archive = Run.Archive(folder, "pdfmerge", new[] { "Inbox" });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_optn=NO_OPTION"));
+
+            Assert.Equal(new List<string> { "Attachments/report.txt", "pdfmerge.pdf" }, Run.Files(folder + "/out"));
+            Assert.Equal(3, new PdfReader(folder + "/out/pdfmerge.pdf").NumberOfPages);
+            string content = Content(folder + "/out/pdfmerge.pdf");
+            Assert.All(new[] { "(Please find the report attached.)", "(Shall we meet at noon?)", "(Friday works better for me.)" }, body => Assert.Contains(body, content));
+            Assert.Single(boxes);
+        }
+
+        /// <summary>
+        /// Every stream of the PDF, decoded: the pages' text drawing operators among them.
+        /// </summary>
+        private static string Content(string pdf)
+        {
+            PdfReader reader = new PdfReader(pdf);
+            StringBuilder content = new StringBuilder();
+            for (int i = 1; i < reader.XrefSize; i++)
+            {
+                if (reader.GetPdfObject(i) is PrStream stream)
+                {
+                    content.Append(Encoding.UTF8.GetString(PdfReader.GetStreamBytes(stream)));
+                }
+            }
+            return content.ToString();
+        }
+
+        /// <summary>
+        /// The PDF's embedded files: name and text.
+        /// </summary>
+        private static Dictionary<string, string> Embedded(string pdf)
+        {
+            PdfArray names = new PdfReader(pdf).Catalog.GetAsDict(PdfName.Names)?.GetAsDict(PdfName.Embeddedfiles)?.GetAsArray(PdfName.Names);
+            Dictionary<string, string> files = new Dictionary<string, string>();
+            for (int i = 1; names != null && i < names.Size; i += 2)
+            {
+                PdfDictionary spec = names.GetAsDict(i);
+                PrStream file = (PrStream)PdfReader.GetPdfObject(spec.GetAsDict(PdfName.EF).Get(PdfName.F));
+                files[spec.GetAsString(PdfName.F).ToUnicodeString()] = Encoding.UTF8.GetString(PdfReader.GetStreamBytes(file));
+            }
+            return files;
+        }
+    }
+}
