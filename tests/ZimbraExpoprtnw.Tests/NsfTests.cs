@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using Xunit;
 
 namespace ZimbraExpoprtnw.Tests
@@ -90,27 +89,21 @@ namespace ZimbraExpoprtnw.Tests
             string folder = Run.Folder("nsfnotemplate");
             string archive = Run.Archive(folder, "notmpl", new[] { "Inbox" });
             Directory.CreateDirectory(folder + "/notesdata");
-            // The boxes' captions: the text of a box is drawn, not a control.
-            Dictionary<Form, string> boxes = new Dictionary<Form, string>();
+            List<string> boxes = new List<string>();
 
             string data = Environment.GetEnvironmentVariable("NOTES_DATA");
             Environment.SetEnvironmentVariable("NOTES_DATA", folder + "/notesdata");
             try
             {
-                using (Timer timer = new Timer { Interval = 50 })
-                {
-                    timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(form => boxes[form] = form.Text);
-                    timer.Start();
-                    Assert.Equal(0, Run.Main("NSF", folder + "/out", archive));
-                }
+                Assert.Equal(0, Run.Main(boxes, "NSF", folder + "/out", archive));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("NOTES_DATA", data);
             }
 
-            // Only the box of the missing Notes, captioned as the code has it; no completion box.
-            Assert.Equal(new[] { "MBOX Export" }, boxes.Values);
+            // Only the box of the missing Notes; no completion box.
+            Assert.Equal(new[] { "MBOX Export: Lotus Notes is not properly configured or installed !!" }, boxes);
             Assert.Empty(Run.Files(folder + "/out"));
         }
     }
