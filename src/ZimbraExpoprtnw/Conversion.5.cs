@@ -45,7 +45,6 @@ namespace ZimbraExpoprtnw
                 // Suffix for the next split file. It starts at 1, so the first split-off file ends
                 // in "(1).pst", and it grows by one after each split.
                 int pst_count = 1;
-                Aspose.Email.Outlook.Pst.FolderInfo rfi = null;
                 // Collects the filename-safe characters of a mail subject to name that item's
                 // temporary MSG file. The builder is shared across items and cleared after each
                 // item is added.
@@ -54,12 +53,14 @@ namespace ZimbraExpoprtnw
                 // already ends in a backslash, so the doubled separator is normalised later by
                 // Path.GetFullPath.
                 string attachment_path = System.IO.Path.GetTempPath() + "\\ZIMBRA_Attachments\\";
+                System.IO.Directory.CreateDirectory(attachment_path);
                 int j = 0;
                 string temp = System.IO.Path.GetTempPath();
                 // Intermediate MSG files go into this PST folder under the temp directory before
                 // they are read back into the output file. CreateDirectory does nothing when the
                 // folder already exists.
                 System.IO.Directory.CreateDirectory(temp + @"PST");
+                System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PST\");
                 // fi_contact and fi_subcal are fallback targets: they receive contacts and
                 // calendar entries when adding to fi_cal throws.
                 Aspose.Email.Outlook.Pst.FolderInfo fi_contact = null;
@@ -73,9 +74,10 @@ namespace ZimbraExpoprtnw
                 global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
 
                 // Creates the first output file as output + output_name + \PST\<archive>.pst in
-                // Unicode format. This variable is replaced whenever a split happens and is
-                // disposed after the loop.
+                // Unicode format, and pst_path names it for the split checks. This variable is
+                // replaced whenever a split happens and is disposed after the loop.
                 Aspose.Email.Outlook.Pst.PersonalStorage personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst", FileFormatVersion.Unicode);
+                global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst";
                 bool iscreate = true;
                 int val = 1;
                 string[] folders = new string[200];
@@ -97,18 +99,6 @@ namespace ZimbraExpoprtnw
                         { break; }
                         global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[j, j]);
                         global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
-                        // The licence value chooses the path that the split check measures. The
-                        // first encoded value names the file after the archive; the other two use
-                        // one fixed file name. For any other value, pst_path keeps whatever it
-                        // held before.
-                        if (global_var.lic == "UGVyc29uYWw=")
-                        {
-                            global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst";
-                        }
-                        else if ((global_var.lic == "VGVjaG5pY2Fs") || (global_var.lic == "RW50ZXJwcmlzZQ=="))
-                        {
-                            global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST.pst";
-                        }
                         // This is the extraction folder for the current archive and folder, built
                         // from the same parts that the item loop uses later to load files.
                         DirectoryInfo folder = new DirectoryInfo(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1] + "\\");
@@ -207,7 +197,7 @@ namespace ZimbraExpoprtnw
                         global_var.mail_count = 0;
                         global_var.total_count = 0;
                         // Nested names such as A\B\C are split on backslashes and walked from the
-                        // second segment, starting at the root-level folder named fs[1]. Each step
+                        // second segment, starting at the root-level folder named fs[0]. Each step
                         // looks up a segment under fi_cal and adds missing levels. fi_cal, as left
                         // after the walk, is where this folder's items are added.
                         if (global_var.chk_folder[j, j + 1].Contains("\\"))
@@ -216,7 +206,7 @@ namespace ZimbraExpoprtnw
                             Aspose.Email.Outlook.Pst.FolderInfo test = null;
                             string[] fs = global_var.chk_folder[j, j + 1].Split('\\');
                             int size = fs.Length;
-                            fi_cal = personalStorage.RootFolder.GetSubFolder(fs[1]);
+                            fi_cal = personalStorage.RootFolder.GetSubFolder(fs[0]);
                             for (int k = 1; k < size; k++)
                             {
                                 fiaa = fi_cal.GetSubFolder(fs[k]);
@@ -236,7 +226,7 @@ namespace ZimbraExpoprtnw
                                     {
                                         if (isContact == "Contact")
                                         {
-                                            fi_contact = fi_cal.AddSubFolder(fs[k + 1], "IPF.Contact");
+                                            fi_contact = fi_cal.AddSubFolder(fs[k], "IPF.Contact");
 
                                         }
                                         else
@@ -424,18 +414,10 @@ namespace ZimbraExpoprtnw
                                             personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst", FileFormatVersion.Unicode);
                                             personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
                                             fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
-                                            // pst_path is pointed at the name used for future size
-                                            // checks, chosen by the same licence values as above.
-                                            // Only after that is pst_count increased, so the new
-                                            // file and the new path carry the same number.
-                                            if (global_var.lic == "UGVyc29uYWw=")
-                                            {
-                                                global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + "(" + pst_count + ").pst";
-                                            }
-                                            else if ((global_var.lic == "VGVjaG5pY2Fs") || (global_var.lic == "RW50ZXJwcmlzZQ=="))
-                                            {
-                                                global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst";
-                                            }
+                                            // pst_path is pointed at the new file for future size
+                                            // checks. Only after that is pst_count increased, so the
+                                            // new file and the new path carry the same number.
+                                            global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst";
 
                                             pst_count = pst_count + 1;
 
@@ -547,7 +529,7 @@ namespace ZimbraExpoprtnw
                                             oMaila.Subject = subject;
                                             // Same size-based split as the mail branch, but the
                                             // new file is named with a different fixed prefix, and
-                                            // pst_path always uses the archive name.
+                                            // pst_path follows it.
                                             if (global_var.split_size != "")
                                             {
                                                 FileInfo pstfile = new FileInfo(global_var.pst_path);
@@ -566,7 +548,7 @@ namespace ZimbraExpoprtnw
                                                     personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto(" + pst_count + ").pst", FileFormatVersion.Unicode);
                                                     personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
                                                     fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
-                                                    global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + "(" + pst_count + ").pst";
+                                                    global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto(" + pst_count + ").pst";
                                                     pst_count = pst_count + 1;
 
                                                 }
@@ -643,8 +625,6 @@ namespace ZimbraExpoprtnw
                                             fi_cal.AddMapiMessageItem(tk2);
                                             global_var.mail_count = global_var.mail_count + 1;
                                             count = count + 1;
-                                            FolderInfo fi_task = rfi.GetSubFolder("Tasks");
-                                            fi_task.AddMapiMessageItem(tk2);
                                         }
                                         
                                         
@@ -1006,9 +986,8 @@ namespace ZimbraExpoprtnw
                                 string NewAsText2 = asText2.ToString();
 
                                 // Every .ics item goes into the root-level folder named Calendars,
-                                // whichever selected folder it came from. If no such folder
-                                // exists, the add fails and the outer catch ends this folder.
-                                fi_cal = personalStorage.RootFolder.GetSubFolder("Calendars");
+                                // whichever selected folder it came from, created on first use.
+                                fi_cal = personalStorage.CreatePredefinedFolder("Calendars", Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
                                 MapiCalendar mc = new MapiCalendar(location, subject, description, asText1, asText2);
                                 fi_cal.AddMapiMessageItem(mc);
                             }

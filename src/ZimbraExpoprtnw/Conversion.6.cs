@@ -63,6 +63,9 @@ namespace ZimbraExpoprtnw
                 // a PST to be opened for it.
                 global_var.tgz_path = "";
                 string file_size = "";
+                // Split counters for mail and for .meta items; they run across the whole method,
+                // and both branches number a split-off PST from valiie, so each gets a new "(n)".
+                int valiie = 0, viiie = 0;
                 string file_extn = "";
                 FolderInfo myfolder = null;
                 // Working folder for the intermediate .msg files; it is (re)created at the start
@@ -87,6 +90,8 @@ namespace ZimbraExpoprtnw
                         if (global_var.stop) break; //if user cancel the conversion it comes out of loop
 
                         System.IO.DirectoryInfo directorypath4 = System.IO.Directory.CreateDirectory(@dirLoacl);
+                        System.IO.Directory.CreateDirectory(@dirLoacl2);
+                        System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PST\");
                         // These shared fields describe the folder in progress; mail_count and
                         // total_count are reset here, so the trial cap and the counts are per
                         // folder, not per run.
@@ -102,6 +107,7 @@ namespace ZimbraExpoprtnw
                         // the same file name.
                         if (global_var.tgz_path != global_var.chk_folder[m, m])
                         {
+                            pst.Dispose();
                             pst = PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst", FileFormatVersion.Unicode);
                             // pst_path follows whichever PST is currently being written, because
                             // the split checks measure this file's size on disk.
@@ -180,10 +186,6 @@ namespace ZimbraExpoprtnw
                                     try
                                     {
                                         htmlfilenm = file.Name;
-                                        // Split counter for this message, starting at 0; it
-                                        // becomes part of the .msg name and, after a split, the
-                                        // "(n)" suffix of the new PST.
-                                        int valiie = 0;
 
                                         var msg = Aspose.Email.Mail.MailMessage.Load(@strPath + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[m,m+1]+ "\\"  + htmlfilenm);
                                         MailAddressCollection toadd = msg.To;
@@ -332,10 +334,6 @@ namespace ZimbraExpoprtnw
                             #region metadata for "meta" file extension
                             else if (file.Extension == ".meta")
                             {
-                                // Counter for .meta items; it names split PST files and
-                                // intermediate .msg files in this branch and is incremented per
-                                // task.
-                                int viiie = 0;
                                 if (global_var.stop) break;
                                 if (global_var.lic == "ZGVtbw" || global_var.lic == "Expired")
                                 {
@@ -384,8 +382,8 @@ namespace ZimbraExpoprtnw
                                             Brief_msgToPst1.To = (MailAddressCollection)send;
                                             Brief_msgToPst1.From = (MailAddress)send;
                                             Brief_msgToPst1.Subject = subj;
-                                            // Same size-based rollover as for mail, using this
-                                            // branch's counter for the "(n)" suffix.
+                                            // Same size-based rollover as for mail, taking the
+                                            // next "(n)" suffix from the same counter.
                                             if (global_var.split_size != "")
                                             {
                                                 FileInfo f = new FileInfo(@global_var.pst_path.ToString());
@@ -400,7 +398,7 @@ namespace ZimbraExpoprtnw
                                                 if ((Convert.ToDouble((file_size.Replace(" MB", "")).Replace(" GB", "")) >= Convert.ToDouble((@global_var.split_size.Replace(" MB", "")).Replace(" GB", ""))))
                                                 {
                                                     pst.Dispose();
-                                                    viiie++;
+                                                    viiie = ++valiie;
 
                                                     pst = PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + "(" + viiie + ")" + ".pst", FileFormatVersion.Unicode);
                                                     pst.RootFolder.AddSubFolder(global_var.chk_folder[m,m+1]);
@@ -759,10 +757,10 @@ namespace ZimbraExpoprtnw
                                             // containing Calendar.
                                             myfolder = pst.RootFolder.GetSubFolder("Calendars");
 
-                                            // Two empty strings, the metadata subject and the two
-                                            // parsed times are passed to MapiCalendar in the order
-                                            // shown.
-                                            MapiCalendar calendar = new MapiCalendar("", "", subj, calduedt1, caldt);
+                                            // An empty location, the metadata subject as summary,
+                                            // an empty description and the two parsed times are
+                                            // passed to MapiCalendar in the order shown.
+                                            MapiCalendar calendar = new MapiCalendar("", subj, "", calduedt1, caldt);
                                             myfolder.AddMapiMessageItem(calendar);
                                         }
                                     }

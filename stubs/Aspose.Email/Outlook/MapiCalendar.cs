@@ -1,8 +1,10 @@
 /*
  * Stand-in for Aspose.Email's MAPI calendar entry: the location, summary, description, start and
- * end it was made with.
+ * end it was made with, which the PST stand-in records as VEVENT text.
  */
 using System;
+using System.Globalization;
+using System.Text;
 
 namespace Aspose.Email.Outlook
 {
@@ -26,5 +28,19 @@ namespace Aspose.Email.Outlook
         internal DateTime StartDate { get; }
 
         internal DateTime EndDate { get; }
+
+        /// <summary>
+        /// The entry as a VEVENT with the dates as given (local time).
+        /// </summary>
+        internal string ToVEvent()
+        {
+            StringBuilder vevent = new StringBuilder("BEGIN:VEVENT\r\n");
+            vevent.Append("SUMMARY:").Append(Summary).Append("\r\n");
+            vevent.Append("LOCATION:").Append(Location).Append("\r\n");
+            vevent.Append("DESCRIPTION:").Append(Description).Append("\r\n");
+            vevent.Append("DTSTART:").Append(StartDate.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture)).Append("\r\n");
+            vevent.Append("DTEND:").Append(EndDate.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture)).Append("\r\n");
+            return vevent.Append("END:VEVENT\r\n").ToString();
+        }
     }
 }

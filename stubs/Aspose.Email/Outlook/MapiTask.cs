@@ -1,8 +1,12 @@
 /*
  * Stand-in for Aspose.Email's MAPI task: subject, body, start and due date and the few properties
- * the program sets; Save writes it as an Outlook task .msg with MsgKit.
+ * the program sets; Save writes it as an Outlook task .msg with MsgKit (without the estimated
+ * effort: MsgKit 3.0.5 fails to write its TimeSpan property), and the PST stand-in records it as
+ * VTODO text.
  */
 using System;
+using System.Globalization;
+using System.Text;
 
 namespace Aspose.Email.Outlook
 {
@@ -48,12 +52,25 @@ namespace Aspose.Email.Outlook
                 {
                     task.DueDate = DueDate;
                 }
-                if (EstimatedEffort != 0)
-                {
-                    task.EstimatedEffort = TimeSpan.FromMinutes(EstimatedEffort);
-                }
                 task.Save(path);
             }
+        }
+
+        /// <summary>
+        /// The task as a VTODO: summary, description, start and due dates, the properties set.
+        /// </summary>
+        internal string ToVTodo()
+        {
+            StringBuilder todo = new StringBuilder("BEGIN:VTODO\r\n");
+            todo.Append("SUMMARY:").Append(Subject).Append("\r\n");
+            todo.Append("DESCRIPTION:").Append(Body).Append("\r\n");
+            todo.Append("DTSTART;VALUE=DATE:").Append(StartDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture)).Append("\r\n");
+            todo.Append("DUE;VALUE=DATE:").Append(DueDate.ToString("yyyyMMdd", CultureInfo.InvariantCulture)).Append("\r\n");
+            todo.Append("LAST-MODIFIED:").Append(LastUpdate.ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'", CultureInfo.InvariantCulture)).Append("\r\n");
+            todo.Append("X-SENSITIVITY:").Append(Sensitivity).Append("\r\n");
+            todo.Append("X-HISTORY:").Append(History).Append("\r\n");
+            todo.Append("X-ESTIMATED-EFFORT:").Append(EstimatedEffort).Append("\r\n");
+            return todo.Append("END:VTODO\r\n").ToString();
         }
     }
 
