@@ -539,10 +539,10 @@ namespace ZimbraExpoprtnw
                                                     DateTime startTime = Convert.ToDateTime(dateml1);
                                                     string dateml2 = stic[1];
                                                     DateTime endTime = Convert.ToDateTime(dateml2);
-                                                    // This overload gets the subject and the two parsed
-                                                    // times in the order shown, with the same fixed
+                                                    // The subject is the summary, with the two parsed
+                                                    // times in the order shown and the same fixed
                                                     // organizer and attendee strings as the .ics branch.
-                                                    Aspose.Email.Mail.Appointment app2 = new Aspose.Email.Mail.Appointment(subject, endTime, startTime, "from@domain.com", "attendees@domain.com");
+                                                    Aspose.Email.Mail.Appointment app2 = new Aspose.Email.Mail.Appointment("", subject, "", endTime, startTime, "from@domain.com", "attendees@domain.com");
                                                     // Saved next to the reloaded .ics files and numbered
                                                     // with the same shared counter, so names from both
                                                     // branches never collide within a run.

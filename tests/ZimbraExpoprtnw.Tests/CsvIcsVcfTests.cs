@@ -42,7 +42,7 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Equal(new List<string> { "Calendar/Calendar(0).ics", "Calendar/Calendar(1).ics", "Calendar/Calendar(2).ics" }, files);
             List<string> texts = files.Select(f => File.ReadAllText(calendar + f)).ToList();
             Func<int, string> utc = hour => new DateTime(2024, 3, 5, hour, 0, 0).ToUniversalTime().ToString("yyyyMMdd'T'HHmmss'Z'");
-            Assert.Contains("LOCATION:Standup\r\n", texts[0]);
+            Assert.Contains("SUMMARY:Standup\r\n", texts[0]);
             Assert.Contains("DTSTART:" + utc(10) + "\r\nDTEND:" + utc(11) + "\r\n", texts[0]);
             string review = Assert.Single(texts, t => t.Contains("SUMMARY:Project review\r\n"));
             Assert.Contains("DTSTART:20240312T140000Z\r\nDTEND:20240312T150000Z\r\n", review);

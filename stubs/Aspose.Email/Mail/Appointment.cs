@@ -29,11 +29,6 @@ namespace Aspose.Email.Mail
             this.attendees = attendees;
         }
 
-        public Appointment(string location, DateTime startDate, DateTime endDate, MailAddress organizer, MailAddressCollection attendees)
-            : this(location, "", "", startDate, endDate, organizer, attendees)
-        {
-        }
-
         public string Location { get; }
 
         public string Summary { get; }
