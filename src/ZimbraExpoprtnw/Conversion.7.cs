@@ -463,8 +463,8 @@ namespace ZimbraExpoprtnw
 							}
 							else if (info8.Extension == ".ics")
 							{
-								// .ics files are loaded with Aspose and stored as Task documents
-								// holding summary, start, end and description. Unlike the other
+								// .ics files are loaded with Aspose and stored as Appointment
+								// documents holding summary, start, end and description. Unlike the other
 								// branches, stop and pause are not checked here.
 								if (((global_var.lic == "ZGVtbw") || (global_var.lic == "Expired")) && (global_var.mail_count >= 20))
 								{
@@ -479,7 +479,7 @@ namespace ZimbraExpoprtnw
 								DateTime endDate = appointment.EndDate;
 								stream = session.CreateStream();
 								NotesDocument document4 = database.CreateDocument();
-								document4.ReplaceItemValue("Form", "Task");
+								document4.ReplaceItemValue("Form", "Appointment");
 								entity = document4.CreateMIMEEntity("Body");
 								header = entity.CreateHeader("Subject");
 								header.SetHeaderVal(str28);

@@ -444,6 +444,11 @@ namespace ZimbraExpoprtnw
                 databaseInfo = null;
                 Domino.NotesDatabase d = null;
 
+                // split_counter numbers the extra databases, starting at 1 for the first split;
+                // it runs across the whole method, as the archive's database carries over to its
+                // later rows.
+                int split_counter = 0;
+
                 // Clearing tgz_path makes sure the first row always creates a database.
                 global_var.tgz_path = "";
                 System.IO.DirectoryInfo finalDirectory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
@@ -590,10 +595,6 @@ namespace ZimbraExpoprtnw
                         System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[m, m + 1].Trim() + "\\");
 
                         int count_inner = 0;
-                        // split_counter numbers the extra databases for this row, starting at 1
-                        // for the first split.
-                        int split_counter = 0;
-
                         System.Text.StringBuilder newFileName = new System.Text.StringBuilder();
 
                         // Only .eml files are converted here, and total_count is set to their

@@ -37,13 +37,17 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Contains("Header From: Alice Smith <alice@example.com>", report);
             Assert.Contains("Header SendTo: Bob <bob@example.com>", report);
             Assert.Contains("Item PostedDate: 2024-03-05", report);
-            Assert.Contains("Please find the report attached.", report);
+            // The body is the mail's own, with no header block before it.
+            Assert.Contains("<body><pre>Please find the report attached.", report);
             Assert.Contains("File report.txt 27 bytes", report);
             Assert.Contains("\nFolder Inbox: ", report);
             Assert.Contains("\nFolder Sent: ", Document(database, "Header Subject: Re: Quarterly report"));
             Assert.Contains("Header StartDate: ", Document(database, "Header Subject: Pay rent"));
-            Assert.Contains("Item Form: Task", Document(database, "Header Subject: Project review"));
-            Assert.Contains("Header Subject: Standup", Document(database, "Item Form: Appointment"));
+            string review = Document(database, "Header Subject: Project review");
+            Assert.Contains("Item Form: Appointment", review);
+            Assert.Contains("Header StartDate: " + new DateTime(2024, 3, 12, 14, 0, 0, DateTimeKind.Utc).ToLocalTime() + "\n", review);
+            Assert.Contains("Header DueDate: " + new DateTime(2024, 3, 12, 15, 0, 0, DateTimeKind.Utc).ToLocalTime() + "\n", review);
+            Assert.Contains("Item Form: Appointment", Document(database, "Header Subject: Standup"));
         }
 
         [Fact]
@@ -62,6 +66,22 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Contains("\nFolder Inbox: ", report);
             Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepa.nsf", "Header Subject: Re: Quarterly report"));
             Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepb.nsf", "Header Subject: Re: Quarterly report"));
+        }
+
+        [Fact]
+        public void NsfSeparateKeepsEveryMailWhenALaterFolderSplitsAgain()
+        {
+            string folder = Run.Folder("nsfsplit");
+            // Mails of about 4 KB: with split_size 0.01 MB each database holds two of them.
+            Dictionary<string, string> mails = new[] { "Inbox/1.eml", "Inbox/2.eml", "Inbox/3.eml", "Sent/1.eml", "Sent/2.eml" }.ToDictionary(name => name,
+                name => "From: ann@corp.test\r\nTo: bob@corp.test\r\nSubject: " + name.Replace("/", " ") + "\r\nDate: Tue, 05 Mar 2024 10:15:00 +0000\r\n\r\n" + new string('x', 4000) + "\r\n");
+            string archive = Run.Archive(folder, "split", new string[0], mails);
+
+            Assert.Equal(0, Run.Main("NSF_SEPARATE", folder + "/out", archive, "split_size=0.01 MB"));
+
+            List<string> databases = Run.Files(folder + "/out");
+            Assert.Equal(new List<string> { "NSF/split(1).nsf", "NSF/split(2).nsf", "NSF/split.nsf" }, databases);
+            Assert.Equal(5, databases.Sum(database => Regex.Matches(File.ReadAllText(folder + "/out/" + database), "Item Form: Message").Count));
         }
 
         [Fact]

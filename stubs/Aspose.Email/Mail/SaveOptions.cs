@@ -28,7 +28,7 @@ namespace Aspose.Email.Mail
 
         public static SaveOptions DefaultMsgUnicode { get; } = new SaveOptions(Format.Msg);
 
-        public static SaveOptions DefaultHtml { get; } = new HtmlSaveOptions { HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress };
+        public static SaveOptions DefaultHtml { get; } = new HtmlSaveOptions();
     }
 
     public class HtmlSaveOptions : SaveOptions
