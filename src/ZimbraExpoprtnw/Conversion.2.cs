@@ -235,7 +235,7 @@ namespace ZimbraExpoprtnw
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + str2[1].Replace(">", "") + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + str2.Last().Replace(">", "") + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -271,7 +271,7 @@ namespace ZimbraExpoprtnw
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + str2[1].Replace(">", "") + title_name.ToString() , attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + str2.Last().Replace(">", "") + title_name.ToString() , attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -303,7 +303,7 @@ namespace ZimbraExpoprtnw
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + title_name.ToString() + str2[1].Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + str2.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -335,7 +335,7 @@ namespace ZimbraExpoprtnw
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + title_name.ToString() + str2[1].Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + str2.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -500,9 +500,7 @@ namespace ZimbraExpoprtnw
                         }
                         if (global_var.email_optn == "NO_OPTION" && global_var.mail_count > 0)
                         {
-                            mrg_pdf(pdf_del, global_var.tgz_name);
-                            System.IO.Directory.Delete(pdf_del, true);
-                            System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
+                            mrg_pdf(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name, global_var.tgz_name);
                             if (System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\"))
                             {
                                 if (global_var.email_att == "EMBED_ATT")
@@ -523,6 +521,8 @@ namespace ZimbraExpoprtnw
                         Directory.Delete(dir);
                     }
                 }
+                if (global_var.email_optn == "NO_OPTION" && System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\PDF"))
+                    System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
                 MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 global_var.frmclose = false;
             }

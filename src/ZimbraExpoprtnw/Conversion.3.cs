@@ -73,20 +73,22 @@ namespace ZimbraExpoprtnw
         }
 
         /// <summary>
-        /// Concatenates every page of every PDF in path1, in the order Directory.GetFiles returns
-        /// them, into global_var.output + global_var.output_name + "\\" + f_name + ".pdf". If the
-        /// folder holds no PDFs, the method returns without creating that file.
+        /// Concatenates every page of every PDF in path1 and its sub-folders, in the order
+        /// Directory.GetFiles returns them, into global_var.output + global_var.output_name + "\\" +
+        /// f_name + ".pdf". If the folders hold no PDFs, the method returns without creating that file.
         /// </summary>
         public static void mrg_pdf(string path1,string f_name)
         {
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
-            string[] files = Directory.GetFiles(path1, "*.pdf");
+            string[] files = Directory.GetFiles(path1, "*.pdf", SearchOption.AllDirectories);
             if (files.Count() == 0)
                 return;
 
             Document document = new Document();
-            PdfCopy copy = new PdfCopy(document, new FileStream(global_var.output + global_var.output_name +"\\"+ f_name + ".pdf", FileMode.Create));
+            // The writer never closes the stream it is given, so the merge file is closed below.
+            FileStream merged = new FileStream(global_var.output + global_var.output_name +"\\"+ f_name + ".pdf", FileMode.Create);
+            PdfCopy copy = new PdfCopy(document, merged);
 
             if (copy != null)
             {
@@ -114,6 +116,7 @@ namespace ZimbraExpoprtnw
 
                 }
             }
+            merged.Close();
         }
 
         /// <summary>

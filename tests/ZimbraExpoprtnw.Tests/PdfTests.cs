@@ -54,18 +54,37 @@ namespace ZimbraExpoprtnw.Tests
         }
 
         [Fact]
-        public void NoOptionMergesTheMailsIntoOnePdf()
+        public void NoOptionMergesTheMailsOfEveryFolderIntoOnePdfWithTheAttachmentInside()
         {
             string folder = Run.Folder("pdfmerge");
-            string archive = Run.Archive(folder, "pdfmerge", new[] { "Inbox" });
+            string archive = Run.Archive(folder, "pdfmerge", new[] { "Inbox", "Sent" });
             List<string> boxes = new List<string>();
 
-            Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_optn=NO_OPTION"));
+            Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_optn=NO_OPTION", "email_att=EMBED_ATT"));
 
             Assert.Equal(new List<string> { "Attachments/report.txt", "pdfmerge.pdf" }, Run.Files(folder + "/out"));
-            Assert.Equal(3, new PdfReader(folder + "/out/pdfmerge.pdf").NumberOfPages);
+            Assert.Equal(4, new PdfReader(folder + "/out/pdfmerge.pdf").NumberOfPages);
             string content = Content(folder + "/out/pdfmerge.pdf");
-            Assert.All(new[] { "(Please find the report attached.)", "(Shall we meet at noon?)", "(Friday works better for me.)" }, body => Assert.Contains(body, content));
+            Assert.All(new[] { "(Please find the report attached.)", "(Shall we meet at noon?)", "(Friday works better for me.)", "(Thanks, received.)" }, body => Assert.Contains(body, content));
+            KeyValuePair<string, string> attachment = Assert.Single(Embedded(folder + "/out/pdfmerge.pdf"));
+            Assert.EndsWith("report.txt", attachment.Key);
+            Assert.Equal("Revenue grew by 7 percent.\n", attachment.Value);
+            Assert.Single(boxes);
+        }
+
+        [Fact]
+        public void EmbedAttUnderASenderSchemeTakesASenderWithNoDisplayName()
+        {
+            string folder = Run.Folder("pdfbare");
+            string mail = File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data", "Inbox", "1.eml")).Replace("Alice Smith <alice@example.com>", "ann@corp.test");
+            string archive = Run.Archive(folder, "pdfbare", new string[0], new Dictionary<string, string> { { "Inbox/1.eml", mail } });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_format=F_S_Dy", "email_att=EMBED_ATT"));
+
+            string pdf = folder + "/out/PDF/pdfbare/Inbox/" + Assert.Single(Run.Files(folder + "/out/PDF/pdfbare/Inbox"));
+            Assert.StartsWith("ann@corp.testQuarterly report", Path.GetFileName(pdf));
+            Assert.EndsWith("report.txt", Assert.Single(Embedded(pdf)).Key);
             Assert.Single(boxes);
         }
 
