@@ -50,7 +50,6 @@ namespace ZimbraExpoprtnw
                         System.IO.DirectoryInfo di2 = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]);
                     }
                     output_path = global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\";
-                    string pdf_del = output_path;
                     string output1 = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
                     string att_path = global_var.output + global_var.output_name + "\\Attachments\\";
                     System.IO.Directory.CreateDirectory(output1);
