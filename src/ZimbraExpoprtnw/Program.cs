@@ -64,7 +64,7 @@ namespace ZimbraExpoprtnw
             }
             AddAllFolders(rows, archive);
 
-            global_var.output = args[1].TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+            global_var.output = Path.GetFullPath(args[1]).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
             global_var.output_name = "";
             global_var.pos = rows.Count;
             global_var.chk_folder = new string[rows.Count, rows.Count + 1];

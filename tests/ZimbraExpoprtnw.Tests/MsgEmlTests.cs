@@ -47,7 +47,9 @@ namespace ZimbraExpoprtnw.Tests
             string archive = Run.Archive(folder, "emluser", new[] { "Inbox", "Briefcase", "Tasks" });
             List<string> boxes = new List<string>();
 
-            Assert.Equal(0, Run.Main(boxes, "EML", folder + "/out", archive, "email_format=SUBJECT"));
+            // OUTPUT relative to the current folder, as a user gives it from a shell.
+            System.IO.Directory.SetCurrentDirectory(folder);
+            Assert.Equal(0, Run.Main(boxes, "EML", "out", archive, "email_format=SUBJECT"));
 
             string output = folder + "/out/EML/emluser/";
             Assert.Equal(new List<string> { "Briefcase/emluser(0).eml", "Briefcase/emluser(1).eml", "Inbox/Lunch plans(1).eml", "Inbox/Lunch plans.eml", "Inbox/Quarterly report.eml", "Tasks/emluser(0).msg", "Tasks/emluser(1).msg" }, Run.Files(output));
