@@ -59,6 +59,9 @@ namespace ZimbraExpoprtnw
                 // j is declared outside both folder loops, so it keeps counting across folders; in
                 // the EML path it becomes the number in saved task file names.
                 int j = 0;
+                // Set when a folder or an item could not be converted, so that the completion box
+                // is not shown after the error box.
+                bool failed = false;
                 // Exact, case-sensitive comparison: only "MSG" selects this branch, and every
                 // other value, including "msg", runs the EML branch.
                 if (global_var.convert_format == "MSG")
@@ -73,9 +76,9 @@ namespace ZimbraExpoprtnw
                     // are read, for example [1, 1] and [1, 2] for the second row.
                     for (f1 = 0; f1 < global_var.pos; f1++)
                     {
-                        // Any exception thrown while handling a folder ends that folder silently
-                        // and the loop moves on to the next row, so one unreadable file skips the
-                        // rest of its folder rather than the whole run.
+                        // Any exception thrown while handling a folder ends that folder with an
+                        // error box and the loop moves on to the next row, so one unreadable file
+                        // skips the rest of its folder rather than the whole run.
                         try
                         {
                             // Stop is checked once per folder here and again before every file
@@ -298,10 +301,14 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         // The name is the subject followed by the day-first
                                                         // date, e.g. "Re Q3Plan05-03-2024.msg"; no existence
-                                                        // check is made, and a failed save is ignored.
+                                                        // check is made, and a failed save shows an error box.
                                                         mm.Save(eml_outputpath + sb.ToString() + stringFormat1 + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
-                                                    catch (Exception) { }
+                                                    catch (Exception ex)
+                                                    {
+                                                        failed = true;
+                                                        MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                    }
                                                 }
                                                 else if (global_var.email_format == "SUBJECT")
                                                 {
@@ -568,13 +575,17 @@ namespace ZimbraExpoprtnw
                                                             mm.Save(eml_outputpath + dateString + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
-                                                    catch { }
+                                                    catch (Exception ex)
+                                                    {
+                                                        failed = true;
+                                                        MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                    }
                                                 }
                                             }
                                             // These three steps run for every .eml that gets this
                                             // far, whatever the scheme, so numbering and the limit
-                                            // also count messages whose save failure was swallowed
-                                            // by the scheme's own catch.
+                                            // also count messages whose save failed in the
+                                            // scheme's own catch.
                                             count++;
                                             sb.Clear();
                                             global_var.mail_count = global_var.mail_count + 1;
@@ -641,15 +652,14 @@ namespace ZimbraExpoprtnw
                                                     // in ORIGINAL rather than by subject.
                                                     if (global_var.email_format == "SUBJECT")
                                                     {
-                                                        foreach (Attachment data in mm.Attachments)
+                                                        // The Briefcase file lies beside its .meta under the
+                                                        // last part of Path ("report.pdf" for
+                                                        // "/Briefcase/report.pdf") and is attached from there.
+                                                        try
                                                         {
-                                                            try
-                                                            {
-                                                                data.Save(atchpath + AttachmentFileName(data));
-                                                                mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
-                                                            }
-                                                            catch { }
+                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)] + @"\" + ary[ary.Length - 1]));
                                                         }
+                                                        catch { }
                                                         if (global_var.email_format == "SUBJECT")
                                                         {
                                                             // Saved as "user1(n).msg", where n is the same
@@ -692,7 +702,7 @@ namespace ZimbraExpoprtnw
                                                     foreach (Match matchedText in myRegex.Matches(bodies))
                                                     {
                                                         int p = bodies.IndexOf("VALUE=DATE");
-                                                        string Datetime_subjects = bodies.Substring(matchedText.Index, p - 100);
+                                                        string Datetime_subjects = bodies.Substring(matchedText.Index);
                                                         // The text after the first ':' in the slice is read
                                                         // as a compact date whose first eight characters are
                                                         // year, month and day: "20240305" becomes
@@ -757,30 +767,32 @@ namespace ZimbraExpoprtnw
                             }
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            failed = true;
+                            MessageBox.Show(global_var.chk_folder[f1, (f1 + 1)] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
                     // Cleanup looks only under the output folder of the archive in the last row
                     // processed, because tgz_name holds the last value assigned; each direct
-                    // subfolder without .msg files is deleted.
+                    // subfolder left empty is deleted.
                     string[] directories1 = Directory.GetDirectories(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\");
                     foreach (var dir in directories1)
                     {
                         DirectoryInfo dir1 = new DirectoryInfo(dir);
-                        FileInfo[] f3 = dir1.GetFiles("*.msg");
+                        FileSystemInfo[] f3 = dir1.GetFileSystemInfos();
                         if (f3.Length == 0)
                         {
                             // Directory.Delete without the recursive flag removes only an empty
-                            // directory and throws IOException if anything remains; this loop is
-                            // outside the folder-level try.
+                            // directory, the only kind this loop deletes; this loop is outside the
+                            // folder-level try.
                             Directory.Delete(dir);
                         }
                     }
-                    // The completion box is shown whenever the folder loop ends, including after a
-                    // stop request or after the item limit was reached.
-                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    // The completion box is shown when the folder loop ends with no folder failed,
+                    // including after a stop request or after the item limit was reached.
+                    if (!failed)
+                        MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     // Resets the shared count for the next run and clears the shared frmclose
                     // flag.
                     global_var.mail_count = 0;
@@ -919,8 +931,9 @@ namespace ZimbraExpoprtnw
 
 
                                             // One try covers every scheme, so a failure in any
-                                            // attachment or save silently skips the rest of that
-                                            // message while the counters below still advance.
+                                            // attachment or save skips the rest of that message
+                                            // with an error box while the counters below still
+                                            // advance.
                                             try
                                             {
                                                 if (global_var.email_format == "ORIGINAL")
@@ -1218,9 +1231,10 @@ namespace ZimbraExpoprtnw
 
                                                 }
                                             }
-                                            catch
+                                            catch (Exception ex)
                                             {
-
+                                                failed = true;
+                                                MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                             // These advance after every .eml, including those
                                             // whose save failed inside the per-message try.
@@ -1281,15 +1295,14 @@ namespace ZimbraExpoprtnw
                                                     // files.
                                                     if (global_var.email_format == "SUBJECT")
                                                     {
-                                                        foreach (Attachment data in mm.Attachments)
+                                                        // The Briefcase file lies beside its .meta under the
+                                                        // last part of Path ("report.pdf" for
+                                                        // "/Briefcase/report.pdf") and is attached from there.
+                                                        try
                                                         {
-                                                            try
-                                                            {
-                                                                data.Save(atchpath + AttachmentFileName(data));
-                                                                mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
-                                                            }
-                                                            catch { }
+                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + ary[ary.Length - 1]));
                                                         }
+                                                        catch { }
                                                         mm.Save(eml_outputpath + global_var.tgz_name + "(" + count2 + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         count2++;
 
@@ -1327,7 +1340,7 @@ namespace ZimbraExpoprtnw
                                                     foreach (Match matchedText in myRegex.Matches(bodies))
                                                     {
                                                         int p = bodies.IndexOf("VALUE=DATE");
-                                                        string Datetime_subjects = bodies.Substring(matchedText.Index, p - 100);
+                                                        string Datetime_subjects = bodies.Substring(matchedText.Index);
                                                         string[] Datessss = Datetime_subjects.Split(':');
                                                         string Datessss2 = Datessss[1];
                                                         // The first eight characters after ':' are read as
@@ -1396,8 +1409,10 @@ namespace ZimbraExpoprtnw
                         }
                     }
 
-                    // Shown even after a stop request or after the item limit was reached.
-                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    // Shown when no message failed, even after a stop request or after the item
+                    // limit was reached.
+                    if (!failed)
+                        MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     global_var.mail_count = 0;
                     global_var.frmclose = false;
                 }

@@ -77,6 +77,86 @@ namespace ZimbraExpoprtnw.Tests
         }
 
         [Fact]
+        public void BriefcaseItemCarriesItsFile()
+        {
+            string folder = Run.Folder("msg_briefcase");
+            string archive = Run.Archive(folder, "msg_briefcaseuser", new string[0], new Dictionary<string, string>
+            {
+                ["Briefcase/1.meta"] = "{\"subject\": \"minutes.txt\", \"date\": \"1709633700000\", \"sender\": \"alice@example.com\", \"metadata\": \"x\", \"Path\": \"/Briefcase/minutes.txt\"}",
+                ["Briefcase/minutes.txt"] = "Minutes of the March meeting.\n",
+            });
+
+            Run.Main("MSG", folder + "/out", archive, "email_format=SUBJECT");
+            Run.Main("EML", folder + "/out", archive, "email_format=SUBJECT");
+
+            using (Storage.Message msg = new Storage.Message(folder + "/out/MSG/msg_briefcaseuser/Briefcase/msg_briefcaseuser(0).msg"))
+            {
+                Storage.Attachment file = Assert.Single(msg.Attachments.Cast<Storage.Attachment>());
+                Assert.Equal("minutes.txt", file.FileName);
+                Assert.Equal("Minutes of the March meeting.\n", System.Text.Encoding.UTF8.GetString(file.Data));
+            }
+            MimePart part = (MimePart)MimeMessage.Load(folder + "/out/EML/msg_briefcaseuser/Briefcase/msg_briefcaseuser(0).eml").Attachments.Single();
+            Assert.Equal("minutes.txt", part.FileName);
+            Assert.Equal("Minutes of the March meeting.\n", new System.IO.StreamReader(part.Content.Open()).ReadToEnd());
+        }
+
+        [Fact]
+        public void TaskDatesAreReadWhereverTheyStand()
+        {
+            string folder = Run.Folder("msg_taskdates");
+            string archive = Run.Archive(folder, "msg_taskdatesuser", new string[0], new Dictionary<string, string>
+            {
+                ["Tasks/1.meta"] = "{\"subject\": \"Pay rent\", \"metadata\": \"BEGIN:VTODO\\nDTSTART;VALUE=DATE:20240305\\nDUE;VALUE=DATE:20240310\\nSUMMARY:Pay rent\\nEND:VTODO\"}",
+            });
+            List<string> boxes = new List<string>();
+
+            Run.Main("MSG", folder + "/out", archive, "email_format=SUBJECT");
+            Run.Main(boxes, "EML", folder + "/out", archive, "email_format=SUBJECT");
+
+            using (Storage.Message task = new Storage.Message(folder + "/out/MSG/msg_taskdatesuser/Tasks/msg_taskdatesuser(0).msg"))
+            {
+                Assert.Equal(MessageType.Task, task.Type);
+                Assert.Equal(new System.DateTime(2024, 3, 5), task.Task.StartDate.Value.Date);
+                Assert.Equal(new System.DateTime(2024, 3, 10), task.Task.DueDate.Value.Date);
+            }
+            Assert.Equal(new List<string> { "Tasks/msg_taskdatesuser(0).msg" }, Run.Files(folder + "/out/EML/msg_taskdatesuser"));
+            Assert.Contains(boxes, box => box.Contains("Conversion Done Successfully!"));
+        }
+
+        [Fact]
+        public void FailedFolderShowsAnErrorBoxAndNoSuccess()
+        {
+            string folder = Run.Folder("msg_failed");
+            string archive = Run.Archive(folder, "msg_faileduser", new[] { "Inbox" }, new Dictionary<string, string>
+            {
+                ["Tasks/1.meta"] = "subject: Pay rent",
+            });
+            List<string> boxes = new List<string>();
+
+            Run.Main(boxes, "MSG", folder + "/out", archive, "email_format=SUBJECT");
+
+            Assert.Contains(boxes, box => box.Contains("Tasks could not be fully converted"));
+            Assert.DoesNotContain(boxes, box => box.Contains("Conversion Done Successfully!"));
+            Assert.Equal(3, Run.Files(folder + "/out/MSG/msg_faileduser/Inbox").Count);
+        }
+
+        [Fact]
+        public void MsgSubfolderAloneEndsWithItsParentKept()
+        {
+            string folder = Run.Folder("msg_subfolder");
+            string archive = Run.Archive(folder, "msg_subfolderuser", new string[0], new Dictionary<string, string>
+            {
+                ["Projects/Work/1.eml"] = "From: Dan <dan@example.com>\r\nTo: bob@example.com\r\nSubject: Plan\r\nDate: Wed, 06 Mar 2024 10:15:00 +0000\r\n\r\nWork plan.\r\n",
+            });
+            List<string> boxes = new List<string>();
+
+            Run.Main(boxes, "MSG", folder + "/out", archive, "Projects/Work", "email_format=SUBJECT");
+
+            Assert.Equal(new List<string> { "Projects/Work/Plan.msg" }, Run.Files(folder + "/out/MSG/msg_subfolderuser"));
+            Assert.Contains(boxes, box => box.Contains("Conversion Done Successfully!"));
+        }
+
+        [Fact]
         public void TrialWritesTwentyMailsAFolder()
         {
             string folder = Run.Folder("limit");
