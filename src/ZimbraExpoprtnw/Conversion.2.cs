@@ -465,8 +465,7 @@ namespace ZimbraExpoprtnw
                                             string[] date_value = new string[50];
                                             foreach (Match match1 in vc_data.Matches(Bbody))
                                             {
-                                                int vc_value = Bbody.IndexOf("VALUE=DATE");
-                                                string new_text = Bbody.Substring(match1.Index, (vc_value - 100));
+                                                string new_text = Bbody.Substring(match1.Index);
                                                 string[] date_strip = new_text.Split(':');
                                                 string first_date = date_strip[1];
                                                 string start_date_val = first_date.Substring(0, 4) + "-" + first_date.Substring(4, 2) + "-" + first_date.Substring(6, 2);

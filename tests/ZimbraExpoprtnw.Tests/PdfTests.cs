@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using iTextSharp.text.pdf;
+using MsgReader.Outlook;
 using Xunit;
 
 namespace ZimbraExpoprtnw.Tests
@@ -37,7 +38,9 @@ namespace ZimbraExpoprtnw.Tests
         public void SaveAttFolderWritesEveryItemAndTheAttachment()
         {
             string folder = Run.Folder("pdfsave");
-            string archive = Run.Archive(folder, "pdfsave", new[] { "Inbox", "Briefcase", "Tasks" });
+            // A plain task, its dates near the start of the metadata.
+            string task = "{\"subject\": \"Book the venue\", \"metadata\": \"BEGIN:VTODO\\nDTSTART;VALUE=DATE:20240502\\nDUE;VALUE=DATE:20240509\\nSUMMARY:Book the venue\\nEND:VTODO\"}";
+            string archive = Run.Archive(folder, "pdfsave", new[] { "Inbox", "Briefcase", "Tasks" }, new Dictionary<string, string> { { "Tasks/3.meta", task } });
             List<string> boxes = new List<string>();
 
             Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_format=SUBJECT"));
@@ -46,8 +49,16 @@ namespace ZimbraExpoprtnw.Tests
             {
                 "PDF/Attachments/report.txt", "PDF/pdfsave/Briefcase/pdfsave(0).pdf", "PDF/pdfsave/Briefcase/pdfsave(1).pdf",
                 "PDF/pdfsave/Inbox/Lunch plans(1).pdf", "PDF/pdfsave/Inbox/Lunch plans.pdf", "PDF/pdfsave/Inbox/Quarterly report.pdf",
-                "PDF/pdfsave/Tasks/pdfsave(0).msg", "PDF/pdfsave/Tasks/pdfsave(1).msg",
+                "PDF/pdfsave/Tasks/pdfsave(0).msg", "PDF/pdfsave/Tasks/pdfsave(1).msg", "PDF/pdfsave/Tasks/pdfsave(2).msg",
             }, Run.Files(folder + "/out"));
+            Assert.Equal(new[] { "2024-03-05 2024-03-10", "2024-04-01 2024-04-15", "2024-05-02 2024-05-09" }, Run.Files(folder + "/out/PDF/pdfsave/Tasks").Select(f =>
+            {
+                using (Storage.Message msg = new Storage.Message(folder + "/out/PDF/pdfsave/Tasks/" + f))
+                {
+                    Assert.Equal(MessageType.Task, msg.Type);
+                    return msg.Task.StartDate?.ToString("yyyy-MM-dd") + " " + msg.Task.DueDate?.ToString("yyyy-MM-dd");
+                }
+            }).OrderBy(d => d));
             Assert.Equal("Revenue grew by 7 percent.\n", File.ReadAllText(folder + "/out/PDF/Attachments/report.txt"));
             Assert.Contains("(Please find the report attached.)", Content(folder + "/out/PDF/pdfsave/Inbox/Quarterly report.pdf"));
             Assert.Single(boxes);
