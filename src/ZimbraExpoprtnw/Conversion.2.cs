@@ -35,6 +35,7 @@ namespace ZimbraExpoprtnw
                 string attch_path = System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments\\";
                 System.IO.Directory.CreateDirectory(tmp);
                 StringBuilder title_name = new StringBuilder();
+                bool failed = false;
                 for (int k = 0; k < global_var.pos; k++)
                 {
                     if (global_var.stop)
@@ -136,8 +137,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -171,8 +174,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -195,8 +200,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -227,8 +234,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -263,8 +272,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -295,8 +306,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -327,8 +340,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -352,8 +367,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -431,8 +448,10 @@ namespace ZimbraExpoprtnw
                                                         {
                                                             attachment_file.Save(output1 + att_file_name(attachment_file));
                                                         }
-                                                        catch
+                                                        catch (Exception ex)
                                                         {
+                                                            failed = true;
+                                                            MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                         }
                                                     }
                                                     if (global_var.email_att == "EMBED_ATT")
@@ -521,7 +540,8 @@ namespace ZimbraExpoprtnw
                 }
                 if (global_var.email_optn == "NO_OPTION" && System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\PDF"))
                     System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
-                MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 global_var.frmclose = false;
             }
         }

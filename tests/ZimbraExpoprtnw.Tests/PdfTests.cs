@@ -65,6 +65,24 @@ namespace ZimbraExpoprtnw.Tests
         }
 
         [Fact]
+        public void AnAttachmentThatCannotBeSavedShowsAnErrorAndNoSuccess()
+        {
+            string folder = Run.Folder("pdf_locked");
+            string archive = Run.Archive(folder, "pdf_locked", new[] { "Inbox" });
+            List<string> boxes = new List<string>();
+            Directory.CreateDirectory(folder + "/out/PDF/Attachments");
+
+            // The attachment saved by an earlier export is still open in a viewer.
+            using (new FileStream(folder + "/out/PDF/Attachments/report.txt", FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                Assert.Equal(0, Run.Main(boxes, "PDF", folder + "/out", archive, "email_format=SUBJECT"));
+            }
+
+            Assert.Equal(3, Run.Files(folder + "/out/PDF/pdf_locked/Inbox").Count);
+            Assert.StartsWith("ZIMBRA Export: 1.eml could not be fully converted: ", Assert.Single(boxes));
+        }
+
+        [Fact]
         public void NoOptionMergesTheMailsOfEveryFolderIntoOnePdfWithTheAttachmentInside()
         {
             string folder = Run.Folder("pdfmerge");
