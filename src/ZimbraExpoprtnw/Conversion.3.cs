@@ -4,11 +4,12 @@
  * named attachment.pdf; tmp (declared in Conversion.10.cs) must end with a path separator and the
  * folder must exist before either runs. Each copies the target PDF to the
  * scratch file, reads pages from that copy and builds a new document in memory, then overwrites
- * the target. Every method swallows exceptions, so a failure ends it silently.
+ * the target. A failure while a PDF is built is shown in an error box.
  */
 using System;
 using System.Linq;
 using System.IO;
+using System.Windows.Forms;
 using Aspose.Email;
 using iTextSharp;
 using iTextSharp.text;
@@ -25,6 +26,7 @@ namespace ZimbraExpoprtnw
             // PDF work.
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
+            PdfReader pdfReader = null;
             try
             {
                 if (File.Exists(tmp + "attachment.pdf"))
@@ -32,7 +34,7 @@ namespace ZimbraExpoprtnw
                 // The PDF is read from the scratch copy rather than from path + ".pdf", which is
                 // overwritten with the new bytes once the document is built.
                 File.Copy(path + ".pdf", tmp + "attachment.pdf");
-                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                pdfReader = new PdfReader(tmp + "attachment.pdf");
                 Document document = new Document();
                 MemoryStream memoryStream = new MemoryStream();
                 PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
@@ -59,6 +61,7 @@ namespace ZimbraExpoprtnw
                 PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, file_name, file_name, null);
                 pdfWriter.AddFileAttachment(fileSpec);
                 document.Close();
+                pdfReader.Close();
                 File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
                 memoryStream.Close();
                 // The source file is deleted only after the rewritten PDF has been saved, so an
@@ -66,9 +69,10 @@ namespace ZimbraExpoprtnw
                 File.Delete(file_name);
                
             }
-            catch 
-            { 
-                       
+            catch (Exception ex)
+            {
+                pdfReader?.Close();
+                MessageBox.Show(Path.GetFileName(path) + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -111,9 +115,9 @@ namespace ZimbraExpoprtnw
                     copy.Close();
                     document.Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show(f_name + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             merged.Close();
@@ -127,12 +131,13 @@ namespace ZimbraExpoprtnw
         {
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
+            PdfReader pdfReader = null;
             try
             {
                 if (File.Exists(tmp + "attachment.pdf"))
                     File.Delete(tmp + "attachment.pdf");
                 File.Copy(path + ".pdf", tmp + "attachment.pdf");
-                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                pdfReader = new PdfReader(tmp + "attachment.pdf");
                 Document document = new Document();
                 MemoryStream memoryStream = new MemoryStream();
                 PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
@@ -166,8 +171,10 @@ namespace ZimbraExpoprtnw
                 File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
                 memoryStream.Close();
             }
-            catch(Exception)
+            catch (Exception ex)
             {
+                pdfReader?.Close();
+                MessageBox.Show(Path.GetFileName(path) + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
