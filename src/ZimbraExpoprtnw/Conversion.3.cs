@@ -43,16 +43,20 @@ namespace ZimbraExpoprtnw
 
                 for (int i = 1; i <= pdfReader.NumberOfPages; i++)
                 {
-                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.SetPageSize(pdfReader.GetPageSizeWithRotation(i));
                     document.NewPage();
                     PdfContentByte cb = pdfWriter.DirectContent;
                     PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
                     int rotation = pdfReader.GetPageRotation(i);
-                    // Pages rotated 90 or 270 degrees are drawn with a quarter-turn matrix that is
-                    // shifted up by the rotated page height. Other pages are copied unchanged with
-                    // the identity matrix.
-                    if (rotation == 90 || rotation == 270)
+                    // Each page takes the size the source page shows with its rotation, and is drawn
+                    // turned by that rotation (clockwise, shifted back onto the page). Unrotated pages
+                    // are copied unchanged with the identity matrix.
+                    if (rotation == 90)
                         cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 180)
+                        cb.AddTemplate(page, -1.0F, 0, 0, -1.0F, pdfReader.GetPageSizeWithRotation(i).Width, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 270)
+                        cb.AddTemplate(page, 0, 1.0F, -1.0F, 0, pdfReader.GetPageSizeWithRotation(i).Width, 0);
                     else
                         cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
                 }
@@ -154,13 +158,17 @@ namespace ZimbraExpoprtnw
 
                 for (int i = 1; i <= pdfReader.NumberOfPages; i++)
                 {
-                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.SetPageSize(pdfReader.GetPageSizeWithRotation(i));
                     document.NewPage();
                     PdfContentByte cb = pdfWriter.DirectContent;
                     PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
                     int rotation = pdfReader.GetPageRotation(i);
-                    if (rotation == 90 || rotation == 270)
+                    if (rotation == 90)
                         cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 180)
+                        cb.AddTemplate(page, -1.0F, 0, 0, -1.0F, pdfReader.GetPageSizeWithRotation(i).Width, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 270)
+                        cb.AddTemplate(page, 0, 1.0F, -1.0F, 0, pdfReader.GetPageSizeWithRotation(i).Width, 0);
                     else
                         cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
 

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using iTextSharp.text;
 using iTextSharp.text.pdf;
 using MsgReader.Outlook;
 using Xunit;
@@ -80,6 +82,74 @@ namespace ZimbraExpoprtnw.Tests
 
             Assert.Equal(3, Run.Files(folder + "/out/PDF/pdf_locked/Inbox").Count);
             Assert.StartsWith("ZIMBRA Export: 1.eml could not be fully converted: ", Assert.Single(boxes));
+        }
+
+        [Fact]
+        public void EmbeddingKeepsRotatedPagesUpright()
+        {
+            string folder = Run.Folder("pdf_rotate");
+            Directory.CreateDirectory(Conversion.tmp);
+            Directory.CreateDirectory(folder + "/files");
+            File.WriteAllText(folder + "/files/notes.txt", "Agenda attached.");
+            // A portrait page 300 wide and 500 high, shown turned by 0, 90, 180 and 270 degrees.
+            MemoryStream source = new MemoryStream();
+            Document document = new Document(new Rectangle(300, 500));
+            PdfWriter.GetInstance(document, source);
+            document.Open();
+            for (int i = 0; i < 4; i++)
+            {
+                document.NewPage();
+                document.Add(new Paragraph("Page " + (i + 1)));
+            }
+            document.Close();
+            PdfReader stamped = new PdfReader(source.ToArray());
+            for (int i = 1; i <= 4; i++)
+            {
+                stamped.GetPageN(i).Put(PdfName.Rotate, new PdfNumber((i - 1) * 90));
+            }
+            using (FileStream rotated = File.Create(folder + "/mail.pdf"))
+            {
+                new PdfStamper(stamped, rotated).Close();
+            }
+            File.Copy(folder + "/mail.pdf", folder + "/merged.pdf");
+            PdfReader reader = new PdfReader(folder + "/mail.pdf");
+
+            Conversion.mrg_attch(folder + "/merged", folder + "/files");
+            Conversion.attachment(folder + "/mail", folder + "/files/notes.txt");
+
+            foreach (string pdf in new[] { folder + "/mail.pdf", folder + "/merged.pdf" })
+            {
+                PdfReader result = new PdfReader(pdf);
+                for (int i = 1; i <= 4; i++)
+                {
+                    // Each page shows as its source does: the same size, and the source's corners
+                    // drawn (through every cm before the page's Do) where the source shows them.
+                    Assert.Equal(new[] { reader.GetPageSizeWithRotation(i).Width, reader.GetPageSizeWithRotation(i).Height }, new[] { result.GetPageSizeWithRotation(i).Width, result.GetPageSizeWithRotation(i).Height });
+                    List<float[]> cms = Regex.Matches(Encoding.ASCII.GetString(result.GetPageContent(i)).Split(new[] { " Do" }, 0)[0], @"((?:\S+ ){6})cm")
+                        .Cast<Match>().Select(m => m.Groups[1].Value.Trim().Split(' ').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).Reverse().ToList();
+                    foreach (float[] corner in new[] { new[] { 0f, 0f }, new[] { 300f, 0f }, new[] { 0f, 500f } })
+                    {
+                        float[] drawn = cms.Aggregate(corner, (q, m) => new[] { m[0] * q[0] + m[2] * q[1] + m[4], m[1] * q[0] + m[3] * q[1] + m[5] });
+                        Assert.Equal(Shown(corner, reader, i), Shown(drawn, result, i));
+                    }
+                }
+                Assert.EndsWith("notes.txt", Assert.Single(Embedded(pdf)).Key);
+            }
+        }
+
+        /// <summary>
+        /// Where a point of a page shows on screen: the page's rotation turns it clockwise.
+        /// </summary>
+        private static float[] Shown(float[] p, PdfReader pdf, int page)
+        {
+            Rectangle box = pdf.GetPageSize(page);
+            switch (pdf.GetPageRotation(page))
+            {
+                case 90: return new[] { p[1], box.Width - p[0] };
+                case 180: return new[] { box.Width - p[0], box.Height - p[1] };
+                case 270: return new[] { box.Height - p[1], p[0] };
+                default: return p;
+            }
         }
 
         [Fact]
