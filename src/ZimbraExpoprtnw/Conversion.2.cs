@@ -35,6 +35,7 @@ namespace ZimbraExpoprtnw
                 string attch_path = System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments\\";
                 System.IO.Directory.CreateDirectory(tmp);
                 StringBuilder title_name = new StringBuilder();
+                bool failed = false;
                 for (int k = 0; k < global_var.pos; k++)
                 {
                     if (global_var.stop)
@@ -136,8 +137,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -171,8 +174,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -195,8 +200,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -227,8 +234,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -263,8 +272,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -295,8 +306,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -327,8 +340,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -352,8 +367,10 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         attachment_file.Save(output1 + att_file_name(attachment_file));
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -431,8 +448,10 @@ namespace ZimbraExpoprtnw
                                                         {
                                                             attachment_file.Save(output1 + att_file_name(attachment_file));
                                                         }
-                                                        catch
+                                                        catch (Exception ex)
                                                         {
+                                                            failed = true;
+                                                            MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                         }
                                                     }
                                                     if (global_var.email_att == "EMBED_ATT")
@@ -465,8 +484,7 @@ namespace ZimbraExpoprtnw
                                             string[] date_value = new string[50];
                                             foreach (Match match1 in vc_data.Matches(Bbody))
                                             {
-                                                int vc_value = Bbody.IndexOf("VALUE=DATE");
-                                                string new_text = Bbody.Substring(match1.Index, (vc_value - 100));
+                                                string new_text = Bbody.Substring(match1.Index);
                                                 string[] date_strip = new_text.Split(':');
                                                 string first_date = date_strip[1];
                                                 string start_date_val = first_date.Substring(0, 4) + "-" + first_date.Substring(4, 2) + "-" + first_date.Substring(6, 2);
@@ -522,7 +540,8 @@ namespace ZimbraExpoprtnw
                 }
                 if (global_var.email_optn == "NO_OPTION" && System.IO.Directory.Exists(global_var.output + global_var.output_name + "\\PDF"))
                     System.IO.Directory.Delete(global_var.output + global_var.output_name + "\\PDF", true);
-                MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 global_var.frmclose = false;
             }
         }

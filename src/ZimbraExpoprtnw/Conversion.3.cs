@@ -4,11 +4,12 @@
  * named attachment.pdf; tmp (declared in Conversion.10.cs) must end with a path separator and the
  * folder must exist before either runs. Each copies the target PDF to the
  * scratch file, reads pages from that copy and builds a new document in memory, then overwrites
- * the target. Every method swallows exceptions, so a failure ends it silently.
+ * the target. A failure while a PDF is built is shown in an error box.
  */
 using System;
 using System.Linq;
 using System.IO;
+using System.Windows.Forms;
 using Aspose.Email;
 using iTextSharp;
 using iTextSharp.text;
@@ -25,6 +26,7 @@ namespace ZimbraExpoprtnw
             // PDF work.
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
+            PdfReader pdfReader = null;
             try
             {
                 if (File.Exists(tmp + "attachment.pdf"))
@@ -32,7 +34,7 @@ namespace ZimbraExpoprtnw
                 // The PDF is read from the scratch copy rather than from path + ".pdf", which is
                 // overwritten with the new bytes once the document is built.
                 File.Copy(path + ".pdf", tmp + "attachment.pdf");
-                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                pdfReader = new PdfReader(tmp + "attachment.pdf");
                 Document document = new Document();
                 MemoryStream memoryStream = new MemoryStream();
                 PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
@@ -41,16 +43,20 @@ namespace ZimbraExpoprtnw
 
                 for (int i = 1; i <= pdfReader.NumberOfPages; i++)
                 {
-                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.SetPageSize(pdfReader.GetPageSizeWithRotation(i));
                     document.NewPage();
                     PdfContentByte cb = pdfWriter.DirectContent;
                     PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
                     int rotation = pdfReader.GetPageRotation(i);
-                    // Pages rotated 90 or 270 degrees are drawn with a quarter-turn matrix that is
-                    // shifted up by the rotated page height. Other pages are copied unchanged with
-                    // the identity matrix.
-                    if (rotation == 90 || rotation == 270)
+                    // Each page takes the size the source page shows with its rotation, and is drawn
+                    // turned by that rotation (clockwise, shifted back onto the page). Unrotated pages
+                    // are copied unchanged with the identity matrix.
+                    if (rotation == 90)
                         cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 180)
+                        cb.AddTemplate(page, -1.0F, 0, 0, -1.0F, pdfReader.GetPageSizeWithRotation(i).Width, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 270)
+                        cb.AddTemplate(page, 0, 1.0F, -1.0F, 0, pdfReader.GetPageSizeWithRotation(i).Width, 0);
                     else
                         cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
                 }
@@ -59,6 +65,7 @@ namespace ZimbraExpoprtnw
                 PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, file_name, file_name, null);
                 pdfWriter.AddFileAttachment(fileSpec);
                 document.Close();
+                pdfReader.Close();
                 File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
                 memoryStream.Close();
                 // The source file is deleted only after the rewritten PDF has been saved, so an
@@ -66,9 +73,10 @@ namespace ZimbraExpoprtnw
                 File.Delete(file_name);
                
             }
-            catch 
-            { 
-                       
+            catch (Exception ex)
+            {
+                pdfReader?.Close();
+                MessageBox.Show(Path.GetFileName(path) + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -111,9 +119,9 @@ namespace ZimbraExpoprtnw
                     copy.Close();
                     document.Close();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show(f_name + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             merged.Close();
@@ -127,12 +135,13 @@ namespace ZimbraExpoprtnw
         {
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
+            PdfReader pdfReader = null;
             try
             {
                 if (File.Exists(tmp + "attachment.pdf"))
                     File.Delete(tmp + "attachment.pdf");
                 File.Copy(path + ".pdf", tmp + "attachment.pdf");
-                PdfReader pdfReader = new PdfReader(tmp + "attachment.pdf");
+                pdfReader = new PdfReader(tmp + "attachment.pdf");
                 Document document = new Document();
                 MemoryStream memoryStream = new MemoryStream();
                 PdfWriter pdfWriter = PdfWriter.GetInstance(document, memoryStream);
@@ -149,13 +158,17 @@ namespace ZimbraExpoprtnw
 
                 for (int i = 1; i <= pdfReader.NumberOfPages; i++)
                 {
-                    document.SetPageSize(pdfReader.GetPageSize(i));
+                    document.SetPageSize(pdfReader.GetPageSizeWithRotation(i));
                     document.NewPage();
                     PdfContentByte cb = pdfWriter.DirectContent;
                     PdfImportedPage page = pdfWriter.GetImportedPage(pdfReader, i);
                     int rotation = pdfReader.GetPageRotation(i);
-                    if (rotation == 90 || rotation == 270)
+                    if (rotation == 90)
                         cb.AddTemplate(page, 0, -1.0F, 1.0F, 0, 0, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 180)
+                        cb.AddTemplate(page, -1.0F, 0, 0, -1.0F, pdfReader.GetPageSizeWithRotation(i).Width, pdfReader.GetPageSizeWithRotation(i).Height);
+                    else if (rotation == 270)
+                        cb.AddTemplate(page, 0, 1.0F, -1.0F, 0, pdfReader.GetPageSizeWithRotation(i).Width, 0);
                     else
                         cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
 
@@ -166,8 +179,10 @@ namespace ZimbraExpoprtnw
                 File.WriteAllBytes(path + ".pdf", memoryStream.ToArray());
                 memoryStream.Close();
             }
-            catch(Exception)
+            catch (Exception ex)
             {
+                pdfReader?.Close();
+                MessageBox.Show(Path.GetFileName(path) + ".pdf could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
