@@ -43,14 +43,15 @@ namespace ZimbraExpoprtnw
                 DirectoryInfo att = Directory.CreateDirectory(attachtemp);
                 int j;
                 int count1 = 0;
+                bool failed = false;
                 j = 0;
                 // Each pass handles one row j of global_var.chk_folder, and the loop stops when j
                 // reaches global_var.pos.
                 while (j < global_var.pos)
                 {
-                    // Any exception in a folder is caught at the end of this block and j still
-                    // advances, so one failing folder ends only that folder's conversion and the
-                    // run goes on with the next.
+                    // Any exception in a folder is caught at the end of this block, shown in an
+                    // error box, and j still advances, so one failing folder ends only that
+                    // folder's conversion and the run goes on with the next.
                     try
                     {
                         if (global_var.stop == true)
@@ -88,7 +89,7 @@ namespace ZimbraExpoprtnw
                             string destination = global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\";
                             // dub is the source folder holding this folder's extracted files. It
                             // is not created here, so if it is missing, GetFiles throws and the
-                            // folder-level catch skips this folder.
+                            // folder-level catch reports and skips this folder.
                             DirectoryInfo dub = new DirectoryInfo(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\");
                             DirectoryInfo cub = Directory.CreateDirectory(folder_temp + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\");
                             // FileMode.Create truncates an existing MBOX of the same name, so
@@ -205,7 +206,7 @@ namespace ZimbraExpoprtnw
                                                     // MapiMessage and turned back into a MailMessage by
                                                     // the interpretor chosen for its message class, then
                                                     // appended. A failure anywhere in this chain drops
-                                                    // only this message.
+                                                    // only this message and is shown in an error box.
                                                     test.Save(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
                                                     MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg");
 
@@ -214,9 +215,10 @@ namespace ZimbraExpoprtnw
 
                                                     writer.WriteMessage(mail);
                                                 }
-                                                catch
+                                                catch (Exception ex)
                                                 {
-
+                                                    failed = true;
+                                                    MessageBox.Show(st + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                 }
                                                 // r and mail_count rise even when the save failed,
                                                 // so a dropped message still counts toward the
@@ -287,7 +289,7 @@ namespace ZimbraExpoprtnw
                                                         // named by r alone, such as 7.msg. Neither r nor
                                                         // mail_count is raised here, and an exception in
                                                         // this chain reaches only the folder-level catch,
-                                                        // which ends this folder.
+                                                        // which ends this folder and reports it.
                                                         message1.Save(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
                                                         MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg");
 
@@ -316,7 +318,7 @@ namespace ZimbraExpoprtnw
                                                         foreach (Match match in regex.Matches(meta))
                                                         {
                                                             int index24 = meta.IndexOf("VALUE=DATE");
-                                                            string part = meta.Substring(match.Index, index24 - 100);
+                                                            string part = meta.Substring(match.Index);
                                                             // The date is read from the text after the first
                                                             // colon of each extracted part. Its first eight
                                                             // characters, in yyyyMMdd form, are reshaped to
@@ -363,15 +365,20 @@ namespace ZimbraExpoprtnw
                         }
 
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        failed = true;
+                        MessageBox.Show(global_var.chk_folder[j, j + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                     // j advances after the catch, so a folder that threw is left partly written
                     // and the next folder still runs.
                     j++;
 
                 }
-                // This message appears after the loop in every case: when it ended normally, when
-                // it was stopped, or when folders failed silently.
-                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                // This message appears after the loop when it ended normally or was stopped, but
+                // not when a folder or a message failed.
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // The counters and frmclose are reset only on this path; a stop before the loop
                 // leaves them unchanged.
                 global_var.mail_count = 0;

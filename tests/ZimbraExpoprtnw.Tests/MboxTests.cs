@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MimeKit;
+using MsgReader.Outlook;
 using Xunit;
 
 namespace ZimbraExpoprtnw.Tests
@@ -13,7 +14,11 @@ namespace ZimbraExpoprtnw.Tests
         public void MboxHoldsEveryMailWithItsPartsAndTasksTheirMsg()
         {
             string folder = Run.Folder("mbox");
-            string archive = Run.Archive(folder, "mboxuser", new[] { "Inbox", "Tasks" });
+            // A task whose dates come first in its metadata.
+            string archive = Run.Archive(folder, "mboxuser", new[] { "Inbox", "Tasks" }, new Dictionary<string, string>
+            {
+                ["Tasks/3.meta"] = @"{""subject"": ""Call the bank"", ""date"": ""1709633700000"", ""Path"": ""/Tasks"", ""metadata"": ""DTSTART;VALUE=DATE:20240305\nDUE;VALUE=DATE:20240312\nSUMMARY:Call the bank""}",
+            });
             // Attachments are staged there; the job must make it itself.
             if (Directory.Exists(Path.Combine(Path.GetTempPath(), "ZIMBRA_Attachments")))
             {
@@ -23,7 +28,13 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Equal(0, Run.Main("MBOX", folder + "/out", archive));
 
             string output = folder + "/out/MBOX/mboxuser/";
-            Assert.Equal(new List<string> { "Tasks.mbox", "mboxuser(0).msg", "mboxuser(1).msg" }, Run.Files(output + "Tasks"));
+            Assert.Equal(new List<string> { "Tasks.mbox", "mboxuser(0).msg", "mboxuser(1).msg", "mboxuser(2).msg" }, Run.Files(output + "Tasks"));
+            List<Storage.Message> tasks = Enumerable.Range(0, 3).Select(n => new Storage.Message(output + "Tasks/mboxuser(" + n + ").msg")).ToList();
+            Storage.Message bank = tasks.Single(m => m.Subject == "Call the bank");
+            Assert.Equal(MessageType.Task, bank.Type);
+            Assert.Equal(new DateTime(2024, 3, 5), bank.Task.StartDate.Value.Date);
+            Assert.Equal(new DateTime(2024, 3, 12), bank.Task.DueDate.Value.Date);
+            tasks.ForEach(task => task.Dispose());
             List<MimeMessage> mails = new List<MimeMessage>();
             using (Stream stream = File.OpenRead(output + "Inbox/Inbox.mbox"))
             {
@@ -39,6 +50,24 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Equal(new DateTimeOffset(2024, 3, 5, 10, 15, 0, TimeSpan.Zero), report.Date);
             Assert.Contains("report attached", report.TextBody);
             Assert.Equal("report.txt", Assert.Single(report.Attachments).ContentDisposition.FileName);
+        }
+
+        [Fact]
+        public void MboxShowsTheFolderThatFailedAndNoSuccess()
+        {
+            string folder = Run.Folder("mbox_failed");
+            // A Briefcase item whose metadata was cut short.
+            string archive = Run.Archive(folder, "mbox_failed", new[] { "Inbox" }, new Dictionary<string, string>
+            {
+                ["Briefcase/1.meta"] = @"{""subject"": ""budget.xlsx"", ""date"": ""1709633700000"", ""sender"": ""alice@exa",
+            });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "MBOX", folder + "/out", archive, "Briefcase", "Inbox"));
+
+            Assert.Contains(boxes, box => box.StartsWith("ZIMBRA Export: Briefcase could not be fully converted: "));
+            Assert.DoesNotContain(boxes, box => box.Contains("Conversion Done Successfully!"));
+            Assert.Equal(new List<string> { "Briefcase/Briefcase.mbox", "Inbox/Inbox.mbox" }, Run.Files(folder + "/out/MBOX/mbox_failed"));
         }
     }
 }
