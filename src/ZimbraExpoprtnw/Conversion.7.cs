@@ -36,6 +36,7 @@ namespace ZimbraExpoprtnw
 			{
 				// str2 holds the current database size text used by the split check.
 				string str2 = "";
+				bool failed = false;
 				FolderInfo info = null;
 				string tempPath = Path.GetTempPath();
 				int index = 0;
@@ -132,7 +133,8 @@ namespace ZimbraExpoprtnw
 				// index is still 0 here, so the first database is named after the first row's
 				// backup entry.
 				global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[index, index]);
-				database = hub.CreateFromTemplate("", str7 + global_var.tgz_name + ".nsf", true, 0);
+				// A database left by an earlier run into the same folder is opened and added to.
+				database = File.Exists(str7 + global_var.tgz_name + ".nsf") ? directory.OpenDatabase(str7 + global_var.tgz_name + ".nsf", true) : hub.CreateFromTemplate("", str7 + global_var.tgz_name + ".nsf", true, 0);
 				global_var.nsf_path = str7 + global_var.tgz_name + ".nsf";
 				database.Title = "BelvoTo";
 				database.GrantAccess("Default", ACLLEVEL.ACLLEVEL_READER);
@@ -148,8 +150,8 @@ namespace ZimbraExpoprtnw
 				// [i,i+1] is the folder name inside it.
 				while (index < global_var.pos)
 				{
-					// Any exception ends the rest of the current folder silently, and the loop
-					// moves on to the next row.
+					// Any exception ends the rest of the current folder with an error box, and the
+					// loop moves on to the next row.
 					try
 					{
 						if (global_var.stop)
@@ -262,7 +264,7 @@ namespace ZimbraExpoprtnw
 										if (Convert.ToDouble(str2.Replace(" MB", "").Replace(" GB", "")) >= Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", "")))
 										{
 											num2++;
-											database = hub.CreateFromTemplate("", str7 + global_var.tgz_name + "(" + num2 + ").nsf", true, 0);
+											database = File.Exists(str7 + global_var.tgz_name + "(" + num2 + ").nsf") ? directory.OpenDatabase(str7 + global_var.tgz_name + "(" + num2 + ").nsf", true) : hub.CreateFromTemplate("", str7 + global_var.tgz_name + "(" + num2 + ").nsf", true, 0);
 											database.Title = "BelvoTo";
 											database.GrantAccess("Default", ACLLEVEL.ACLLEVEL_READER);
 											global_var.nsf_path = str7 + global_var.tgz_name + "(" + num2 + ").nsf";
@@ -363,8 +365,7 @@ namespace ZimbraExpoprtnw
 											{
 												try
 												{
-													int num6 = str21.IndexOf("VALUE=DATE");
-													string str23 = str21.Substring(match.Index, num6 - 100);
+													string str23 = str21.Substring(match.Index);
 													string[] strArray2 = str23.Split(new char[] { ':' });
 													string str24 = strArray2[1];
 													string str25 = str24.Substring(0, 4) + "-" + str24.Substring(4, 2) + "-" + str24.Substring(6, 2);
@@ -396,6 +397,7 @@ namespace ZimbraExpoprtnw
 											header.SetHeaderVal(str22);
 											document.Save(true, true, false);
 											global_var.mail_count++;
+											stream.Close();
 										}
 									}
 									else if (value == "Cal")
@@ -417,12 +419,11 @@ namespace ZimbraExpoprtnw
 											{
 												try
 												{
-													int num8 = metadata.IndexOf("TZID");
 													// Each piece after the first ':' is read as
 													// YYYYMMDDThhmmss. It is reformatted as "YYYY-MM-DD
 													// T hh:mm:ss" and the 'T' is then removed, so
 													// Convert.ToDateTime can parse it.
-													tzidPart = metadata.Substring(match.Index, num8);
+													tzidPart = metadata.Substring(match.Index);
 													string[] strArray3 = tzidPart.Split(new char[] { ':' });
 													string str41 = strArray3[1];
 													string str42 = str41.Substring(0, 4) + "-" + str41.Substring(4, 2) + "-" + str41.Substring(6, 2) + " " + str41.Substring(8, 1) + " " + str41.Substring(9, 2) + ":" + str41.Substring(11, 2) + ":" + str41.Substring(13, 2);
@@ -457,6 +458,7 @@ namespace ZimbraExpoprtnw
 											header.SetHeaderVal(str38);
 											document2.Save(true, true, false);
 											global_var.mail_count++;
+											stream.Close();
 										}
 									}
 								}
@@ -491,16 +493,23 @@ namespace ZimbraExpoprtnw
 								header.SetHeaderVal(str30);
 								document4.Save(true, true, false);
 								global_var.mail_count++;
+								stream.Close();
 							}
 						}
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						failed = true;
+						MessageBox.Show(global_var.chk_folder[index, index + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 					index++;
 				}
-				// Shown once all rows are done, even when the loop ended early because of stop.
-				MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				// Shown once all rows are done, even when the loop ended early because of stop,
+				// unless a folder failed.
+				if (!failed)
+				{
+					MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				}
 				// Resets the counter and frmclose for the next run.
 				global_var.mail_count = 0;
 				global_var.frmclose = false;
