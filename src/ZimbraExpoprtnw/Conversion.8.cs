@@ -60,7 +60,8 @@ namespace ZimbraExpoprtnw
                 d = notesDir.OpenDatabase("pernames.ntf", true);
                 // An empty server name makes the database local; the true argument makes it
                 // inherit design changes from the template, and 0 sets no size limit.
-                databaseInfo = d.CreateFromTemplate("", (finalPath + "contacts.nsf"), true, 0);
+                // A contacts.nsf left by an earlier run into the same folder is opened and added to.
+                databaseInfo = System.IO.File.Exists(finalPath + "contacts.nsf") ? notesDir.OpenDatabase(finalPath + "contacts.nsf", true) : d.CreateFromTemplate("", (finalPath + "contacts.nsf"), true, 0);
 
                 string db_new_path = finalPath + "contacts.nsf";
 
@@ -83,8 +84,8 @@ namespace ZimbraExpoprtnw
                 // and [m,m+1] holds the mail folder name inside it.
                 while (m < global_var.pos)
                 {
-                    // Any exception in a row abandons the rest of that row's files; the empty
-                    // catch swallows it and m++ below still moves on to the next row.
+                    // Any exception in a row abandons the rest of that row's files; the catch
+                    // shows it in an error box and m++ below still moves on to the next row.
                     try
                     {
                         if (global_var.stop == true)
@@ -176,15 +177,13 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                // Substring(index, index) takes as many characters
-                                                // as the key's offset; if that runs past the end, or
-                                                // the slice holds no colon and word[1] throws, the
-                                                // catch retries with a fixed 20-character slice. If
+                                                // The text from the key to the end is taken; if the
+                                                // slice holds no colon and word[1] throws, the catch
+                                                // retries with a fixed 20-character slice. If
                                                 // "firstName" is missing, IndexOf returns -1 and
-                                                // both attempts throw, leaving the whole row to the
-                                                // outer catch.
+                                                // both attempts throw, leaving the first name empty.
                                                 int index = temp.IndexOf("firstName");
-                                                var name_1 = temp.Substring(index, index);
+                                                var name_1 = temp.Substring(index);
                                                 string[] word = name_1.Split(':');
                                                 var first = word[1];
                                                 // word[1] is the text between the first and second
@@ -194,20 +193,25 @@ namespace ZimbraExpoprtnw
                                             }
                                             catch
                                             {
-                                                int ind = temp.IndexOf("firstName");
-                                                var nam = temp.Substring(ind, 20);
-                                                string[] wor = nam.Split(':');
-                                                var fir = wor[1];
-                                                firstName = System.Text.RegularExpressions.Regex.Replace(fir, "[0-9]", "");
+                                                try
+                                                {
+                                                    int ind = temp.IndexOf("firstName");
+                                                    var nam = temp.Substring(ind, 20);
+                                                    string[] wor = nam.Split(':');
+                                                    var fir = wor[1];
+                                                    firstName = System.Text.RegularExpressions.Regex.Replace(fir, "[0-9]", "");
+                                                }
+                                                catch
+                                                {
+                                                }
                                             }
 
                                             try
                                             {
-                                                // lastName always uses a 20-character slice, and a
-                                                // failure leaves it empty rather than "Not
-                                                // Available", unlike the fields below.
+                                                // A lastName failure leaves it empty rather than
+                                                // "Not Available", unlike the fields below.
                                                 int inde = temp.IndexOf("lastName");
-                                                var nam = temp.Substring(inde, 20);
+                                                var nam = temp.Substring(inde);
                                                 string[] wo = nam.Split(':');
                                                 var las = wo[1];
                                                 lastName = System.Text.RegularExpressions.Regex.Replace(las, "[0-9]", "");
@@ -219,12 +223,12 @@ namespace ZimbraExpoprtnw
                                             int index1 = temp.IndexOf("homeCity");
                                             try
                                             {
-                                                // The slice length again equals the key's offset.
+                                                // The slice again runs to the end of the text.
                                                 // "\d+$" removes only trailing digits, and commas
                                                 // become spaces; for example a city value of
                                                 // "Leeds,12" gives "Leeds 12" and then "Leeds " once
                                                 // the trailing digits are gone.
-                                                City = temp.Substring(index1, index1);
+                                                City = temp.Substring(index1);
                                                 string[] word_city = City.Split(':');
                                                 var city = word_city[1];
                                                 string pattern = @"\d+$";
@@ -244,7 +248,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int inde = temp.IndexOf("homeCountry");
-                                                var nam = temp.Substring(inde, inde);
+                                                var nam = temp.Substring(inde);
                                                 string[] wo = nam.Split(':');
                                                 var las = wo[1];
                                                 string pattern = @"\d+$";
@@ -261,11 +265,9 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index74 = temp.IndexOf("homeStreet");
-                                                // Street, company and job title each take a
-                                                // 50-character slice, so a value near the end of the
-                                                // metadata string throws and falls back to "Not
-                                                // Available".
-                                                var name_ = temp.Substring(index74, 50);
+                                                // Street, company and job title each take the text
+                                                // from their key to the end.
+                                                var name_ = temp.Substring(index74);
                                                 string[] word_ = name_.Split(':');
                                                 var first_ = word_[1];
                                                 string pattern = @"\d+$";
@@ -282,17 +284,13 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index74 = temp.IndexOf("email");
-                                                // The length here is the offset plus 30, so the
-                                                // slice grows the later "email" appears; an email
-                                                // found at offset 100 needs 130 characters after it
-                                                // or the catch runs.
-                                                var name_ = temp.Substring(index74, index74 + 30);
+                                                var name_ = temp.Substring(index74);
                                                 string[] word_ = name_.Split(':');
                                                 var first_ = word_[1];
-                                                // All digits are stripped from the email value as
-                                                // well, so any digits inside the address are
-                                                // removed.
-                                                email = System.Text.RegularExpressions.Regex.Replace(first_, "[0-9]", "");
+                                                // Only the trailing digits, the next key's length,
+                                                // are stripped from the email value, so digits
+                                                // inside the address stay.
+                                                email = System.Text.RegularExpressions.Regex.Replace(first_, "[0-9]+$", "");
                                             }
                                             catch
                                             {
@@ -302,12 +300,12 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index74 = temp.IndexOf("mobilePhone");
-                                                // The phone value keeps its digits: a 24-character
-                                                // slice is split on ':' and the second piece is used
-                                                // as it is.
-                                                var name_ = temp.Substring(index74, 24);
+                                                // The phone value keeps its digits: the piece after
+                                                // the first ':' is cut to the length declared by the
+                                                // digits just before that colon.
+                                                var name_ = temp.Substring(index74);
                                                 string[] word_ = name_.Split(':');
-                                                mobilePhone = word_[1];
+                                                mobilePhone = word_[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(word_[0], @"\d+$").Value));
                                             }
                                             catch
                                             {
@@ -317,7 +315,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index74 = temp.IndexOf("company");
-                                                var name_ = temp.Substring(index74, 50);
+                                                var name_ = temp.Substring(index74);
                                                 string[] word_ = name_.Split(':');
                                                 var first_ = word_[1];
                                                 string pattern = @"\d+$";
@@ -334,7 +332,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index74 = temp.IndexOf("jobTitle");
-                                                var name_ = temp.Substring(index74, 50);
+                                                var name_ = temp.Substring(index74);
                                                 string[] word_ = name_.Split(':');
                                                 var first_ = word_[1];
                                                 string pattern = @"\d+$";
@@ -413,9 +411,9 @@ namespace ZimbraExpoprtnw
                         }
 
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        System.Windows.Forms.MessageBox.Show(global_var.chk_folder[m, m + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     m++;
                 }
@@ -443,13 +441,14 @@ namespace ZimbraExpoprtnw
                 Domino.NotesDatabase databaseInfo;
                 databaseInfo = null;
                 Domino.NotesDatabase d = null;
+                bool failed = false;
 
                 // split_counter numbers the extra databases, starting at 1 for the first split;
                 // it runs across the whole method, as the archive's database carries over to its
                 // later rows.
                 int split_counter = 0;
 
-                // Clearing tgz_path makes sure the first row always creates a database.
+                // Clearing tgz_path makes sure the first row always creates or opens a database.
                 global_var.tgz_path = "";
                 System.IO.DirectoryInfo finalDirectory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
 
@@ -459,7 +458,7 @@ namespace ZimbraExpoprtnw
                 while (m < global_var.pos)
                 {
                     // An exception anywhere in a row, including template or file failures, is
-                    // swallowed and the loop moves on to the next row.
+                    // shown in an error box and the loop moves on to the next row.
                     try
                     {
                         if (global_var.stop == true)
@@ -570,8 +569,9 @@ namespace ZimbraExpoprtnw
                             global_var.total_count = 0;
 
                             // The database is named after the archive file and built from the
-                            // chosen template, local, inheriting design, with no size limit.
-                            databaseInfo = d.CreateFromTemplate("", (finalPath + global_var.tgz_name + ".nsf"), true, 0);
+                            // chosen template, local, inheriting design, with no size limit; one
+                            // left by an earlier run into the same folder is opened and added to.
+                            databaseInfo = System.IO.File.Exists(finalPath + global_var.tgz_name + ".nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + ".nsf", true) : d.CreateFromTemplate("", (finalPath + global_var.tgz_name + ".nsf"), true, 0);
 
                             // nsf_path records the file that the split-size check measures; it is
                             // updated whenever a numbered database is created.
@@ -682,7 +682,7 @@ namespace ZimbraExpoprtnw
 
                                         // Extra databases are named archive(1).nsf, archive(2).nsf
                                         // and so on, created from the same template d.
-                                        databaseInfo = d.CreateFromTemplate("", finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true, 0);
+                                        databaseInfo = System.IO.File.Exists(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true) : d.CreateFromTemplate("", finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true, 0);
                                         databaseInfo.Title = "BelvoTo";
                                         databaseInfo.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
                                         // After a split, nsf_path points to the new file, so the
@@ -794,15 +794,19 @@ namespace ZimbraExpoprtnw
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                 {
-
+                    failed = true;
+                    System.Windows.Forms.MessageBox.Show(global_var.chk_folder[m, m + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                     m++;
                 }
-                // The completion message is shown after the loop even if rows were skipped by the
-                // empty catches or the run was stopped.
-                System.Windows.Forms.MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                // The completion message is shown after the loop unless a row failed; it is
+                // shown even if attachments were skipped by the empty catch or the run was stopped.
+                if (!failed)
+                {
+                    System.Windows.Forms.MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+                }
                 global_var.mail_count = 0;
                 // frmclose is set to false once the run is over and the counter has been cleared.
                 global_var.frmclose = false;
