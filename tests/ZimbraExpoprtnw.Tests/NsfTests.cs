@@ -66,6 +66,10 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Contains("\nFolder Inbox: ", report);
             Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepa.nsf", "Header Subject: Re: Quarterly report"));
             Assert.Contains("\nFolder Sent: ", Document(folder + "/out/NSF/sepb.nsf", "Header Subject: Re: Quarterly report"));
+
+            // A second run into the same folder adds to the databases it left.
+            Assert.Equal(0, Run.Main("NSF_SEPARATE", folder + "/out", first, second));
+            Assert.Equal(8, Regex.Matches(File.ReadAllText(folder + "/out/NSF/sepa.nsf"), "Item Form: Message").Count);
         }
 
         [Fact]
@@ -82,6 +86,10 @@ namespace ZimbraExpoprtnw.Tests
             List<string> databases = Run.Files(folder + "/out");
             Assert.Equal(new List<string> { "NSF/split(1).nsf", "NSF/split(2).nsf", "NSF/split.nsf" }, databases);
             Assert.Equal(5, databases.Sum(database => Regex.Matches(File.ReadAllText(folder + "/out/" + database), "Item Form: Message").Count));
+
+            // A second run into the same folder adds to the split databases it left.
+            Assert.Equal(0, Run.Main("NSF_SEPARATE", folder + "/out", archive, "split_size=0.01 MB"));
+            Assert.Equal(10, Run.Files(folder + "/out").Sum(database => Regex.Matches(File.ReadAllText(folder + "/out/" + database), "Item Form: Message").Count));
         }
 
         [Fact]
@@ -110,12 +118,14 @@ namespace ZimbraExpoprtnw.Tests
             string archive = Run.Archive(folder, "notmpl", new[] { "Inbox" });
             Directory.CreateDirectory(folder + "/notesdata");
             List<string> boxes = new List<string>();
+            List<string> separateBoxes = new List<string>();
 
             string data = Environment.GetEnvironmentVariable("NOTES_DATA");
             Environment.SetEnvironmentVariable("NOTES_DATA", folder + "/notesdata");
             try
             {
                 Assert.Equal(0, Run.Main(boxes, "NSF", folder + "/out", archive));
+                Assert.Equal(0, Run.Main(separateBoxes, "NSF_SEPARATE", folder + "/out", archive));
             }
             finally
             {
@@ -124,7 +134,80 @@ namespace ZimbraExpoprtnw.Tests
 
             // Only the box of the missing Notes; no completion box.
             Assert.Equal(new[] { "MBOX Export: Lotus Notes is not properly configured or installed !!" }, boxes);
+            // NSF_SEPARATE then fails the folder: an error box, and no completion box.
+            Assert.Equal(2, separateBoxes.Count);
+            Assert.Equal(boxes[0], separateBoxes[0]);
+            Assert.StartsWith("ZIMBRA Export: Inbox could not be fully converted: ", separateBoxes[1]);
             Assert.Empty(Run.Files(folder + "/out"));
+        }
+
+        [Fact]
+        public void NsfReadsPlainTaskAndAppointmentDatesReportsAFailedFolderAndRunsAgain()
+        {
+            string folder = Run.Folder("nsf_dates");
+            string archive = Run.Archive(folder, "nsf_dates", new string[0], new Dictionary<string, string>
+            {
+                { "Tasks/1.meta", "{\"subject\": \"Pay rent\", \"metadata\": \"DTSTART;VALUE=DATE:20240305\\nDUE;VALUE=DATE:20240310\\n\"}" },
+                { "Calendar/1.meta", "{\"subject\": \"Standup\", \"metadata\": \"DTEND;TZID=Europe/Berlin:20240305T110000\\nDTSTART;TZID=Europe/Berlin:20240305T100000\\n\"}" },
+                // A .meta cut short, which is not JSON.
+                { "Home Tasks/1.meta", "{\"subject\": \"Call plumber\", \"metadata\": \"DTSTART;VALUE=DA" },
+            });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "NSF", folder + "/out", archive));
+
+            string database = folder + "/out/NSF/nsf_dates.nsf";
+            string task = Document(database, "Header Subject: Pay rent");
+            Assert.Contains("Header StartDate: " + new DateTime(2024, 3, 5) + "\n", task);
+            Assert.Contains("Header DueDate: " + new DateTime(2024, 3, 10) + "\n", task);
+            string standup = Document(database, "Header Subject: Standup");
+            Assert.Contains("Header StartDate: " + new DateTime(2024, 3, 5, 10, 0, 0) + "\n", standup);
+            Assert.Contains("Header DueDate: " + new DateTime(2024, 3, 5, 11, 0, 0) + "\n", standup);
+            Assert.StartsWith("ZIMBRA Export: Home Tasks could not be fully converted: ", Assert.Single(boxes));
+
+            // A second run into the same folder adds to the database it left.
+            Assert.Equal(0, Run.Main("NSF", folder + "/out", archive));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(database), "Header Subject: Pay rent").Count);
+        }
+
+        [Fact]
+        public void NsfContactsReadsPlainMetadataReportsAFailedFolderAndRunsAgain()
+        {
+            string folder = Run.Folder("nsf_contacts");
+            Func<string, string, string> meta = (subject, fields) => "{\"subject\": \"" + subject + "\", \"metadata\": \"d4:fldsd" + fields + "ee\"}";
+            string archive = Run.Archive(folder, "nsf_contacts", new string[0], new Dictionary<string, string>
+            {
+                { "Contacts/1.meta", meta("Anna Vandenberghe", "7:company4:Acme5:email21:anna.smith7@acme.test9:firstName4:Anna8:homeCity4:Lyon11:homeCountry6:France10:homeStreet9:1 Main St8:jobTitle8:Engineer8:lastName12:Vandenberghe11:mobilePhone8:555-0100") },
+                { "Contacts/2.meta", meta("Dubois", "8:homeCity5:Paris8:lastName6:Dubois11:mobilePhone8:555-0199") },
+                { "Contacts/3.meta", meta("Bert Jones", "7:company18:Globex Corporation10:department24:Research and Development5:email16:bert@globex.test9:firstName4:Bert11:homeCountry6:Norway8:lastName5:Jones11:mobilePhone8:555-0111") },
+                // A .meta cut short, which is not JSON.
+                { "Emailed Contacts/1.meta", "{\"subject\": \"Carl Berg\", \"metadata\": \"d4:fldsd9:firstName4:Carl" },
+            });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, "NSF_CONTACTS", folder + "/out", archive));
+
+            string database = folder + "/out/NSF/contacts.nsf";
+            string anna = Document(database, "Header FirstName: Anna");
+            foreach (string header in new[] { "LastName: Vandenberghe", "MailAddress: anna.smith7@acme.test", "PersPager: 555-0100" })
+            {
+                Assert.Contains("Header " + header + "\n", anna);
+            }
+            string dubois = Document(database, "Header LastName: Dubois");
+            foreach (string header in new[] { "FirstName: ", "City: Paris", "PersPager: 555-0199" })
+            {
+                Assert.Contains("Header " + header + "\n", dubois);
+            }
+            string bert = Document(database, "Header FirstName: Bert");
+            foreach (string header in new[] { "MailAddress: bert@globex.test", "Country: Norway" })
+            {
+                Assert.Contains("Header " + header + "\n", bert);
+            }
+            Assert.StartsWith("ZIMBRA Export: Emailed Contacts could not be fully converted: ", Assert.Single(boxes));
+
+            // A second run into the same folder adds to the contacts.nsf it left.
+            Assert.Equal(0, Run.Main("NSF_CONTACTS", folder + "/out", archive));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(database), "Header FirstName: Anna").Count);
         }
     }
 }
