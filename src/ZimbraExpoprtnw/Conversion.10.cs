@@ -47,10 +47,9 @@ namespace ZimbraExpoprtnw
             // still cleared at the end.
             if (global_var.stop == false)
             {
+                bool failed = false; int i = 0;
                 try
                 {
-                    int i = 0;
-                   
                     string tempt = Path.GetTempPath();
                     if (global_var.convert_format2 == "VCF")
                     {
@@ -110,8 +109,8 @@ namespace ZimbraExpoprtnw
                                             string sub1 = row.Name;
                                             string lines = System.IO.File.ReadAllText(tempt + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + sub1);
                                             // The JSON is parsed dynamically, so a file without a
-                                            // "metadata" string value throws here and is skipped
-                                            // by the outer catch without being counted.
+                                            // "metadata" string value throws here and ends the run
+                                            // through the outer catch, without being counted.
                                             dynamic stuff = JsonConvert.DeserializeObject(lines);
                                             string curcity1 = stuff["subject"]; string ss = stuff["sender"]; string z = stuff["date"]; string y = stuff["metadata"];
                                             string fName = ""; string LName = "";
@@ -126,19 +125,18 @@ namespace ZimbraExpoprtnw
                                             if (y.Contains("firstName") || y.Contains("lastName") || y.Contains("homeCity") || y.Contains("homeCountry") || y.Contains("homeStreet") || y.Contains("email") || y.Contains("mobilePhone") || y.Contains("company") || y.Contains("jobTitle"))
                                             {
                                                 // Any exception that escapes the per-field handlers
-                                                // abandons this contact silently, but the item is
-                                                // still counted below.
+                                                // abandons this contact with an error box, but the
+                                                // item is still counted below.
                                                 try
                                                 {
                                                     try
                                                     {
-                                                        // The slice runs from the key, uses the key's
-                                                        // position as its length, and takes the text between
-                                                        // the first and second colon. Example:
-                                                        // "firstName:Anna9:lastName" gives "Anna9", and
-                                                        // stripping all digits leaves "Anna".
+                                                        // The slice runs from the key to the end of the text,
+                                                        // and takes the text between the first and second
+                                                        // colon. Example: "firstName:Anna9:lastName" gives
+                                                        // "Anna9", and stripping all digits leaves "Anna".
                                                         int a = y.IndexOf("firstName");
-                                                        string string1 = y.Substring(a, a);
+                                                        string string1 = y.Substring(a);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
@@ -147,12 +145,16 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         // Fallback with a fixed 20-character window. If the
                                                         // key is absent, IndexOf returns -1 and both slices
-                                                        // throw, which skips the whole contact.
-                                                        int a = y.IndexOf("firstName");
-                                                        string string1 = y.Substring(a, 20);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
-                                                        fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                        // throw, which leaves fName empty, as LName is.
+                                                        try
+                                                        {
+                                                            int a = y.IndexOf("firstName");
+                                                            string string1 = y.Substring(a, 20);
+                                                            string[] tmp1 = string1.Split(':');
+                                                            string tmp2 = tmp1[1];
+                                                            fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                        }
+                                                        catch { }
                                                     }
                                                     // A lastName failure is swallowed and leaves LName
                                                     // empty, so the display name and file name end with
@@ -160,7 +162,7 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int b = y.IndexOf("lastName");
-                                                        string string1 = y.Substring(b, 20);
+                                                        string string1 = y.Substring(b);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         LName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
@@ -172,7 +174,7 @@ namespace ZimbraExpoprtnw
                                                     int c = y.IndexOf("homeCity");
                                                     try
                                                     {
-                                                        line1 = y.Substring(c, c);
+                                                        line1 = y.Substring(c);
                                                         string[] tmp1 = line1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         // \d+$ strips only trailing digits, unlike the name
@@ -194,7 +196,7 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int d = y.IndexOf("homeCountry");
-                                                        string string1 = y.Substring(d, d);
+                                                        string string1 = y.Substring(d);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         string pattern = @"\d+$";
@@ -210,10 +212,7 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int e = y.IndexOf("homeStreet");
-                                                        // The street slice uses a fixed 50-character window,
-                                                        // so it throws and falls back when the key sits
-                                                        // within 50 characters of the end of the text.
-                                                        string string1 = y.Substring(e, 50);
+                                                        string string1 = y.Substring(e);
                                                         string[] tmp1 = string1.Split(':');
 
                                                         string tmp2 = tmp1[1];
@@ -230,13 +229,12 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int f = y.IndexOf("email");
-                                                        // The window length is the key's position plus 30.
-                                                        // Every digit is removed from the result, including
-                                                        // any digits in the address itself.
-                                                        string string1 = y.Substring(f, f + 30);
+                                                        // Only the trailing digits, the next key's length, are
+                                                        // removed, so digits in the address itself stay.
+                                                        string string1 = y.Substring(f);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
-                                                        Email = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                        Email = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]+$", "");
 
                                                     }
                                                     catch
@@ -246,12 +244,12 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int g = y.IndexOf("mobilePhone");
-                                                        // The phone segment is kept raw, digits included,
-                                                        // and is stored as the business number, not a mobile
-                                                        // one.
-                                                        string string1 = y.Substring(g, 24);
+                                                        // The phone keeps its own declared length, the
+                                                        // digits before the colon, and is stored as the
+                                                        // mobile number.
+                                                        string string1 = y.Substring(g);
                                                         string[] tmp1 = string1.Split(':');
-                                                        pn = tmp1[1];
+                                                        pn = tmp1[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(tmp1[0], @"\d+$").Value));
                                                     }
                                                     catch
                                                     {
@@ -263,7 +261,7 @@ namespace ZimbraExpoprtnw
                                                         // feeds the professional info, not the postal
                                                         // address.
                                                         int h = y.IndexOf("company");
-                                                        string string1 = y.Substring(h, 50);
+                                                        string string1 = y.Substring(h);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         string pattern = @"\d+$";
@@ -278,7 +276,7 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
                                                         int i1 = y.IndexOf("jobTitle");
-                                                        string string1 = y.Substring(i1, 50);
+                                                        string string1 = y.Substring(i1);
                                                         string[] tmp1 = string1.Split(':');
                                                         string tmp2 = tmp1[1];
                                                         string pattern = @"\d+$";
@@ -296,28 +294,34 @@ namespace ZimbraExpoprtnw
                                                     // arguments.
                                                     contacts.ProfessionalInfo = new MapiContactProfessionalPropertySet(Address, jb);
                                                     contacts.NameInfo.DisplayName = fName + " " + LName;
-                                                    contacts.Telephones.BusinessTelephoneNumber = pn;
+                                                    contacts.Telephones.MobileTelephoneNumber = pn;
                                                     contacts.ProfessionalInfo.CompanyName = Address;
                                                     contacts.ElectronicAddresses.Email1 = Email;
-                                                    // The parts are joined with no separator. Example:
-                                                    // "Lyon" + " 5 Main St" + "France" gives "Lyon 5
-                                                    // Main StFrance".
-                                                    contacts.PhysicalAddresses.HomeAddress.Address = add1 + add2 + C;
-                                                    // The file name comes straight from the parsed name,
-                                                    // so two contacts with the same name map to the same
-                                                    // path.
+                                                    // The parts are joined with a comma and a space.
+                                                    // Example: "Lyon", "5 Main St" and "France" give
+                                                    // "Lyon, 5 Main St, France".
+                                                    contacts.PhysicalAddresses.HomeAddress.Address = add1 + ", " + add2 + ", " + C;
+                                                    // The file name comes straight from the parsed name;
+                                                    // a later contact with the same name is numbered, as
+                                                    // "Anna Smith(1).vcf".
                                                     string vcfPath = pathh + fName + " " + LName + ".vcf";
+                                                    for (int n = 1; File.Exists(vcfPath); n++)
+                                                        vcfPath = pathh + fName + " " + LName + "(" + n + ").vcf";
                                                     string outputDir = Path.GetFullPath(pathh);
                                                     // Saves only when the resolved path stays inside the
                                                     // folder's output directory; otherwise the contact
-                                                    // is dropped silently and still counted.
+                                                    // is dropped and still counted.
                                                     if (Path.GetFullPath(vcfPath).StartsWith(outputDir, StringComparison.OrdinalIgnoreCase))
                                                     {
                                                         contacts.Save(vcfPath, ContactSaveFormat.VCard);
                                                     }
                                                   
                                                 }
-                                                catch { }
+                                                catch (Exception ex)
+                                                {
+                                                    failed = true;
+                                                    MessageBox.Show(row.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                }
                                                 // Counts every file that reached parsing, whether or
                                                 // not its vCard was written, and this count is what
                                                 // the trial limit checks.
@@ -331,11 +335,16 @@ namespace ZimbraExpoprtnw
                     }
                     
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    failed = true;
+                    MessageBox.Show(global_var.chk_folder[i, i + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 
-                // Shown whenever stop was not set at entry, even after a stop, a trial cut-off or
-                // an exception swallowed by the outer catch.
-                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                // Shown whenever stop was not set at entry, even after a stop or a trial cut-off,
+                // but not after an error box.
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 // Resets the shared counter so the next run starts its progress and trial count
                 // from zero.
                 global_var.mail_count = 0;

@@ -35,9 +35,9 @@ namespace ZimbraExpoprtnw
             // skipped, but convert_format2 is still cleared below.
             if (global_var.stop == false)
             {
+                bool failed = false; int i = 0;
                 try
                 {
-                    int i;
                     string temp = Path.GetTempPath();
                     if ((global_var.convert_format2 == "CSV" || global_var.convert_format2 == "PSTNAMES"))
                     {
@@ -131,7 +131,7 @@ namespace ZimbraExpoprtnw
                                                 // If the JSON has no metadata value this is null,
                                                 // and the Contains call below throws outside the
                                                 // inner try. The outer catch then ends the whole
-                                                // run, and the success message is still shown.
+                                                // run and shows an error box for this folder.
                                                 string metadata = json["metadata"];
 
                                                 string fname = "", lname = "", city = "", country = "";
@@ -154,11 +154,11 @@ namespace ZimbraExpoprtnw
                                                             // reading firstName:Ann7:x gives Ann7, and removing
                                                             // digits leaves Ann.
                                                             int i1 = metadata.IndexOf("firstName");
-                                                            // The slice length equals the key's offset, so a key
-                                                            // near the end overruns the string and throws. The
-                                                            // catch then retries with a fixed 20-character
+                                                            // The slice runs to the end of the text; the split
+                                                            // below bounds the value. A missing key throws, and
+                                                            // the catch then retries with a fixed 20-character
                                                             // slice.
-                                                            string sdsd = metadata.Substring(i1, i1);
+                                                            string sdsd = metadata.Substring(i1);
                                                             string[] words = sdsd.Split(':');
                                                             string col1 = words[1];
                                                             fname = System.Text.RegularExpressions.Regex.Replace(col1, "[0-9]", "");
@@ -166,21 +166,23 @@ namespace ZimbraExpoprtnw
                                                         catch
                                                         {
                                                             // Fallback slice of 20 characters. If this also
-                                                            // fails, the exception reaches the enclosing try,
-                                                            // and the record's CSV line is not written.
-                                                            int i1 = metadata.IndexOf("firstName");
-                                                            string sdsd = metadata.Substring(i1, 20);
-                                                            string[] words = sdsd.Split(':');
-                                                            string col1 = words[1];
-                                                            fname = System.Text.RegularExpressions.Regex.Replace(col1, "[0-9]", "");
+                                                            // fails, fname stays empty, as lname does.
+                                                            try
+                                                            {
+                                                                int i1 = metadata.IndexOf("firstName");
+                                                                string sdsd = metadata.Substring(i1, 20);
+                                                                string[] words = sdsd.Split(':');
+                                                                string col1 = words[1];
+                                                                fname = System.Text.RegularExpressions.Regex.Replace(col1, "[0-9]", "");
+                                                            }
+                                                            catch { }
                                                         }
                                                         try
                                                         {
-                                                            // lastName uses a fixed 20-character slice. On
-                                                            // failure lname stays empty instead of getting a
+                                                            // On failure lname stays empty instead of getting a
                                                             // placeholder.
                                                             int i2 = metadata.IndexOf("lastName");
-                                                            string sdsd1 = metadata.Substring(i2, 20);
+                                                            string sdsd1 = metadata.Substring(i2);
                                                             string[] words1 = sdsd1.Split(':');
                                                             var col2 = words1[1];
                                                             lname = System.Text.RegularExpressions.Regex.Replace(col2, "[0-9]", "");
@@ -195,10 +197,9 @@ namespace ZimbraExpoprtnw
 
                                                         try
                                                         {
-                                                            // The slice length again equals the key's offset.
                                                             // Where homeCity is missing, IndexOf returns -1 and
                                                             // Substring throws, so city becomes Not Available.
-                                                            string sdsds = metadata.Substring(i11, i11);
+                                                            string sdsds = metadata.Substring(i11);
                                                             string[] words2 = sdsds.Split(':');
                                                             string col3 = words2[1];
                                                             // \d+$ removes only the trailing run of digits. For
@@ -220,10 +221,10 @@ namespace ZimbraExpoprtnw
 
                                                         try
                                                         {
-                                                            // Same offset-length slicing as homeCity; a missing
-                                                            // key yields Not Available.
+                                                            // Same slicing as homeCity; a missing key yields
+                                                            // Not Available.
                                                             int i21 = metadata.IndexOf("homeCountry");
-                                                            string sdsds1 = metadata.Substring(i21, i21);
+                                                            string sdsds1 = metadata.Substring(i21);
                                                             string[] words3 = sdsds1.Split(':');
                                                             string col4 = words3[1];
                                                             string stringToRemove2 = @"\d+$";
@@ -239,10 +240,7 @@ namespace ZimbraExpoprtnw
                                                         try
                                                         {
                                                             int i31 = metadata.IndexOf("homeStreet");
-                                                            // A fixed 50-character slice, so a street longer
-                                                            // than what remains after the key and colon is cut
-                                                            // off.
-                                                            string sdsds12 = metadata.Substring(i31, 50);
+                                                            string sdsds12 = metadata.Substring(i31);
                                                             string[] words4 = sdsds12.Split(':');
                                                             string col5 = words4[1];
                                                             string stringToRemove3 = @"\d+$";
@@ -262,15 +260,13 @@ namespace ZimbraExpoprtnw
                                                         try
                                                         {
                                                             int i41 = metadata.IndexOf("email");
-                                                            // The slice length is the key's offset plus 30. For
-                                                            // example, email at offset 100 takes 130 characters,
-                                                            // and the value still ends at the next colon.
-                                                            string sdsds13 = metadata.Substring(i41, (i41 + 30));
+                                                            // The value ends at the next colon.
+                                                            string sdsds13 = metadata.Substring(i41);
                                                             string[] words5 = sdsds13.Split(':');
                                                             string col6 = words5[1];
-                                                            // All digits are removed from the email value, not
-                                                            // just trailing ones.
-                                                            email = System.Text.RegularExpressions.Regex.Replace(col6, "[0-9]", "");
+                                                            // Only the trailing digits, the next key's length,
+                                                            // are removed from the email value.
+                                                            email = System.Text.RegularExpressions.Regex.Replace(col6, "[0-9]+$", "");
                                                         }
                                                         catch
                                                         {
@@ -280,13 +276,13 @@ namespace ZimbraExpoprtnw
                                                         try
                                                         {
                                                             int i51 = metadata.IndexOf("mobilePhone");
-                                                            // A 24-character slice taken as-is, so the mobile
-                                                            // number keeps its digits and any trailing text up
-                                                            // to the next colon.
-                                                            string sdsds14 = metadata.Substring(i51, 24);
+                                                            // The number keeps its own declared length, the
+                                                            // digits before the colon, so the next key's length
+                                                            // is not taken with it.
+                                                            string sdsds14 = metadata.Substring(i51);
                                                             string[] words6 = sdsds14.Split(':');
                                                             var col7 = words6[1];
-                                                            mobile = col7;
+                                                            mobile = col7.Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(words6[0], @"\d+$").Value));
                                                         }
                                                         catch
                                                         {
@@ -296,10 +292,9 @@ namespace ZimbraExpoprtnw
                                                         try
                                                         {
                                                             // company and jobTitle are extracted the same way as
-                                                            // the address fields, with a 50-character slice and
-                                                            // trailing digits removed.
+                                                            // the address fields, with trailing digits removed.
                                                             int i61 = metadata.IndexOf("company");
-                                                            string sdsds15 = metadata.Substring(i61, 50);
+                                                            string sdsds15 = metadata.Substring(i61);
                                                             string[] words7 = sdsds15.Split(':');
                                                             string col8 = words7[1];
                                                             string stringToRemove4 = @"\d+$";
@@ -315,7 +310,7 @@ namespace ZimbraExpoprtnw
                                                         try
                                                         {
                                                             int i71 = metadata.IndexOf("jobTitle");
-                                                            string sdsds16 = metadata.Substring(i71, 50);
+                                                            string sdsds16 = metadata.Substring(i71);
                                                             string[] words8 = sdsds16.Split(':');
                                                             string col9 = words8[1];
                                                             string stringToRemove5 = @"\d+$";
@@ -334,12 +329,14 @@ namespace ZimbraExpoprtnw
                                                         // row.
                                                         file.WriteLine(fname + "," + lname + "," + city + "," + country + "," + street + "," + email + "," + mobile);
                                                     }
-                                                    catch
+                                                    catch (Exception ex)
                                                     {
+                                                        failed = true;
+                                                        MessageBox.Show(fileTemp.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
-                                                    // Counted even when the inner catch swallowed a
-                                                    // parsing error and no row was written, so such
-                                                    // records still count toward the 20-record cap.
+                                                    // Counted even when the inner catch reported an
+                                                    // error and no row was written, so such records
+                                                    // still count toward the 20-record cap.
                                                     global_var.mail_count++;
 
 
@@ -353,12 +350,14 @@ namespace ZimbraExpoprtnw
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    failed = true;
+                    MessageBox.Show(global_var.chk_folder[i, i + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-                // Runs after any exception has been swallowed or a stop mid-run, so the message
-                // appears whether or not every folder was converted.
-                MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                // Shown after a stop mid-run too, but not after an error box.
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 global_var.mail_count = 0;
                 // frmclose is cleared after each run.
                 global_var.frmclose = false;
@@ -384,11 +383,12 @@ namespace ZimbraExpoprtnw
 
             if (global_var.stop == false)
             {
+                bool failed = false; int i = 0;
                 try
                 {
                     // j numbers the output files and is declared once per call. It is not reset
                     // between folders, so the numbering keeps growing across all folders of a run.
-                    string temp = Path.GetTempPath(); int i, j = 0;
+                    string temp = Path.GetTempPath(); int j = 0;
                     if (global_var.convert_format2 == "ICS")
                     {
                         if (global_var.chk_file_extnsn == "ICS" || global_var.chk_file_extnsn == "META")
@@ -441,8 +441,8 @@ namespace ZimbraExpoprtnw
                                             }
                                             string metatext = fileTemp.Name;
                                             // Load parses the source .ics file. A parse failure
-                                            // ends the run through the outer catch, and the
-                                            // success message is still shown.
+                                            // ends the run through the outer catch, which shows
+                                            // an error box for this folder.
                                             Aspose.Email.Mail.Appointment app = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + metatext);
                                             string subject = app.Summary;
                                             string location = app.Location;
@@ -504,12 +504,11 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         try
                                                         {
-                                                            int i5 = metadata.IndexOf("TZID");
-                                                            // The slice starts at this match and its length is
-                                                            // the offset of the first TZID. Splitting on ':'
-                                                            // then takes the text after the first colon as a
-                                                            // compact timestamp.
-                                                            emailDate = metadata.Substring(pmcm1.Index, i5);
+                                                            // The slice starts at this match and runs to the
+                                                            // end of the text. Splitting on ':' then takes the
+                                                            // text after the first colon as a compact
+                                                            // timestamp.
+                                                            emailDate = metadata.Substring(pmcm1.Index);
                                                             string[] cams4 = emailDate.Split(':');
                                                             string cman = cams4[1];
                                                             // Reads a 15-character compact stamp: characters 0–3
@@ -534,7 +533,7 @@ namespace ZimbraExpoprtnw
                                                     // the second as the end. An empty slot is null and
                                                     // converts to DateTime.MinValue, while unparseable
                                                     // text throws and ends the run through the outer
-                                                    // catch.
+                                                    // catch, which shows an error box.
                                                     string dateml1 = stic[0];
                                                     DateTime startTime = Convert.ToDateTime(dateml1);
                                                     string dateml2 = stic[1];
@@ -563,13 +562,16 @@ namespace ZimbraExpoprtnw
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    failed = true;
+                    MessageBox.Show(global_var.chk_folder[i, i + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
-                // Shown even when an exception or a mid-run stop ended the conversion early,
-                // because the catch above swallows everything.
-                MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                // Shown even when a mid-run stop ended the conversion early, but not after an
+                // error box.
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + System.Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 global_var.mail_count = 0;
                 global_var.frmclose = false;
             }

@@ -37,7 +37,8 @@ namespace Aspose.Email.Outlook
             vcard.Append("FN:").Append(Escape(name)).Append("\r\n");
             vcard.Append("N:").Append(Escape(family)).Append(";").Append(Escape(given)).Append(";;;\r\n");
             vcard.Append("EMAIL;TYPE=INTERNET:").Append(Escape(ElectronicAddresses.Email1?.EmailAddress)).Append("\r\n");
-            vcard.Append("TEL;TYPE=WORK:").Append(Escape(Telephones.BusinessTelephoneNumber)).Append("\r\n");
+            if (Telephones.BusinessTelephoneNumber != null) vcard.Append("TEL;TYPE=WORK:").Append(Escape(Telephones.BusinessTelephoneNumber)).Append("\r\n");
+            if (Telephones.MobileTelephoneNumber != null) vcard.Append("TEL;TYPE=CELL:").Append(Escape(Telephones.MobileTelephoneNumber)).Append("\r\n");
             vcard.Append("ORG:").Append(Escape(ProfessionalInfo?.CompanyName)).Append("\r\n");
             vcard.Append("TITLE:").Append(Escape(ProfessionalInfo?.Title)).Append("\r\n");
             vcard.Append("ADR;TYPE=HOME:;;").Append(Escape(PhysicalAddresses.HomeAddress.Address)).Append(";;;;\r\n");
@@ -58,6 +59,8 @@ namespace Aspose.Email.Outlook
     public class MapiContactTelephonePropertySet
     {
         public string BusinessTelephoneNumber { get; set; }
+
+        public string MobileTelephoneNumber { get; set; }
     }
 
     public class MapiContactElectronicAddressPropertySet
