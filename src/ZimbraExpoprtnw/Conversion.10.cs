@@ -310,7 +310,7 @@ namespace ZimbraExpoprtnw
                                                     string outputDir = Path.GetFullPath(pathh);
                                                     // Saves only when the resolved path stays inside the
                                                     // folder's output directory; otherwise the contact
-                                                    // is dropped and still counted.
+                                                    // is dropped silently and still counted.
                                                     if (Path.GetFullPath(vcfPath).StartsWith(outputDir, StringComparison.OrdinalIgnoreCase))
                                                     {
                                                         contacts.Save(vcfPath, ContactSaveFormat.VCard);
