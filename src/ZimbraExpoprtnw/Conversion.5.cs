@@ -45,6 +45,9 @@ namespace ZimbraExpoprtnw
                 // Suffix for the next split file. It starts at 1, so the first split-off file ends
                 // in "(1).pst", and it grows by one after each split.
                 int pst_count = 1;
+                // Set when a folder or an item could not be converted, so the success message is
+                // shown only after a run in which everything went through.
+                bool failed = false;
                 // Collects the filename-safe characters of a mail subject to name that item's
                 // temporary MSG file. The builder is shared across items and cleared after each
                 // item is added.
@@ -87,8 +90,8 @@ namespace ZimbraExpoprtnw
                 for (j = 0; j < global_var.pos; j++)
                 {
                     // Everything for a folder sits inside this try. Any exception abandons the
-                    // rest of that folder's files, reports nothing, and moves on to the next
-                    // folder with the same open PST.
+                    // rest of that folder's files, is reported in an error message, and the loop
+                    // moves on to the next folder with the same open PST.
                     try
                     {
                         string isCalendar = "";
@@ -465,15 +468,18 @@ namespace ZimbraExpoprtnw
                                         oMaila.Save(temp + "PST\\" + filename_freq.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
                                         
                                         fi_cal.AddMessage(MapiMessage.FromFile(temp + "PST\\" + filename_freq.ToString() + count + ".msg"));
-                                        // Only a successful add raises mail_count, clears the
-                                        // subject stem and advances count. If any step throws, the
-                                        // empty catch skips this message.
+                                        // Only a successful add raises mail_count and advances
+                                        // count. If any step throws, this message is reported and
+                                        // skipped, and its subject stem is cleared all the same.
                                         global_var.mail_count = global_var.mail_count + 1;
                                         filename_freq.Clear();
                                         count = count + 1;
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
+                                        filename_freq.Clear();
+                                        failed = true;
+                                        MessageBox.Show(file.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
                                 }
 
@@ -566,9 +572,10 @@ namespace ZimbraExpoprtnw
                                                 filename_freq.Clear();
                                                 count = count + 1;
                                             }
-                                            catch
+                                            catch (Exception ex)
                                             {
-
+                                                failed = true;
+                                                MessageBox.Show(file.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                         }
                                     }
@@ -587,15 +594,15 @@ namespace ZimbraExpoprtnw
                                             Regex regex = new Regex("VALUE=DATE");
                                             int part = 0;
                                             string[] array = new string[50];
-                                            // For each VALUE=DATE occurrence, a substring is cut
-                                            // from the match and split on colons. The first eight
+                                            // For each VALUE=DATE occurrence, the text from the
+                                            // match on is split on colons. The first eight
                                             // characters after the first colon are read as
                                             // YYYYMMDD and rewritten as YYYY-MM-DD for
                                             // Convert.ToDateTime.
                                             foreach (Match match in regex.Matches(subject))
                                             {
                                                 int pos = subject.IndexOf("VALUE=DATE");
-                                                string ab = subject.Substring(match.Index, pos - 100);
+                                                string ab = subject.Substring(match.Index);
                                                 string[] abc = ab.Split(':');
                                                 string ab1 = abc[1];
                                                 string ab2 = ab1.Substring(0, 4) + "-" + ab1.Substring(4, 2) + "-" + ab1.Substring(6, 2) ;
@@ -653,17 +660,17 @@ namespace ZimbraExpoprtnw
                                         {
 
 
-                                            // Each field uses one scheme: find the key, cut a
-                                            // window starting at it, split on colons and take the
-                                            // second piece. That piece is the text after the key's
-                                            // first colon, up to the next colon or the end of the
-                                            // window. For firstName the window length equals the
-                                            // key's position, with a 20-character window tried
-                                            // next.
+                                            // Each field uses one scheme: find the key, take the
+                                            // text from it on, split on colons and take the second
+                                            // piece. That piece is the text after the key's first
+                                            // colon, up to the next colon, so it ends with the next
+                                            // key's length digits. For firstName a 20-character
+                                            // window is tried next, and a missing key leaves the
+                                            // name empty.
                                             try
                                             {
                                                 int first = getdata.IndexOf("firstName");
-                                                string First = getdata.Substring(first, first);
+                                                string First = getdata.Substring(first);
                                                 string[] person = First.Split(':');
                                                 string person1 = person[1];
                                                 // "[0-9]" strips digits anywhere in the value. The
@@ -674,20 +681,22 @@ namespace ZimbraExpoprtnw
                                             }
                                             catch
                                             {
-                                                int first = getdata.IndexOf("firstName");
-                                                string First = getdata.Substring(first, 20);
-                                                string[] person = First.Split(':');
-                                                string person1 = person[1];
-                                                firstName = Regex.Replace(person1, "[0-9]", "");
-
+                                                try
+                                                {
+                                                    int first = getdata.IndexOf("firstName");
+                                                    string First = getdata.Substring(first, 20);
+                                                    string[] person = First.Split(':');
+                                                    string person1 = person[1];
+                                                    firstName = Regex.Replace(person1, "[0-9]", "");
+                                                }
+                                                catch { }
                                             }
                                             try
                                             {
-                                                // lastName uses a 20-character window. When the key
-                                                // is missing, IndexOf gives -1, Substring throws,
-                                                // and the name stays empty.
+                                                // When the lastName key is missing, IndexOf gives -1,
+                                                // Substring throws, and the name stays empty.
                                                 int pos2 = getdata.IndexOf("lastName");
-                                                string Last = getdata.Substring(pos2, 20);
+                                                string Last = getdata.Substring(pos2);
                                                 string[] person2 = Last.Split(':');
                                                 string person3 = person2[1];
                                                 lastName = Regex.Replace(person3, "[0-9]", "");
@@ -697,13 +706,12 @@ namespace ZimbraExpoprtnw
                                             }
 
                                             // For the address, email, phone, company and title
-                                            // fields, a missing key or a window running past the
-                                            // end of the metadata makes the field "Not Available".
+                                            // fields, a missing key makes the field "Not Available".
                                             int pos5 = getdata.IndexOf("homeCity");
 
                                             try
                                             {
-                                                string HomeCit = getdata.Substring(pos5, pos5);
+                                                string HomeCit = getdata.Substring(pos5);
                                                 string[] person5 = HomeCit.Split(':');
                                                 string person6 = person5[1];
                                                 string pattern = "\\d+$";
@@ -723,7 +731,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int pos8 = getdata.IndexOf("homeCountry");
-                                                string HomeCountr = getdata.Substring(pos8, pos8);
+                                                string HomeCountr = getdata.Substring(pos8);
                                                 string[] person8 = HomeCountr.Split(':');
                                                 string person9 = person8[1];
                                                 string pattern = "\\d+$";
@@ -741,11 +749,9 @@ namespace ZimbraExpoprtnw
                                             {
 
                                                 int pos11 = getdata.IndexOf("homeStreet");
-                                                // The street window is a fixed 50 characters, so a
-                                                // longer street value is cut at the window end, and
-                                                // trailing digits and commas are handled as for the
-                                                // city.
-                                                string homestreet = getdata.Substring(pos11, 50);
+                                                // Trailing digits and commas of the street are
+                                                // handled as for the city.
+                                                string homestreet = getdata.Substring(pos11);
                                                 string[] person11 = homestreet.Split(':');
                                                 string person12 = person11[1];
                                                 string pattern = "\\d+$";
@@ -762,13 +768,12 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int pos14 = getdata.IndexOf("email");
-                                                // The email window is the key's position plus 30
-                                                // characters long, and every digit is removed from
-                                                // the extracted value.
-                                                string Email1 = getdata.Substring(pos14, pos14 + 30);
+                                                // The trailing digits, the next key's length, are
+                                                // removed from the extracted value.
+                                                string Email1 = getdata.Substring(pos14);
                                                 string[] person14 = Email1.Split(':');
                                                 string person15 = person14[1];
-                                                Email = Regex.Replace(person15, "[0-9]", "");
+                                                Email = Regex.Replace(person15, "[0-9]+$", "");
                                             }
                                             catch
                                             {
@@ -777,11 +782,12 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int pos16 = getdata.IndexOf("mobilePhone");
-                                                // The phone window is 24 characters, and its digits
-                                                // are kept because they are the value itself.
-                                                string Mobile1 = getdata.Substring(pos16, 24);
+                                                // The phone keeps its own declared length, the digits
+                                                // before the colon, so the next key's length digits
+                                                // are cut off and its own digits are kept.
+                                                string Mobile1 = getdata.Substring(pos16);
                                                 string[] person16 = Mobile1.Split(':');
-                                                Mobile = person16[1];
+                                                Mobile = person16[1].Substring(0, int.Parse(Regex.Match(person16[0], @"\d+$").Value));
                                             }
                                             catch
                                             {
@@ -791,7 +797,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int pos18 = getdata.IndexOf("company");
-                                                string Company1 = getdata.Substring(pos18, 50);
+                                                string Company1 = getdata.Substring(pos18);
                                                 string[] person18 = Company1.Split(':');
                                                 string person19 = person18[1];
                                                 string pattern = "\\d+$";
@@ -807,7 +813,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int pos21 = getdata.IndexOf("jobTitle");
-                                                string Title1 = getdata.Substring(pos21, 50);
+                                                string Title1 = getdata.Substring(pos21);
                                                 string[] person21 = Title1.Split(':');
                                                 string person22 = person21[1];
                                                 string pattern = "\\d+$";
@@ -887,7 +893,7 @@ namespace ZimbraExpoprtnw
                                                 int pos = metadata.IndexOf("TZID");
                                                 try
                                                 {
-                                                    path1 = metadata.Substring(match.Index, pos);
+                                                    path1 = metadata.Substring(match.Index);
                                                     string[] a = path1.Split(':');
                                                     string a1 = a[1];
                                                     string a2 = a1.Substring(0, 4) + "-" + a1.Substring(4, 2) + "-" + a1.Substring(6, 2) + " " + a1.Substring(8, 1) + " " + a1.Substring(9, 2) + ":"
@@ -910,16 +916,15 @@ namespace ZimbraExpoprtnw
                                             asText2 = Convert.ToDateTime(arrayText2);
 
                                             string location = "";
-                                            // Without a desc key in the metadata, no calendar
-                                            // entry is created at all. With one, a 100-character
-                                            // window starting at it supplies the text after its
-                                            // first colon, or null when the window contains
-                                            // <html>.
+                                            // Without a desc key in the metadata, the entry has an
+                                            // empty description. With one, the text from it on
+                                            // supplies the text after its first colon, or null when
+                                            // that text contains <html>.
                                             if (metadata.Contains("desc"))
                                             {
                                                 
                                                     int pos = metadata.IndexOf("desc");
-                                                    string metadata2 = metadata.Substring(pos, 100);
+                                                    string metadata2 = metadata.Substring(pos);
                                                 if (metadata2.Contains("<html>"))
                                                 {
                                                     location = null;
@@ -929,6 +934,7 @@ namespace ZimbraExpoprtnw
                                                 location = check[1];
                                                 
                                                 }
+                                            }
 
                                                 string checking = asText2.ToString();
                                                 string checking1 = asText1.ToString();
@@ -948,7 +954,6 @@ namespace ZimbraExpoprtnw
                                                     {
                                                         fi_subcal.AddMapiMessageItem(mc);
                                                     }
-                                                }
 
                                             }
                                     }
@@ -995,13 +1000,15 @@ namespace ZimbraExpoprtnw
                     }
                     catch (Exception e)
                     {
-
+                        failed = true;
+                        MessageBox.Show(global_var.chk_folder[j, j + 1] + " could not be fully converted: " + e.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
                 // Disposing writes out and closes the last open PST. The completion message
-                // follows even when folders were skipped through errors or the run was stopped.
+                // follows only when no folder or item failed, also when the run was stopped.
                 personalStorage.Dispose();
-                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 // Resets the shared item counter and clears frmclose, so the globals start from
                 // the same values on another run.
                 global_var.mail_count = 0;

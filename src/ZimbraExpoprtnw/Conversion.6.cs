@@ -63,6 +63,9 @@ namespace ZimbraExpoprtnw
                 // a PST to be opened for it.
                 global_var.tgz_path = "";
                 string file_size = "";
+                // Set when a folder or a message could not be converted, so the success message is
+                // shown only after a run in which everything went through.
+                bool failed = false;
                 // Split counters for mail and for .meta items; they run across the whole method,
                 // and both branches number a split-off PST from valiie, so each gets a new "(n)".
                 int valiie = 0, viiie = 0;
@@ -82,7 +85,7 @@ namespace ZimbraExpoprtnw
                 {
                  
                     // Any exception not caught further in ends processing of the current folder
-                    // silently, and the loop moves on to the next row.
+                    // with an error message, and the loop moves on to the next row.
                     try
                     {
                         // Cancelling stops before the next folder starts; the PST already open
@@ -127,7 +130,7 @@ namespace ZimbraExpoprtnw
                         if (global_var.chk_folder[m, m + 1].Contains("Calendar"))
                         {
                             // The predefined calendar folder is named Calendars, and the calendar
-                            // and .ics branches later look it up by that exact name.
+                            // and .ics branches later add to it by that exact name.
                             myfolder = pst.CreatePredefinedFolder("Calendars", StandardIpmFolder.Appointments);
                         }
                         if (global_var.chk_folder[m, m + 1].Contains("Contacts"))
@@ -324,9 +327,13 @@ namespace ZimbraExpoprtnw
                                         result.Clear();
                                         #endregion
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
-
+                                        // A failed message is reported, and its subject stem is
+                                        // cleared so it does not reach the next file name.
+                                        result.Clear();
+                                        failed = true;
+                                        MessageBox.Show(file.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
                                 }
 
@@ -439,11 +446,10 @@ namespace ZimbraExpoprtnw
                                             foreach (Match matchh in regex.Matches(metadata))
                                             {
                                                 int index1 = metadata.IndexOf("VALUE=DATE");
-                                                // Each cut starts at a VALUE=DATE match and runs for
-                                                // the first match's offset minus 100 characters; the
-                                                // text after the first ':' in that cut must begin
-                                                // with an eight-digit date.
-                                                string MdataDate = metadata.Substring(matchh.Index, (index1 - 100));
+                                                // Each cut starts at a VALUE=DATE match and runs to
+                                                // the end; the text after the first ':' in that cut
+                                                // must begin with an eight-digit date.
+                                                string MdataDate = metadata.Substring(matchh.Index);
 
                                                 string[] array2 = MdataDate.Split(':');
 
@@ -523,12 +529,12 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index1 = metadat.IndexOf("firstName");
-                                                // The first attempt takes as many characters as the
-                                                // label's offset; if that throws, the catch retries
-                                                // with a fixed 20 characters, and in both cases the
-                                                // text after the first ':' with all digits removed
-                                                // becomes the first name.
-                                                string string1 = metadat.Substring(index1, (index1));
+                                                // The first attempt takes the text from the label on;
+                                                // if that throws, the catch retries with a fixed 20
+                                                // characters, and in both cases the text after the
+                                                // first ':' with all digits removed becomes the first
+                                                // name. With no label the name stays empty.
+                                                string string1 = metadat.Substring(index1);
                                                 string[] array2 = string1.Split(':');
 
                                                 string result2 = array2[1];
@@ -536,22 +542,25 @@ namespace ZimbraExpoprtnw
                                             }
                                             catch
                                             {
-                                                int index1 = metadat.IndexOf("firstName");
-                                                string string1 = metadat.Substring(index1, (20));
-                                                string[] array2 = string1.Split(':');
+                                                try
+                                                {
+                                                    int index1 = metadat.IndexOf("firstName");
+                                                    string string1 = metadat.Substring(index1, (20));
+                                                    string[] array2 = string1.Split(':');
 
-                                                string result2 = array2[1];
-                                                fname = Regex.Replace(result2, @"[0-9]", "");
+                                                    string result2 = array2[1];
+                                                    fname = Regex.Replace(result2, @"[0-9]", "");
+                                                }
+                                                catch { }
                                             }
                                             try
                                             {
                                                 int index2 = metadat.IndexOf("lastName");
                                                 // Each remaining field follows the same pattern:
-                                                // find the label, cut a fixed or offset-based
-                                                // length, take the text after the first ':' and
-                                                // clean it; if any step throws, that field stays
-                                                // empty.
-                                                string string2 = metadat.Substring(index2, (20));
+                                                // find the label, take the text from it on, take the
+                                                // text after the first ':' and clean it; if any step
+                                                // throws, that field stays empty.
+                                                string string2 = metadat.Substring(index2);
                                                 string[] array3 = string2.Split(':');
 
                                                 string result3 = array3[1];
@@ -563,7 +572,7 @@ namespace ZimbraExpoprtnw
                                             int index3 = metadat.IndexOf("homeCity");
                                             try
                                             {
-                                                string string3 = metadat.Substring(index3, (index3));
+                                                string string3 = metadat.Substring(index3);
                                                 string[] array4 = string3.Split(':');
 
                                                 string result4 = array4[1];
@@ -583,7 +592,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index4 = metadat.IndexOf("homeCountry");
-                                                string string4 = metadat.Substring(index4, (index4));
+                                                string string4 = metadat.Substring(index4);
                                                 string[] array5 = string4.Split(':');
 
                                                 string result5 = array5[1];
@@ -600,7 +609,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index5 = metadat.IndexOf("homeStreet");
-                                                string string5 = metadat.Substring(index5, (50));
+                                                string string5 = metadat.Substring(index5);
                                                 string[] array6 = string5.Split(':');
 
                                                 string result6 = array6[1];
@@ -616,15 +625,13 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index6 = metadat.IndexOf("email");
-                                                // The cut length is the label's offset plus 30, so a
-                                                // label found later in the text yields a longer
-                                                // slice; digits are removed from the result, as for
-                                                // names.
-                                                string string6 = metadat.Substring(index6, index6 + 30);
+                                                // The trailing digits, the next label's length, are
+                                                // removed from the result.
+                                                string string6 = metadat.Substring(index6);
                                                 string[] array7 = string6.Split(':');
 
                                                 string result7 = array7[1];
-                                                email = Regex.Replace(result7, @"[0-9]", "");
+                                                email = Regex.Replace(result7, @"[0-9]+$", "");
                                             }
                                             catch
                                             {
@@ -633,12 +640,13 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index7 = metadat.IndexOf("mobilePhone");
-                                                string string7 = metadat.Substring(index7, (24));
+                                                string string7 = metadat.Substring(index7);
                                                 string[] array8 = string7.Split(':');
 
-                                                // The mobile phone value is stored unchanged and
-                                                // ends up in the business telephone field below.
-                                                mobilephone = array8[1];
+                                                // The mobile phone value keeps its declared length,
+                                                // the digits before the ':', and ends up in the
+                                                // business telephone field below.
+                                                mobilephone = array8[1].Substring(0, int.Parse(Regex.Match(array8[0], @"\d+$").Value));
                                             }
                                             catch
                                             {
@@ -647,7 +655,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index8 = metadat.IndexOf("company");
-                                                string string8 = metadat.Substring(index8, (50));
+                                                string string8 = metadat.Substring(index8);
                                                 string[] array9 = string8.Split(':');
 
                                                 string result9 = array9[1];
@@ -663,7 +671,7 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
                                                 int index9 = metadat.IndexOf("jobTitle");
-                                                string string9 = metadat.Substring(index9, (50));
+                                                string string9 = metadat.Substring(index9);
                                                 string[] array10 = string9.Split(':');
 
                                                 string result10 = array10[1];
@@ -723,11 +731,10 @@ namespace ZimbraExpoprtnw
                                             foreach (Match matchh in regex.Matches(metad))
                                             {
                                                 int index1 = metad.IndexOf("TZID");
-                                                // Each cut starts at a TZID match and runs for the
-                                                // first match's offset; the text after the first ':'
-                                                // in it must start with a basic ISO stamp such as
-                                                // 20240115T093000.
-                                                tzid = metad.Substring(matchh.Index, (index1));
+                                                // Each cut starts at a TZID match and runs to the end;
+                                                // the text after the first ':' in it must start with a
+                                                // basic ISO stamp such as 20240115T093000.
+                                                tzid = metad.Substring(matchh.Index);
                                                 string[] array2 = tzid.Split(':');
 
                                                 string result2 = array2[1];
@@ -752,10 +759,10 @@ namespace ZimbraExpoprtnw
                                             DateTime calduedt1 = Convert.ToDateTime(calduedt);
                                             string task1 = calduedt1.ToString();
                                             string task2 = caldt.ToString();
-                                            // Calendar items go to the Calendars folder that the
-                                            // predefined-folder step creates for folder names
-                                            // containing Calendar.
-                                            myfolder = pst.RootFolder.GetSubFolder("Calendars");
+                                            // Calendar items go to the predefined Calendars folder,
+                                            // created here when no folder name containing Calendar
+                                            // has made it yet.
+                                            myfolder = pst.CreatePredefinedFolder("Calendars", StandardIpmFolder.Appointments);
 
                                             // An empty location, the metadata subject as summary,
                                             // an empty description and the two parsed times are
@@ -786,7 +793,7 @@ namespace ZimbraExpoprtnw
                                 DateTime Aedt = appint.EndDate;
                                 string sdt = Asdt.ToString();
                                 string edt = Aedt.ToString();
-                                myfolder = pst.RootFolder.GetSubFolder("Calendars");
+                                myfolder = pst.CreatePredefinedFolder("Calendars", StandardIpmFolder.Appointments);
                                 // The MapiCalendar constructor takes location, summary,
                                 // description, start and end in that order, filled here from the
                                 // appointment's own fields.
@@ -799,11 +806,14 @@ namespace ZimbraExpoprtnw
                     }
                     catch (Exception ex)
                     {
+                        failed = true;
+                        MessageBox.Show(global_var.chk_folder[m, m + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
-                // The message box appears whenever the loop ends, including after a cancel or when
-                // folders were skipped by swallowed exceptions.
-                MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                // The success message appears when the loop ends with nothing failed, also after a
+                // cancel.
+                if (!failed)
+                    MessageBox.Show("Conversion Done Successfully!" + Environment.NewLine + "Your Output files are saved in your selected location", "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 global_var.mail_count = 0;
                 global_var.frmclose = false;
                 // Disposing the last PST writes and closes the output file; splits and archive

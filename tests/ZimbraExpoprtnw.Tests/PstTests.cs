@@ -71,5 +71,60 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Equal(new List<string> { @"\Big Big 1", @"\Big Big 2", @"\Big Big 3", @"\Briefcase notes.txt", @"\Briefcase report.pdf" },
                 Items(folder + "/out", psts));
         }
+
+        // The metadata is bencoded: each key and value is preceded by its length and the keys are
+        // sorted, so the end time (et) comes before the start time (st).
+        [Theory]
+        [InlineData("PST", @"\Calendar")]
+        [InlineData("PST_SEPARATE", @"\Calendars")]
+        public void PstReadsTasksContactsAndCalendarMetadataWhereverTheirKeysSit(string format, string calendars)
+        {
+            string folder = Run.Folder("pst_meta_" + format);
+            string archive = Run.Archive(folder, "pst_meta_" + format, new[] { "Contacts" }, new Dictionary<string, string>
+            {
+                ["Tasks/1.meta"] = "{\"subject\": \"File taxes\", \"metadata\": \"d4:todod5:start27:DTSTART;VALUE=DATE:202404013:due23:DUE;VALUE=DATE:20240430ee\"}",
+                ["Contacts/3.meta"] = "{\"subject\": \"Christiansen\", \"metadata\": \"d4:fldsd7:company21:Nordic Shipping Group8:jobTitle15:Logistics Chief"
+                    + "8:lastName12:Christiansen10:homeStreet14:Havnegade 12 B5:email20:info@christiansen.dk11:mobilePhone8:555-0100ee\"}",
+                ["Calendar/1.meta"] = "{\"subject\": \"Standup\", \"metadata\": \"d2:et34:TZID=Europe/Berlin:20240305T1100002:st34:TZID=Europe/Berlin:20240305T100000"
+                    + "4:desc15:Daily team sync1:ni1ee\"}",
+                ["Calendar/2.meta"] = "{\"subject\": \"Review\", \"metadata\": \"d2:et34:TZID=Europe/Berlin:20240306T1500002:st34:TZID=Europe/Berlin:20240306T140000e\"}",
+            });
+
+            Assert.Equal(0, Run.Main(format, folder + "/out", archive));
+
+            Assert.Equal(new List<string> { calendars + " Review", calendars + " Standup", @"\Contacts  Christiansen", @"\Contacts Anna Smith", @"\Contacts Bert Jones", @"\Tasks File taxes" },
+                Items(folder + "/out", "pst_meta_" + format + ".pst"));
+            string pst = File.ReadAllText(folder + "/out/PST/pst_meta_" + format + ".pst");
+            Assert.Contains("EMAIL;TYPE=INTERNET:info@christiansen.dk\r\nTEL;TYPE=WORK:555-0100\r\n", pst);
+            Assert.Contains("DTSTART:20240305T100000\r\nDTEND:20240305T110000\r\n", pst);
+            Assert.Contains("DTSTART:20240306T140000\r\nDTEND:20240306T150000\r\n", pst);
+            Assert.Contains("DTSTART;VALUE=DATE:20240401\r\nDUE;VALUE=DATE:20240430\r\n", pst);
+        }
+
+        // A .meta that is not JSON ends its folder, and a mail whose subject is too long for a file
+        // name can't be saved: each is reported, the success message is not shown, and the mails
+        // after the failed one are kept.
+        [Theory]
+        [InlineData("PST")]
+        [InlineData("PST_SEPARATE")]
+        public void PstReportsWhatFailsAndShowsNoSuccess(string format)
+        {
+            string folder = Run.Folder("pst_fail_" + format);
+            string archive = Run.Archive(folder, "pst_fail_" + format, new[] { "Inbox" }, new Dictionary<string, string>
+            {
+                ["Inbox/0.eml"] = "From: eve@example.com\r\nDate: Mon, 04 Mar 2024 08:00:00 +0000\r\nSubject: "
+                    + string.Join(" ", Enumerable.Repeat("Weekly status of the migration project", 8)) + "\r\n\r\nHi\r\n",
+                ["Tasks/1.meta"] = "File taxes by April",
+            });
+            List<string> boxes = new List<string>();
+
+            Assert.Equal(0, Run.Main(boxes, format, folder + "/out", archive));
+
+            Assert.Equal(2, boxes.Count);
+            Assert.Contains(boxes, b => b.StartsWith("ZIMBRA Export: 0.eml could not be fully converted: "));
+            Assert.Contains(boxes, b => b.StartsWith("ZIMBRA Export: Tasks could not be fully converted: "));
+            Assert.Equal(new List<string> { @"\Inbox Lunch plans", @"\Inbox Lunch plans", @"\Inbox Quarterly report" },
+                Items(folder + "/out", "pst_fail_" + format + ".pst"));
+        }
     }
 }
