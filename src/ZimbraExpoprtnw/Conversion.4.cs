@@ -266,24 +266,23 @@ namespace ZimbraExpoprtnw
                                                     var division = path.Split('/');
 
                                                     // Only items whose Path contains Briefcase become
-                                                    // messages, with the sender as both To and From and
-                                                    // the subject copied. No date or body is set.
+                                                    // messages, with the sender as both To and From, the
+                                                    // subject copied and the file attached. No date or
+                                                    // body is set.
                                                     if (path.Contains("Briefcase"))
                                                     {
                                                         Aspose.Email.Mail.MailMessage message1 = new Aspose.Email.Mail.MailMessage();
                                                         message1.To = sender;
                                                         message1.From = sender;
                                                         message1.Subject = subject;
-                                                        foreach (Attachment attachment in message1.Attachments)
+                                                        // The Briefcase file lies beside its .meta under the
+                                                        // last part of Path ("report.pdf" for
+                                                        // "/Briefcase/report.pdf") and is attached from there.
+                                                        try
                                                         {
-                                                            try
-                                                            {
-                                                                string attachPath = AttachmentPath(attachtemp, attachment.Name);
-                                                                attachment.Save(attachPath);
-                                                                message1.Attachments.Add(new Aspose.Email.Mail.Attachment(attachPath));
-                                                            }
-                                                            catch { }
+                                                            message1.Attachments.Add(new Aspose.Email.Mail.Attachment(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + division[division.Length - 1]));
                                                         }
+                                                        catch { }
 
                                                         // sb is empty in this branch, so the temp file is
                                                         // named by r alone, such as 7.msg. Neither r nor

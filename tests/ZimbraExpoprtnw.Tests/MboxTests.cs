@@ -14,9 +14,11 @@ namespace ZimbraExpoprtnw.Tests
         public void MboxHoldsEveryMailWithItsPartsAndTasksTheirMsg()
         {
             string folder = Run.Folder("mbox");
-            // A task whose dates come first in its metadata.
+            // A Briefcase item with its file, and a task whose dates come first in its metadata.
             string archive = Run.Archive(folder, "mboxuser", new[] { "Inbox", "Tasks" }, new Dictionary<string, string>
             {
+                ["Briefcase/1.meta"] = @"{""subject"": ""minutes.txt"", ""date"": ""1709633700000"", ""sender"": ""alice@example.com"", ""metadata"": ""x"", ""Path"": ""/Briefcase/minutes.txt""}",
+                ["Briefcase/minutes.txt"] = "Minutes of the March meeting.\n",
                 ["Tasks/3.meta"] = @"{""subject"": ""Call the bank"", ""date"": ""1709633700000"", ""Path"": ""/Tasks"", ""metadata"": ""DTSTART;VALUE=DATE:20240305\nDUE;VALUE=DATE:20240312\nSUMMARY:Call the bank""}",
             });
             // Attachments are staged there; the job must make it itself.
@@ -50,6 +52,14 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Equal(new DateTimeOffset(2024, 3, 5, 10, 15, 0, TimeSpan.Zero), report.Date);
             Assert.Contains("report attached", report.TextBody);
             Assert.Equal("report.txt", Assert.Single(report.Attachments).ContentDisposition.FileName);
+            // A Briefcase item carries the file that lies beside its .meta.
+            MimePart minutes;
+            using (Stream stream = File.OpenRead(output + "Briefcase/Briefcase.mbox"))
+            {
+                minutes = (MimePart)Assert.Single(new MimeParser(stream, MimeFormat.Mbox).ParseMessage().Attachments);
+            }
+            Assert.Equal("minutes.txt", minutes.FileName);
+            Assert.Equal("Minutes of the March meeting.\n", new StreamReader(minutes.Content.Open()).ReadToEnd());
         }
 
         [Fact]
