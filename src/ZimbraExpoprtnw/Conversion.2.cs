@@ -430,6 +430,14 @@ namespace ZimbraExpoprtnw
                                             mail1.To = Bsender;
                                             mail1.From = Bsender;
                                             mail1.Subject = Bsubject;
+                                            // The Briefcase file lies beside its .meta under the last
+                                            // part of Path ("report.pdf" for "/Briefcase/report.pdf")
+                                            // and is attached from there.
+                                            try
+                                            {
+                                                mail1.Attachments.Add(new Attachment(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + Bpath2[Bpath2.Length - 1]));
+                                            }
+                                            catch { }
                                             HtmlSaveOptions htmlsave = new HtmlSaveOptions()
                                             {
                                                 HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress
@@ -440,6 +448,7 @@ namespace ZimbraExpoprtnw
                                             var pdfBytes = htmlToPdfConverter.GeneratePdf(html_doc_detail);
                                             if (global_var.email_format == "SUBJECT")
                                             {
+                                                System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + "(" + count + ")" + ".pdf", pdfBytes);
                                                 foreach (Attachment attachment_file in mail1.Attachments)
                                                 {
                                                     if (global_var.email_att == "SAVE_ATT_FOLDER")
@@ -457,10 +466,9 @@ namespace ZimbraExpoprtnw
                                                     if (global_var.email_att == "EMBED_ATT")
                                                     {
                                                         attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                        attachment(output_path + global_var.tgz_name + count, attch_path + att_file_name(attachment_file));
+                                                        attachment(output_path + global_var.tgz_name + "(" + count + ")", attch_path + att_file_name(attachment_file));
                                                     }
                                                 }
-                                                System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + "(" + count + ")" + ".pdf", pdfBytes);
                                             }
                                             else
                                             {

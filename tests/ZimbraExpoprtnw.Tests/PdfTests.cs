@@ -187,6 +187,23 @@ namespace ZimbraExpoprtnw.Tests
             Assert.Single(boxes);
         }
 
+        [Fact]
+        public void EmbedAttPutsTheBriefcaseFileInsideItsPdf()
+        {
+            string folder = Run.Folder("pdf_briefcase");
+            string archive = Run.Archive(folder, "pdf_briefcase", new string[0], new Dictionary<string, string>
+            {
+                ["Briefcase/1.meta"] = "{\"subject\": \"minutes.txt\", \"date\": \"1709633700000\", \"sender\": \"alice@example.com\", \"metadata\": \"x\", \"Path\": \"/Briefcase/minutes.txt\"}",
+                ["Briefcase/minutes.txt"] = "Minutes of the March meeting.\n",
+            });
+
+            Assert.Equal(0, Run.Main("PDF", folder + "/out", archive, "email_format=SUBJECT", "email_att=EMBED_ATT"));
+
+            KeyValuePair<string, string> file = Assert.Single(Embedded(folder + "/out/PDF/pdf_briefcase/Briefcase/pdf_briefcase(0).pdf"));
+            Assert.EndsWith("minutes.txt", file.Key);
+            Assert.Equal("Minutes of the March meeting.\n", file.Value);
+        }
+
         /// <summary>
         /// Every stream of the PDF, decoded: the pages' text drawing operators among them.
         /// </summary>
