@@ -526,13 +526,21 @@ namespace ZimbraExpoprtnw
 
                                         // Only entries whose Path value contains Briefcase become
                                         // items: a message with the sender as both To and From,
-                                        // the subject, and no body or date.
+                                        // the subject and the file, and no body or date.
                                         if (item_path.Contains("Briefcase") == true)
                                         {
                                             Aspose.Email.Mail.MailMessage oMaila = new Aspose.Email.Mail.MailMessage();
                                             oMaila.To = sender;
                                             oMaila.From = sender;
                                             oMaila.Subject = subject;
+                                            // The Briefcase file lies beside its .meta under the last
+                                            // part of Path ("report.pdf" for "/Briefcase/report.pdf")
+                                            // and is attached from there.
+                                            try
+                                            {
+                                                oMaila.Attachments.Add(new Aspose.Email.Mail.Attachment(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + b[b.Length - 1]));
+                                            }
+                                            catch { }
                                             // Same size-based split as the mail branch, but the
                                             // new file is named with a different fixed prefix, and
                                             // pst_path follows it.

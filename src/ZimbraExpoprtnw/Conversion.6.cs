@@ -384,11 +384,17 @@ namespace ZimbraExpoprtnw
                                             var Brief_msgToPst1 = new MailMessage();
                                             // The sender text is used as both recipient and
                                             // sender, so it must parse as an address or the cast
-                                            // throws; the item carries only subject and addresses,
-                                            // not the file content.
+                                            // throws. The Briefcase file lies beside its .meta under
+                                            // the last part of Path ("report.pdf" for
+                                            // "/Briefcase/report.pdf") and is attached from there.
                                             Brief_msgToPst1.To = (MailAddressCollection)send;
                                             Brief_msgToPst1.From = (MailAddress)send;
                                             Brief_msgToPst1.Subject = subj;
+                                            try
+                                            {
+                                                Brief_msgToPst1.Attachments.Add(new Aspose.Email.Mail.Attachment(strPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[m,m+1] + @"\" + Filepath2[Filepath2.Length - 1]));
+                                            }
+                                            catch { }
                                             // Same size-based rollover as for mail, taking the
                                             // next "(n)" suffix from the same counter.
                                             if (global_var.split_size != "")

@@ -25,32 +25,42 @@ namespace ZimbraExpoprtnw.Tests
         public void PstHoldsEveryItemInItsFolder()
         {
             string folder = Run.Folder("pst");
-            string archive = Run.Archive(folder, "pstuser", Folders,
-                new Dictionary<string, string> { ["Inbox/Sub/1.eml"] = "From: eve@example.com\r\nDate: Mon, 04 Mar 2024 08:00:00 +0000\r\nSubject: Nested\r\n\r\nHi\r\n" });
+            string archive = Run.Archive(folder, "pstuser", Folders, new Dictionary<string, string>
+            {
+                ["Inbox/Sub/1.eml"] = "From: eve@example.com\r\nDate: Mon, 04 Mar 2024 08:00:00 +0000\r\nSubject: Nested\r\n\r\nHi\r\n",
+                ["Briefcase/1.meta"] = "{\"subject\": \"minutes.txt\", \"date\": \"1709633700000\", \"sender\": \"alice@example.com\", \"metadata\": \"x\", \"Path\": \"/Briefcase/minutes.txt\"}",
+                ["Briefcase/minutes.txt"] = "Minutes of the March meeting.\n",
+            });
 
-            Assert.Equal(0, Run.Main("PST", folder + "/out", archive, "Inbox", "Tasks", "Contacts", "Calendar", "Inbox\\Sub"));
+            Assert.Equal(0, Run.Main("PST", folder + "/out", archive, "Inbox", "Tasks", "Contacts", "Calendar", "Inbox\\Sub", "Briefcase"));
 
             Assert.Equal(new List<string> { "PST/pstuser.pst" }, Run.Files(folder + "/out"));
-            Assert.Equal(new List<string> { @"\Calendar Standup", @"\Calendars Project review", @"\Contacts Anna Smith", @"\Contacts Bert Jones",
+            Assert.Equal(new List<string> { @"\Briefcase minutes.txt", @"\Calendar Standup", @"\Calendars Project review", @"\Contacts Anna Smith", @"\Contacts Bert Jones",
                 @"\Inbox Lunch plans", @"\Inbox Lunch plans", @"\Inbox Quarterly report", @"\Inbox\Sub Nested", @"\Tasks Pay rent", @"\Tasks Renew passport" },
                 Items(folder + "/out", "pstuser.pst"));
             Assert.Contains("filename=report.txt", File.ReadAllText(folder + "/out/PST/pstuser.pst"));
+            Assert.Contains("filename=minutes.txt", File.ReadAllText(folder + "/out/PST/pstuser.pst"));
         }
 
         [Fact]
         public void PstSeparateWritesOnePstAnArchive()
         {
             string folder = Run.Folder("pstseparate");
-            string first = Run.Archive(folder, "sepuser1", Folders);
+            string first = Run.Archive(folder, "sepuser1", Folders, new Dictionary<string, string>
+            {
+                ["Briefcase/1.meta"] = "{\"subject\": \"minutes.txt\", \"date\": \"1709633700000\", \"sender\": \"alice@example.com\", \"metadata\": \"x\", \"Path\": \"/Briefcase/minutes.txt\"}",
+                ["Briefcase/minutes.txt"] = "Minutes of the March meeting.\n",
+            });
             string second = Run.Archive(folder, "sepuser2", new[] { "Sent" });
 
             Assert.Equal(0, Run.Main("PST_SEPARATE", folder + "/out", first, second));
 
             Assert.Equal(new List<string> { "PST/sepuser1.pst", "PST/sepuser2.pst" }, Run.Files(folder + "/out"));
-            Assert.Equal(new List<string> { @"\Calendars Project review", @"\Calendars Standup", @"\Contacts Anna Smith", @"\Contacts Bert Jones",
+            Assert.Equal(new List<string> { @"\Briefcase minutes.txt", @"\Calendars Project review", @"\Calendars Standup", @"\Contacts Anna Smith", @"\Contacts Bert Jones",
                 @"\Inbox Lunch plans", @"\Inbox Lunch plans", @"\Inbox Quarterly report", @"\Tasks Pay rent", @"\Tasks Renew passport" },
                 Items(folder + "/out", "sepuser1.pst"));
             Assert.Contains("filename=report.txt", File.ReadAllText(folder + "/out/PST/sepuser1.pst"));
+            Assert.Contains("filename=minutes.txt", File.ReadAllText(folder + "/out/PST/sepuser1.pst"));
             Assert.Equal(new List<string> { @"\Sent Re: Quarterly report" }, Items(folder + "/out", "sepuser2.pst"));
         }
 
