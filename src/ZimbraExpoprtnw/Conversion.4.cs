@@ -316,7 +316,6 @@ namespace ZimbraExpoprtnw
                                                         string[] tt = new string[50];
                                                         foreach (Match match in regex.Matches(meta))
                                                         {
-                                                            int index24 = meta.IndexOf("VALUE=DATE");
                                                             string part = meta.Substring(match.Index);
                                                             // The date is read from the text after the first
                                                             // colon of each extracted part. Its first eight

@@ -609,7 +609,6 @@ namespace ZimbraExpoprtnw
                                             // Convert.ToDateTime.
                                             foreach (Match match in regex.Matches(subject))
                                             {
-                                                int pos = subject.IndexOf("VALUE=DATE");
                                                 string ab = subject.Substring(match.Index);
                                                 string[] abc = ab.Split(':');
                                                 string ab1 = abc[1];
@@ -898,7 +897,6 @@ namespace ZimbraExpoprtnw
                                             // parses, in order.
                                             foreach (Match match in regex.Matches(metadata))
                                             {
-                                                int pos = metadata.IndexOf("TZID");
                                                 try
                                                 {
                                                     path1 = metadata.Substring(match.Index);

@@ -451,7 +451,6 @@ namespace ZimbraExpoprtnw
                                             string[] TIMS = new string[50];
                                             foreach (Match matchh in regex.Matches(metadata))
                                             {
-                                                int index1 = metadata.IndexOf("VALUE=DATE");
                                                 // Each cut starts at a VALUE=DATE match and runs to
                                                 // the end; the text after the first ':' in that cut
                                                 // must begin with an eight-digit date.
@@ -736,7 +735,6 @@ namespace ZimbraExpoprtnw
                                             string[] TIMS = new string[50];
                                             foreach (Match matchh in regex.Matches(metad))
                                             {
-                                                int index1 = metad.IndexOf("TZID");
                                                 // Each cut starts at a TZID match and runs to the end;
                                                 // the text after the first ':' in it must start with a
                                                 // basic ISO stamp such as 20240115T093000.

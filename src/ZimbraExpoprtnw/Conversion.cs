@@ -701,7 +701,6 @@ namespace ZimbraExpoprtnw
                                                     string[] dates = new string[50];
                                                     foreach (Match matchedText in myRegex.Matches(bodies))
                                                     {
-                                                        int p = bodies.IndexOf("VALUE=DATE");
                                                         string Datetime_subjects = bodies.Substring(matchedText.Index);
                                                         // The text after the first ':' in the slice is read
                                                         // as a compact date whose first eight characters are
@@ -1339,7 +1338,6 @@ namespace ZimbraExpoprtnw
                                                     // slots, in order of appearance.
                                                     foreach (Match matchedText in myRegex.Matches(bodies))
                                                     {
-                                                        int p = bodies.IndexOf("VALUE=DATE");
                                                         string Datetime_subjects = bodies.Substring(matchedText.Index);
                                                         string[] Datessss = Datetime_subjects.Split(':');
                                                         string Datessss2 = Datessss[1];
