@@ -48,7 +48,7 @@ namespace ZimbraExpoprtnw
                 // Shared scratch folder for attachments: each attachment is written here under the
                 // name from AttachmentFileName and then read back by path into the new message, so
                 // two attachments with the same cleaned name reuse one file.
-                DirectoryInfo att = Directory.CreateDirectory(Path.GetTempPath() + @"\ZIMBRA_Attachments");
+                DirectoryInfo scratchDir = Directory.CreateDirectory(Path.GetTempPath() + @"\ZIMBRA_Attachments");
                 string atchpath = Path.GetTempPath() + @"\ZIMBRA_Attachments\";
                 // Holds the filtered subject of the current .eml file; it is reused across files
                 // and folders and emptied after each converted message, so every name built from
@@ -66,15 +66,15 @@ namespace ZimbraExpoprtnw
                 // other value, including "msg", runs the EML branch.
                 if (global_var.convert_format == "MSG")
                 {
-                    int f1;
-                    f1 = 0;
-                    // count1 is the suffix found by the free-name probes; each probe restarts it
+                    int row;
+                    row = 0;
+                    // nameSuffix is the suffix found by the free-name probes; each probe restarts it
                     // at 1, so its value never carries from one message to the next.
-                    int count1 = 0;
-                    // Each row f1 of chk_folder describes one selected folder: [f1, f1] is the
-                    // archive path and [f1, f1 + 1] the folder name. With pos = 3, rows 0, 1 and 2
+                    int nameSuffix = 0;
+                    // Each row of chk_folder describes one selected folder: [row, row] is the
+                    // archive path and [row, row + 1] the folder name. With pos = 3, rows 0, 1 and 2
                     // are read, for example [1, 1] and [1, 2] for the second row.
-                    for (f1 = 0; f1 < global_var.pos; f1++)
+                    for (row = 0; row < global_var.pos; row++)
                     {
                         // Any exception thrown while handling a folder ends that folder with an
                         // error box and the loop moves on to the next row, so one unreadable file
@@ -88,22 +88,22 @@ namespace ZimbraExpoprtnw
                             {
                                 break;
                             }
-                            global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[f1, f1]);
+                            global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[row, row]);
                             // Only folders whose trimmed name contains neither word get an output
                             // directory, so a folder called "Old Calendar" also gets none; the
                             // exact-name checks below decide which folders are skipped.
-                            if (!global_var.chk_folder[f1, (f1 + 1)].Trim().Contains("Calendar") && !global_var.chk_folder[f1, (f1 + 1)].Trim().Contains("Contacts"))
+                            if (!global_var.chk_folder[row, (row + 1)].Trim().Contains("Calendar") && !global_var.chk_folder[row, (row + 1)].Trim().Contains("Contacts"))
                             {
-                                DirectoryInfo eml_join = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)].Trim());
+                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim());
                             }
-                            string eml_outputpath = global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)].Trim() + @"\";
+                            string outputPath = global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\";
                             // The current archive path and folder name are copied into shared
                             // state so they can be read from global_var while this folder is in
                             // progress.
-                            global_var.chk_folder_name = global_var.chk_folder[f1, f1];
-                            global_var.tgz_folder_name = global_var.chk_folder[f1, (f1 + 1)];
-                            string atch = Path.GetTempPath() + @"MSG_Attachments";
-                            DirectoryInfo msg_att = Directory.CreateDirectory(temp_path);
+                            global_var.chk_folder_name = global_var.chk_folder[row, row];
+                            global_var.tgz_folder_name = global_var.chk_folder[row, (row + 1)];
+                            string msgAttachmentPath = Path.GetTempPath() + @"MSG_Attachments";
+                            DirectoryInfo tempDir = Directory.CreateDirectory(temp_path);
                             // Both counters restart per folder, so the item limit below applies to
                             // each folder separately: in limited mode, two folders of 30 mails
                             // each yield 20 converted mails from each.
@@ -112,35 +112,35 @@ namespace ZimbraExpoprtnw
 
                             // Calendar and Contacts folders produce no files: both branches are
                             // empty, and only the final else converts anything.
-                            if (global_var.chk_folder[f1, (f1 + 1)] == "Calendar")
+                            if (global_var.chk_folder[row, (row + 1)] == "Calendar")
                             {
                             }
-                            else if (global_var.chk_folder[f1, (f1 + 1)] == "Contacts")
+                            else if (global_var.chk_folder[row, (row + 1)] == "Contacts")
                             {
                             }
                             else
                             {
-                                DirectoryInfo attach = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[f1, (f1 + 1)].Trim() + @"\");
+                                DirectoryInfo conversionDir = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\");
                                 // Source directory in the staging area under the temp path, keyed
                                 // by archive name and trimmed folder name; if it is missing,
                                 // GetFiles throws and the folder-level catch skips the folder.
-                                DirectoryInfo msg_zimbra_export = new DirectoryInfo(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)].Trim() + @"\");
+                                DirectoryInfo msg_zimbra_export = new DirectoryInfo(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\");
                                 int count = 0;
                                 // The three scans are concatenated in order, so all .eml files are
                                 // processed first, then .meta, then .ics. Union compares FileInfo
                                 // objects by reference, which here removes nothing. .ics files are
                                 // listed but no branch below handles them, so they produce no
                                 // output.
-                                FileInfo[] msgfi = ((msg_zimbra_export.GetFiles("*.eml")).Union(msg_zimbra_export.GetFiles("*.meta")).Union(msg_zimbra_export.GetFiles("*.ics"))).ToArray();
+                                FileInfo[] files = ((msg_zimbra_export.GetFiles("*.eml")).Union(msg_zimbra_export.GetFiles("*.meta")).Union(msg_zimbra_export.GetFiles("*.ics"))).ToArray();
                                 // total_count reflects every listed file, .ics included, from a
                                 // second scan of the same directory; it is set once per folder,
                                 // before conversion starts.
                                 global_var.total_count = (msg_zimbra_export.GetFiles("*.eml")).Union(msg_zimbra_export.GetFiles("*.meta")).Union(msg_zimbra_export.GetFiles("*.ics")).ToArray().Length;
-                                // ag holds the bare file name of the current item; the full source
+                                // fileName holds the bare file name of the current item; the full source
                                 // path is rebuilt from the staging root, archive and folder name
                                 // each time it is used.
-                                string ag = "";
-                                foreach (FileInfo file in msgfi)
+                                string fileName = "";
+                                foreach (FileInfo file in files)
                                 {
                                     if (file.Extension == ".eml")
                                     {
@@ -176,21 +176,21 @@ namespace ZimbraExpoprtnw
                                                 Application.DoEvents();
                                             }
 
-                                            ag = file.Name;
+                                            fileName = file.Name;
 
                                             // Aspose parses the staged .eml into a MailMessage; an
                                             // unreadable file throws here and ends this folder
                                             // through the folder-level catch.
-                                            MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)] + @"\" + ag);
-                                            MailAddressCollection emailadd = mail.To;
+                                            MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + fileName);
+                                            MailAddressCollection recipients = mail.To;
                                             Aspose.Email.Mail.MailAddress emailfrom = mail.From;
-                                            string body = mail.HtmlBody;
-                                            string body1 = mail.Body;
-                                            string sub = mail.Subject;
+                                            string htmlBody = mail.HtmlBody;
+                                            string textBody = mail.Body;
+                                            string mailSubject = mail.Subject;
                                             // The message date feeds the date parts of the SUBDATE
                                             // and FROM_SUB_DATEy names; the other schemes read
                                             // mail.Date again.
-                                            DateTime time = mail.Date;
+                                            DateTime mailDate = mail.Date;
                                             // Aspose's MailAddress accepts a string by implicit
                                             // conversion, so a message with no sender still gets
                                             // an address that the sender-based names can use.
@@ -204,8 +204,8 @@ namespace ZimbraExpoprtnw
                                             // Q3/Plan?" becomes "Re Q3Plan". The result may be
                                             // empty, and then the name is made of the other parts
                                             // alone.
-                                            string fg = mail.Subject;
-                                            foreach (char c in fg)
+                                            string subject = mail.Subject;
+                                            foreach (char c in subject)
                                             {
                                                 if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '.' || c == '_' || c == ' ' || c == '-')
                                                     sb.Append(c);
@@ -214,38 +214,38 @@ namespace ZimbraExpoprtnw
                                             // one, so only To, From, both bodies, Subject, Date
                                             // and the re-added attachments reach the output; other
                                             // headers such as Cc are not copied.
-                                            Aspose.Email.Mail.MailMessage mm = new Aspose.Email.Mail.MailMessage();
+                                            Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
 
-                                            mm.To = mail.To;
+                                            newMail.To = mail.To;
                                             // If the loaded From value cannot be assigned, the
                                             // fixed address is used instead so the save can still
                                             // go ahead.
                                             try
                                             {
-                                                mm.From = mail.From;
+                                                newMail.From = mail.From;
                                             }
                                             catch (Exception)
                                             {
-                                                mm.From = "example@example.com";
+                                                newMail.From = "example@example.com";
                                             }
 
-                                            mm.HtmlBody = mail.HtmlBody;
-                                            mm.Body = mail.Body;
-                                            mm.Subject = mail.Subject;
+                                            newMail.HtmlBody = mail.HtmlBody;
+                                            newMail.Body = mail.Body;
+                                            newMail.Subject = mail.Subject;
                                             // If assigning the subject throws, "NoSubject" is
                                             // used; the file-name parts still come from the
                                             // filtered subject in sb.
                                             try
                                             {
-                                                mm.Subject = mail.Subject;
+                                                newMail.Subject = mail.Subject;
                                             }
                                             catch
                                             {
-                                                mm.Subject = "NoSubject";
+                                                newMail.Subject = "NoSubject";
                                             }
                                             // Keeps the original sent date on the new message
                                             // rather than the time of conversion.
-                                            mm.Date = mail.Date;
+                                            newMail.Date = mail.Date;
                                             if (global_var.convert_format == "MSG")
                                             {
                                                 // ORIGINAL names files by archive and position only,
@@ -265,7 +265,7 @@ namespace ZimbraExpoprtnw
                                                             // in the output it carries the cleaned name from
                                                             // AttachmentFileName.
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                         catch { }
                                                     }
@@ -273,7 +273,7 @@ namespace ZimbraExpoprtnw
                                                     // count is the per-folder index of converted .eml
                                                     // files, starting at 0: the third message of archive
                                                     // "user1" becomes "user1(2).msg".
-                                                    mm.Save(eml_outputpath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                    newMail.Save(outputPath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                 }
                                                 else if (global_var.email_format == "SUBDATE")
                                                 {
@@ -282,8 +282,8 @@ namespace ZimbraExpoprtnw
                                                     // use '-' or '.'; the Replace calls turn any slash
                                                     // into '-'. For 5 March 2024 under a culture that
                                                     // uses '/', "05/03/2024" becomes "05-03-2024".
-                                                    string stringFormat1 = time.ToString("dd/MM/yyyy");
-                                                    stringFormat1 = stringFormat1.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = mailDate.ToString("dd/MM/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     // One try covers the whole attachment loop, so the
                                                     // first failing attachment stops the ones after it,
                                                     // but the message is still saved with those already
@@ -293,7 +293,7 @@ namespace ZimbraExpoprtnw
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -302,12 +302,12 @@ namespace ZimbraExpoprtnw
                                                         // The name is the subject followed by the day-first
                                                         // date, e.g. "Re Q3Plan05-03-2024.msg"; no existence
                                                         // check is made, and a failed save shows an error box.
-                                                        mm.Save(eml_outputpath + sb.ToString() + stringFormat1 + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + sb.ToString() + dateString + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "SUBJECT")
@@ -320,7 +320,7 @@ namespace ZimbraExpoprtnw
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -328,19 +328,19 @@ namespace ZimbraExpoprtnw
                                                     // "Report(1).msg" and counts up until a free name is
                                                     // found: with "Report.msg" and "Report(1).msg"
                                                     // present, the message is saved as "Report(2).msg".
-                                                    if (File.Exists(eml_outputpath + sb.ToString() + ".msg"))
+                                                    if (File.Exists(outputPath + sb.ToString() + ".msg"))
                                                     {
-                                                        count1 = 1;
-                                                        while (File.Exists(eml_outputpath + sb.ToString() + "(" + count1.ToString() + ").msg"))
+                                                        nameSuffix = 1;
+                                                        while (File.Exists(outputPath + sb.ToString() + "(" + nameSuffix.ToString() + ").msg"))
                                                         {
-                                                            count1++;
+                                                            nameSuffix++;
                                                         }
 
-                                                        mm.Save(eml_outputpath + sb.ToString() + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + sb.ToString() + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                     else
                                                     {
-                                                        mm.Save(eml_outputpath + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
 
                                                 }
@@ -349,14 +349,14 @@ namespace ZimbraExpoprtnw
                                                     // Year-first date for this scheme, e.g.
                                                     // "2024-03-05", so the names sort by date in a plain
                                                     // listing.
-                                                    string stringFormat = time.ToString("yyyy/MM/dd");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -368,23 +368,23 @@ namespace ZimbraExpoprtnw
                                                         // address: "Name <addr>" gives "addr". Without a
                                                         // '<', index 1 is out of range and the catch below
                                                         // builds the name from the whole text.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".msg"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + ".msg"))
                                                         {
                                                             // Same probe as in SUBJECT: the first free name
                                                             // among "...(1).msg", "...(2).msg" and so on is
                                                             // used.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + "(" + count1.ToString() + ").msg"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + "(" + nameSuffix.ToString() + ").msg"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
                                                     catch
@@ -393,7 +393,7 @@ namespace ZimbraExpoprtnw
                                                         // '<' and '>' removed and '\' changed to '-'. A
                                                         // failure here is not caught by this branch and ends
                                                         // the folder through the folder-level catch.
-                                                        mm.Save(eml_outputpath + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + sb.ToString() + stringFormat + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + sb.ToString() + dateString + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "DATE_SUB_FROM")
@@ -402,14 +402,14 @@ namespace ZimbraExpoprtnw
                                                     // sender address, then the subject, e.g.
                                                     // "05-03-2024addrRe Q3Plan.msg".
                                                     DateTime date4 = mail.Date;
-                                                    string stringFormat = date4.ToString("dd/MM/yyyy");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date4.ToString("dd/MM/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -419,22 +419,22 @@ namespace ZimbraExpoprtnw
                                                         // Same address extraction as in FROM_SUB_DATEy; a
                                                         // sender text without '<' sends control to the
                                                         // catch.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".msg"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name, as in
                                                             // SUBJECT.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + "(" + count1.ToString() + ").msg"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + "(" + nameSuffix.ToString() + ").msg"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
                                                     catch
@@ -442,7 +442,7 @@ namespace ZimbraExpoprtnw
                                                         // The fallback keeps the date first and uses the
                                                         // cleaned full sender text in place of the bare
                                                         // address.
-                                                        mm.Save(eml_outputpath + stringFormat + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + dateString + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "DATEm_SUB_FROM")
@@ -451,14 +451,14 @@ namespace ZimbraExpoprtnw
                                                     // subject and the address: 5 March 2024 gives
                                                     // "03-05-2024Re Q3Planaddr.msg".
                                                     DateTime date3 = mail.Date;
-                                                    string dateString1 = date3.ToString("MM/dd/yyyy");
-                                                    dateString1 = dateString1.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date3.ToString("MM/dd/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -467,21 +467,21 @@ namespace ZimbraExpoprtnw
 
                                                         // The bare address is the part after '<' with '>'
                                                         // removed; no '<' sends control to the catch.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".msg"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").msg"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").msg"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
                                                     catch
@@ -489,7 +489,7 @@ namespace ZimbraExpoprtnw
                                                         // The fallback swaps the bare address for the full
                                                         // sender text with '<', '>' removed and '\' changed
                                                         // to '-'.
-                                                        mm.Save(eml_outputpath + dateString1 + sb.ToString() + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + dateString + sb.ToString() + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "DATEy_SUB_FROM")
@@ -497,14 +497,14 @@ namespace ZimbraExpoprtnw
                                                     // DATEy_SUB_FROM: year-first date, subject, then
                                                     // address, e.g. "2024-03-05Re Q3Planaddr.msg".
                                                     DateTime date2 = mail.Date;
-                                                    string stringFormat = date2.ToString("yyyy/MM/dd");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date2.ToString("yyyy/MM/dd");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
@@ -514,28 +514,28 @@ namespace ZimbraExpoprtnw
 
                                                         // Bare address extraction, as in the other
                                                         // sender-based schemes.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".msg"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".msg"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").msg"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").msg"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // The fallback uses the cleaned full sender text
                                                         // after the date and subject.
-                                                        mm.Save(eml_outputpath + stringFormat + sb.ToString() + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                        newMail.Save(outputPath + dateString + sb.ToString() + emailfrom.ToString().Replace(">", "").Replace(@"\", "-").Replace("<", "") + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "DATEy_SUB")
@@ -551,34 +551,34 @@ namespace ZimbraExpoprtnw
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
                                                     try
                                                     {
 
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
                                                         // Probe for the first free numbered name.
-                                                        if (File.Exists(eml_outputpath + dateString + sb.ToString() + ".msg"))
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + ".msg"))
                                                         {
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + dateString + sb.ToString() + "(" + count1.ToString() + ").msg"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + "(" + nameSuffix.ToString() + ").msg"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + dateString + sb.ToString() + "(" + count1.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + "(" + nameSuffix.ToString() + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + dateString + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                         }
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                             }
@@ -619,34 +619,34 @@ namespace ZimbraExpoprtnw
                                             }
                                             // Exact folder-name match, unlike the trimmed checks
                                             // used when creating directories.
-                                            if (global_var.chk_folder[f1, (f1 + 1)] == "Briefcase")
+                                            if (global_var.chk_folder[row, (row + 1)] == "Briefcase")
                                             {
-                                                ag = file.Name;
+                                                fileName = file.Name;
                                                 // The .meta text is parsed as JSON; the keys read
                                                 // are "subject", "date", "sender", "metadata" and
                                                 // "Path", and a key absent from the object yields
                                                 // null.
-                                                string objtext = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)] + @"\" + ag);
-                                                dynamic jsonData = Newtonsoft.Json.JsonConvert.DeserializeObject(objtext);
-                                                string sub1 = jsonData["subject"];
-                                                string date2 = jsonData["date"];
-                                                string sender = jsonData["sender"];
-                                                string metadatas = jsonData["metadata"];
-                                                string path = jsonData["Path"];
+                                                string metaText = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + fileName);
+                                                dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(metaText);
+                                                string subject = json["subject"];
+                                                string date = json["date"];
+                                                string sender = json["sender"];
+                                                string metadata = json["metadata"];
+                                                string path = json["Path"];
                                                 // Path is the item's location inside the mailbox;
                                                 // only items whose Path mentions Briefcase are
                                                 // written.
-                                                string[] ary = path.Split('/');
+                                                string[] pathParts = path.Split('/');
                                                 if (path.Contains("Briefcase"))
                                                 {
-                                                    Aspose.Email.Mail.MailMessage mm = new Aspose.Email.Mail.MailMessage();
+                                                    Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
 
                                                     // The sender string becomes both recipient and
                                                     // sender through Aspose's implicit string-to-address
                                                     // conversion.
-                                                    mm.To = sender;
-                                                    mm.From = sender;
-                                                    mm.Subject = sub1;
+                                                    newMail.To = sender;
+                                                    newMail.From = sender;
+                                                    newMail.Subject = subject;
                                                     // Briefcase items are saved only under the SUBJECT
                                                     // scheme, and they are named by archive and count as
                                                     // in ORIGINAL rather than by subject.
@@ -657,14 +657,14 @@ namespace ZimbraExpoprtnw
                                                         // "/Briefcase/report.pdf") and is attached from there.
                                                         try
                                                         {
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)] + @"\" + ary[ary.Length - 1]));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + pathParts[pathParts.Length - 1]));
                                                         }
                                                         catch { }
                                                         if (global_var.email_format == "SUBJECT")
                                                         {
                                                             // Saved as "user1(n).msg", where n is the same
                                                             // per-folder count used for .eml files.
-                                                            mm.Save(eml_outputpath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
+                                                            newMail.Save(outputPath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);
                                                             count++;
                                                         }
                                                     }
@@ -680,63 +680,63 @@ namespace ZimbraExpoprtnw
                                                 }
 
                                             }
-                                            else if (global_var.chk_folder[f1, (f1 + 1)] == "Tasks")
+                                            else if (global_var.chk_folder[row, (row + 1)] == "Tasks")
                                             {
                                                 // Tasks are rebuilt from the iCalendar-style
                                                 // "metadata" text; only items whose metadata
                                                 // contains "VALUE=DATE" produce a file.
-                                                ag = file.Name;
-                                                string abc = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[f1, (f1 + 1)] + @"\" + ag);
-                                                dynamic dynJson2 = JsonConvert.DeserializeObject(abc);
-                                                string metadata_htmlcontent = dynJson2["metadata"];
+                                                fileName = file.Name;
+                                                string metaText = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + fileName);
+                                                dynamic json = JsonConvert.DeserializeObject(metaText);
+                                                string metadata = json["metadata"];
 
-                                                if (metadata_htmlcontent.Contains("VALUE=DATE"))
+                                                if (metadata.Contains("VALUE=DATE"))
                                                 {
-                                                    string sub1 = dynJson2["subject"];
-                                                    string bodies = metadata_htmlcontent;
+                                                    string subject = json["subject"];
+                                                    string metadataText = metadata;
                                                     Regex myRegex = new Regex("VALUE=DATE");
-                                                    int cnt = 0;
+                                                    int dateCount = 0;
                                                     // Room for 50 dates; each "VALUE=DATE" occurrence
                                                     // fills the next slot in order of appearance.
                                                     string[] dates = new string[50];
-                                                    foreach (Match matchedText in myRegex.Matches(bodies))
+                                                    foreach (Match match in myRegex.Matches(metadataText))
                                                     {
-                                                        string Datetime_subjects = bodies.Substring(matchedText.Index);
+                                                        string dateText = metadataText.Substring(match.Index);
                                                         // The text after the first ':' in the slice is read
                                                         // as a compact date whose first eight characters are
                                                         // year, month and day: "20240305" becomes
                                                         // "2024-03-05".
-                                                        string[] Datessss = Datetime_subjects.Split(':');
-                                                        string Datessss2 = Datessss[1];
-                                                        string datetime = Datessss2.Substring(0, 4) + "-" + Datessss2.Substring(4, 2) + "-" + Datessss2.Substring(6, 2);
-                                                        dates[cnt] = datetime;
-                                                        cnt++;
+                                                        string[] dateParts = dateText.Split(':');
+                                                        string compactDate = dateParts[1];
+                                                        string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2);
+                                                        dates[dateCount] = isoDate;
+                                                        dateCount++;
                                                     }
                                                     // The first two dates found are taken as start and
                                                     // due date, so their order in the metadata decides
                                                     // which is which.
-                                                    string DTSTART = dates[0];
-                                                    string DTEND = dates[1];
+                                                    string startText = dates[0];
+                                                    string dueText = dates[1];
                                                     // Convert.ToDateTime parses with the current
                                                     // culture, and the year-first form built above is
                                                     // accepted in common cultures. If only one date was
                                                     // found, dates[1] is null, and Convert.ToDateTime
                                                     // returns DateTime.MinValue for it.
-                                                    DateTime st = Convert.ToDateTime(DTSTART);
-                                                    DateTime et = Convert.ToDateTime(DTEND);
-                                                    MailMessage mm = new MailMessage();
+                                                    DateTime st = Convert.ToDateTime(startText);
+                                                    DateTime et = Convert.ToDateTime(dueText);
+                                                    MailMessage newMail = new MailMessage();
 
-                                                    mm.Date = st;
-                                                    mm.Date = et;
-                                                    mm.Subject = sub1;
+                                                    newMail.Date = st;
+                                                    newMail.Date = et;
+                                                    newMail.Subject = subject;
                                                     if (global_var.email_format == "SUBJECT")
                                                     {
                                                         // A MAPI task is built from the subject, an empty
                                                         // body and the two dates, and is saved in MSG form.
-                                                        MapiTask task1 = new MapiTask(sub1, "", st, et);
+                                                        MapiTask task = new MapiTask(subject, "", st, et);
                                                         // Named like ORIGINAL output, "user1(n).msg", with n
                                                         // shared with this folder's .eml numbering.
-                                                        task1.Save(eml_outputpath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Outlook.TaskSaveFormat.Msg);
+                                                        task.Save(outputPath + global_var.tgz_name + "(" + count + ").msg", Aspose.Email.Outlook.TaskSaveFormat.Msg);
                                                     }
                                                     else
                                                     {
@@ -769,18 +769,18 @@ namespace ZimbraExpoprtnw
                         catch (Exception ex)
                         {
                             failed = true;
-                            MessageBox.Show(global_var.chk_folder[f1, (f1 + 1)] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            MessageBox.Show(global_var.chk_folder[row, (row + 1)] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
                     // Cleanup looks only under the output folder of the archive in the last row
                     // processed, because tgz_name holds the last value assigned; each direct
                     // subfolder left empty is deleted.
-                    string[] directories1 = Directory.GetDirectories(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\");
-                    foreach (var dir in directories1)
+                    string[] directories = Directory.GetDirectories(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\");
+                    foreach (var dir in directories)
                     {
-                        DirectoryInfo dir1 = new DirectoryInfo(dir);
-                        FileSystemInfo[] f3 = dir1.GetFileSystemInfos();
-                        if (f3.Length == 0)
+                        DirectoryInfo dirInfo = new DirectoryInfo(dir);
+                        FileSystemInfo[] entries = dirInfo.GetFileSystemInfos();
+                        if (entries.Length == 0)
                         {
                             // Directory.Delete without the recursive flag removes only an empty
                             // directory, the only kind this loop deletes; this loop is outside the
@@ -805,7 +805,7 @@ namespace ZimbraExpoprtnw
                     // ORIGINAL .eml names and, being declared outside the folder loop, keeps
                     // counting across folders.
                     int i;
-                    int count1 = 0;
+                    int nameSuffix = 0;
                     int file_count = 0;
                     // Same row layout as above: [i, i] is the archive path and [i, i + 1] the
                     // folder name. This loop has no per-folder try, so an exception raised outside
@@ -823,10 +823,10 @@ namespace ZimbraExpoprtnw
                         // Contacts gets no output directory.
                         if (!global_var.chk_folder[i, (i + 1)].Trim().Contains("Calendar") && !global_var.chk_folder[i, (i + 1)].Trim().Contains("Contacts"))
                         {
-                            DirectoryInfo eml_join = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim());
+                            DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim());
                         }
                         global_var.tgz_folder_name = global_var.chk_folder[i, (i + 1)];
-                        string eml_outputpath = global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\";
+                        string outputPath = global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\";
                         global_var.chk_folder_name = global_var.chk_folder[i, i];
                         global_var.total_count = 0;
                         global_var.mail_count = 0;
@@ -839,19 +839,19 @@ namespace ZimbraExpoprtnw
                         }
                         else
                         {
-                            string atch = Path.GetTempPath() + @"EML_Attachments";
-                            DirectoryInfo msg_att = Directory.CreateDirectory(temp_path);
+                            string emlAttachmentPath = Path.GetTempPath() + @"EML_Attachments";
+                            DirectoryInfo tempDir = Directory.CreateDirectory(temp_path);
                             // Source folder under the staging root; here the folder name is used
                             // untrimmed, while the MSG path trims it.
                             DirectoryInfo eml_zimbra_export = new DirectoryInfo(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\");
-                            DirectoryInfo attach = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\");
+                            DirectoryInfo conversionDir = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\");
                             // .eml files come first, then .meta, then .ics; .ics files are counted
                             // in total_count but reach no branch.
-                            FileInfo[] eemlfi = ((eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics"))).ToArray();
+                            FileInfo[] files = ((eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics"))).ToArray();
                             global_var.total_count = (eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics")).ToArray().Length;
-                            string ag = "";
-                            int count2 = 0;
-                            foreach (FileInfo file in eemlfi)
+                            string fileName = "";
+                            int briefcaseCount = 0;
+                            foreach (FileInfo file in files)
                             {
                                 // This extra check ends the folder before a file of any type is
                                 // touched once stop is set.
@@ -884,17 +884,17 @@ namespace ZimbraExpoprtnw
                                             Application.DoEvents();
                                         }
 
-                                        ag = file.Name;
+                                        fileName = file.Name;
 
                                         // Loads the staged .eml; a failure here is outside the
                                         // per-message try.
-                                        MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + ag);
-                                        MailAddressCollection emailadd = mail.To;
+                                        MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + fileName);
+                                        MailAddressCollection recipients = mail.To;
                                         Aspose.Email.Mail.MailAddress emailfrom = mail.From;
-                                        string body = mail.HtmlBody;
-                                        string body1 = mail.Body;
-                                        string sub = mail.Subject;
-                                        DateTime time = mail.Date;
+                                        string htmlBody = mail.HtmlBody;
+                                        string textBody = mail.Body;
+                                        string mailSubject = mail.Subject;
+                                        DateTime mailDate = mail.Date;
                                         // Sender fallback, as in the MSG path.
                                         if (emailfrom == null)
                                         {
@@ -902,8 +902,8 @@ namespace ZimbraExpoprtnw
                                         }
                                         // Same character filter as the MSG path: "Re: Q3/Plan?"
                                         // yields "Re Q3Plan".
-                                        string fg = mail.Subject;
-                                        foreach (char c in fg)
+                                        string subject = mail.Subject;
+                                        foreach (char c in subject)
                                         {
                                             if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '.' || c == '_' || c == ' ' || c == '-')
                                                 sb.Append(c);
@@ -911,20 +911,20 @@ namespace ZimbraExpoprtnw
                                         // Rebuilt message with To, From, bodies, subject and date;
                                         // unlike the MSG path, the subject is assigned without a
                                         // fallback.
-                                        Aspose.Email.Mail.MailMessage mm = new Aspose.Email.Mail.MailMessage();
-                                        mm.To = mail.To;
+                                        Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
+                                        newMail.To = mail.To;
                                         try
                                         {
-                                            mm.From = mail.From;
+                                            newMail.From = mail.From;
                                         }
                                         catch (Exception)
                                         {
-                                            mm.From = "example@example.com";
+                                            newMail.From = "example@example.com";
                                         }
-                                        mm.HtmlBody = mail.HtmlBody;
-                                        mm.Body = mail.Body;
-                                        mm.Subject = mail.Subject;
-                                        mm.Date = mail.Date;
+                                        newMail.HtmlBody = mail.HtmlBody;
+                                        newMail.Body = mail.Body;
+                                        newMail.Subject = mail.Subject;
+                                        newMail.Date = mail.Date;
                                         if (global_var.convert_format == "EML")
                                         {
 
@@ -938,13 +938,13 @@ namespace ZimbraExpoprtnw
                                                 if (global_var.email_format == "ORIGINAL")
                                                 {
 
-                                                    // ORIGINAL still copies attachments into mm, but the
+                                                    // ORIGINAL still copies attachments into newMail, but the
                                                     // file written is the loaded message itself; an
                                                     // attachment failure here skips the save.
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
 
                                                     // Saves the loaded message unchanged under archive
@@ -952,7 +952,7 @@ namespace ZimbraExpoprtnw
                                                     // "user1" and file_count 0 give "user10.eml".
                                                     // file_count continues across folders, so a second
                                                     // folder may start at "user15.eml".
-                                                    mail.Save(eml_outputpath + global_var.tgz_name + file_count + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                    mail.Save(outputPath + global_var.tgz_name + file_count + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                 }
 
                                                 else if (global_var.email_format == "SUBDATE")
@@ -960,8 +960,8 @@ namespace ZimbraExpoprtnw
 
                                                     // Day-first date with slashes turned into '-', as in
                                                     // the MSG path.
-                                                    string stringFormat1 = time.ToString("dd/MM/yyyy");
-                                                    stringFormat1 = stringFormat1.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = mailDate.ToString("dd/MM/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     // Attachment loops without their own try pass any
                                                     // failure to the outer catch, so the message is not
@@ -969,11 +969,11 @@ namespace ZimbraExpoprtnw
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
                                                     // The subject followed by the date, e.g. "Re
                                                     // Q3Plan05-03-2024.eml"; no existence check is made.
-                                                    mm.Save(eml_outputpath + sb.ToString() + stringFormat1 + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                    newMail.Save(outputPath + sb.ToString() + dateString + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
 
                                                 }
                                                 else if (global_var.email_format == "SUBJECT")
@@ -985,25 +985,25 @@ namespace ZimbraExpoprtnw
                                                         foreach (Attachment data in mail.Attachments)
                                                         {
                                                             data.Save(atchpath + AttachmentFileName(data));
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                         }
                                                     }
                                                     catch { }
                                                     // Free-name probe: with "Report.eml" and
                                                     // "Report(1).eml" present, the file becomes
                                                     // "Report(2).eml".
-                                                    if (File.Exists(eml_outputpath + sb.ToString() + ".eml"))
+                                                    if (File.Exists(outputPath + sb.ToString() + ".eml"))
                                                     {
-                                                        count1 = 1;
-                                                        while (File.Exists(eml_outputpath + sb.ToString() + "(" + count1.ToString() + ").eml"))
+                                                        nameSuffix = 1;
+                                                        while (File.Exists(outputPath + sb.ToString() + "(" + nameSuffix.ToString() + ").eml"))
                                                         {
-                                                            count1++;
+                                                            nameSuffix++;
                                                         }
-                                                        mm.Save(eml_outputpath + sb.ToString() + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + sb.ToString() + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
                                                     else
                                                     {
-                                                        mm.Save(eml_outputpath + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
 
@@ -1012,8 +1012,8 @@ namespace ZimbraExpoprtnw
                                                 {
 
                                                     // Year-first date, e.g. "2024-03-05".
-                                                    string stringFormat = time.ToString("yyyy/MM/dd");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     // This attachment loop is outside the inner try; a
                                                     // failure jumps to the outer catch, and this message
@@ -1021,35 +1021,35 @@ namespace ZimbraExpoprtnw
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
                                                     try
                                                     {
 
                                                         // The bare address is the part after '<' with '>'
                                                         // removed; no '<' sends control to the catch.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".eml"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + "(" + count1.ToString() + ").eml"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + "(" + nameSuffix.ToString() + ").eml"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + email_strin[1].Replace(">", "") + sb.ToString() + stringFormat + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + senderParts[1].Replace(">", "") + sb.ToString() + dateString + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // Unlike the MSG fallback, this one removes only '>'
                                                         // from the full sender text.
-                                                        mm.Save(eml_outputpath + emailfrom.ToString().Replace(">", "") + sb.ToString() + stringFormat + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + emailfrom.ToString().Replace(">", "") + sb.ToString() + dateString + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
                                                 }
@@ -1059,41 +1059,41 @@ namespace ZimbraExpoprtnw
                                                     // DATE_SUB_FROM: day-first date, address, then
                                                     // subject, e.g. "05-03-2024addrRe Q3Plan.eml".
                                                     DateTime date4 = mail.Date;
-                                                    string stringFormat = date4.ToString("dd/MM/yyyy");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date4.ToString("dd/MM/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
                                                     try
                                                     {
 
                                                         // Bare address extraction; no '<' sends control to
                                                         // the catch.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".eml"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + "(" + count1.ToString() + ").eml"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + "(" + nameSuffix.ToString() + ").eml"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + stringFormat + email_strin[1].Replace(">", "") + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + senderParts[1].Replace(">", "") + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // The fallback uses the full sender text with only
                                                         // '>' removed.
-                                                        mm.Save(eml_outputpath + stringFormat + emailfrom.ToString().Replace(">", "") + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + dateString + emailfrom.ToString().Replace(">", "") + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
                                                 }
@@ -1101,44 +1101,44 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     // Month-first date: 5 March 2024 gives "03-05-2024".
                                                     DateTime date3 = mail.Date;
-                                                    string dateString1 = date3.ToString("MM/dd/yyyy");
-                                                    dateString1 = dateString1.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date3.ToString("MM/dd/yyyy");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     // This split runs before the try, but index 1 is
                                                     // only read inside it, so a sender text without '<'
                                                     // is still handled by the catch.
-                                                    string[] email_strin = emailfrom.ToString().Split('<');
+                                                    string[] senderParts = emailfrom.ToString().Split('<');
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
                                                     try
                                                     {
 
-                                                        string[] email_strin1 = emailfrom.ToString().Split('<');
+                                                        string[] duplicateSenderParts = emailfrom.ToString().Split('<');
                                                         // The name is date, subject, then address, e.g.
                                                         // "03-05-2024Re Q3Planaddr.eml".
-                                                        if (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".eml"))
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").eml"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").eml"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + dateString1 + sb.ToString() + email_strin[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // The fallback uses the full sender text with only
                                                         // '>' removed.
-                                                        mm.Save(eml_outputpath + dateString1 + sb.ToString() + emailfrom.ToString().Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + dateString + sb.ToString() + emailfrom.ToString().Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
                                                 }
@@ -1147,13 +1147,13 @@ namespace ZimbraExpoprtnw
                                                     // DATEy_SUB_FROM: year-first date, subject, then
                                                     // address, e.g. "2024-03-05Re Q3Planaddr.eml".
                                                     DateTime date2 = mail.Date;
-                                                    string stringFormat = date2.ToString("yyyy/MM/dd");
-                                                    stringFormat = stringFormat.Replace("/", "-").Replace("\\", "-");
+                                                    string dateString = date2.ToString("yyyy/MM/dd");
+                                                    dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
 
                                                     try
@@ -1161,29 +1161,29 @@ namespace ZimbraExpoprtnw
 
                                                         // Bare address extraction, as in the other
                                                         // sender-based schemes.
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".eml"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").eml"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").eml"))
                                                             {
 
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                         else
                                                         {
-                                                            mm.Save(eml_outputpath + stringFormat + sb.ToString() + email_strin[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // The fallback uses the full sender text with only
                                                         // '>' removed.
-                                                        mm.Save(eml_outputpath + stringFormat + sb.ToString() + emailfrom.ToString().Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + dateString + sb.ToString() + emailfrom.ToString().Replace(">", "") + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
                                                 }
                                                 else if (global_var.email_format == "DATEy_SUB")
@@ -1197,34 +1197,34 @@ namespace ZimbraExpoprtnw
                                                     foreach (Attachment data in mail.Attachments)
                                                     {
                                                         data.Save(atchpath + AttachmentFileName(data));
-                                                        mm.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(atchpath + AttachmentFileName(data)));
                                                     }
                                                     try
                                                     {
 
-                                                        string[] email_strin = emailfrom.ToString().Split('<');
-                                                        if (File.Exists(eml_outputpath + dateString + sb.ToString() + ".eml"))
+                                                        string[] senderParts = emailfrom.ToString().Split('<');
+                                                        if (File.Exists(outputPath + dateString + sb.ToString() + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
-                                                            count1 = 1;
-                                                            while (File.Exists(eml_outputpath + dateString + sb.ToString() + "(" + count1.ToString() + ").eml"))
+                                                            nameSuffix = 1;
+                                                            while (File.Exists(outputPath + dateString + sb.ToString() + "(" + nameSuffix.ToString() + ").eml"))
                                                             {
-                                                                count1++;
+                                                                nameSuffix++;
                                                             }
 
-                                                            mm.Save(eml_outputpath + dateString + sb.ToString() + "(" + count1.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + "(" + nameSuffix.ToString() + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                         else
                                                         {
 
-                                                            mm.Save(eml_outputpath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                            newMail.Save(outputPath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                         }
                                                     }
                                                     catch
                                                     {
                                                         // If the try above fails, the plain date-and-subject
                                                         // name is written.
-                                                        mm.Save(eml_outputpath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        newMail.Save(outputPath + dateString + sb.ToString() + ".eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
                                                     }
 
 
@@ -1233,7 +1233,7 @@ namespace ZimbraExpoprtnw
                                             catch (Exception ex)
                                             {
                                                 failed = true;
-                                                MessageBox.Show(ag + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                             }
                                             // These advance after every .eml, including those
                                             // whose save failed inside the per-message try.
@@ -1271,24 +1271,24 @@ namespace ZimbraExpoprtnw
                                             // same JSON keys are read as in the MSG path.
                                             if (global_var.chk_folder[i, (i + 1)] == "Briefcase")
                                             {
-                                                ag = file.Name;
-                                                string objtext = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + ag);
-                                                dynamic jsonData = Newtonsoft.Json.JsonConvert.DeserializeObject(objtext);
-                                                string sub1 = jsonData["subject"];
-                                                string date2 = jsonData["date"];
-                                                string sender = jsonData["sender"];
-                                                string metadatas = jsonData["metadata"];
-                                                string path = jsonData["Path"];
-                                                string[] ary = path.Split('/');
+                                                fileName = file.Name;
+                                                string metaText = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + fileName);
+                                                dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(metaText);
+                                                string subject = json["subject"];
+                                                string date = json["date"];
+                                                string sender = json["sender"];
+                                                string metadata = json["metadata"];
+                                                string path = json["Path"];
+                                                string[] pathParts = path.Split('/');
                                                 // Only items whose Path mentions Briefcase are
                                                 // written.
                                                 if (path.Contains("Briefcase"))
                                                 {
-                                                    Aspose.Email.Mail.MailMessage mm = new Aspose.Email.Mail.MailMessage();
+                                                    Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
                                                     // The sender string is used for both To and From.
-                                                    mm.To = sender;
-                                                    mm.From = sender;
-                                                    mm.Subject = sub1;
+                                                    newMail.To = sender;
+                                                    newMail.From = sender;
+                                                    newMail.Subject = subject;
                                                     // Only the SUBJECT scheme is accepted; any other
                                                     // shows a warning and skips the folder's remaining
                                                     // files.
@@ -1299,11 +1299,11 @@ namespace ZimbraExpoprtnw
                                                         // "/Briefcase/report.pdf") and is attached from there.
                                                         try
                                                         {
-                                                            mm.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + ary[ary.Length - 1]));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + pathParts[pathParts.Length - 1]));
                                                         }
                                                         catch { }
-                                                        mm.Save(eml_outputpath + global_var.tgz_name + "(" + count2 + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
-                                                        count2++;
+                                                        newMail.Save(outputPath + global_var.tgz_name + "(" + briefcaseCount + ").eml", Aspose.Email.Mail.SaveOptions.DefaultEml);
+                                                        briefcaseCount++;
 
                                                     }
                                                     else
@@ -1320,52 +1320,52 @@ namespace ZimbraExpoprtnw
                                             {
                                                 // Tasks in the EML path are still written as MAPI
                                                 // .msg files, into the EML output folder.
-                                                ag = file.Name;
-                                                string abc = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + ag);
-                                                dynamic dynJson2 = JsonConvert.DeserializeObject(abc);
-                                                string metadata_htmlcontent = dynJson2["metadata"];
+                                                fileName = file.Name;
+                                                string metaText = File.ReadAllText(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + fileName);
+                                                dynamic json = JsonConvert.DeserializeObject(metaText);
+                                                string metadata = json["metadata"];
 
                                                 // Only metadata containing "VALUE=DATE" produces a
                                                 // task file.
-                                                if (metadata_htmlcontent.Contains("VALUE=DATE"))
+                                                if (metadata.Contains("VALUE=DATE"))
                                                 {
-                                                    string sub1 = dynJson2["subject"];
-                                                    string bodies = metadata_htmlcontent;
+                                                    string subject = json["subject"];
+                                                    string metadataText = metadata;
                                                     Regex myRegex = new Regex("VALUE=DATE");
-                                                    int cnt = 0;
+                                                    int dateCount = 0;
                                                     string[] dates = new string[50];
                                                     // Each occurrence fills the next of the 50 date
                                                     // slots, in order of appearance.
-                                                    foreach (Match matchedText in myRegex.Matches(bodies))
+                                                    foreach (Match match in myRegex.Matches(metadataText))
                                                     {
-                                                        string Datetime_subjects = bodies.Substring(matchedText.Index);
-                                                        string[] Datessss = Datetime_subjects.Split(':');
-                                                        string Datessss2 = Datessss[1];
+                                                        string dateText = metadataText.Substring(match.Index);
+                                                        string[] dateParts = dateText.Split(':');
+                                                        string compactDate = dateParts[1];
                                                         // The first eight characters after ':' are read as
                                                         // year, month and day: "20240305" becomes
                                                         // "2024-03-05".
-                                                        string datetime = Datessss2.Substring(0, 4) + "-" + Datessss2.Substring(4, 2) + "-" + Datessss2.Substring(6, 2);
-                                                        dates[cnt] = datetime;
-                                                        cnt++;
+                                                        string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2);
+                                                        dates[dateCount] = isoDate;
+                                                        dateCount++;
                                                     }
-                                                    string DTSTART = dates[0];
-                                                    string DTEND = dates[1];
+                                                    string startText = dates[0];
+                                                    string dueText = dates[1];
                                                     // Parsed with the current culture; a missing second
                                                     // date is null and converts to DateTime.MinValue.
-                                                    DateTime st = Convert.ToDateTime(DTSTART);
-                                                    DateTime et = Convert.ToDateTime(DTEND);
-                                                    MailMessage mm = new MailMessage();
+                                                    DateTime st = Convert.ToDateTime(startText);
+                                                    DateTime et = Convert.ToDateTime(dueText);
+                                                    MailMessage newMail = new MailMessage();
 
-                                                    mm.Date = st;
-                                                    mm.Date = et;
-                                                    mm.Subject = sub1;
+                                                    newMail.Date = st;
+                                                    newMail.Date = et;
+                                                    newMail.Subject = subject;
                                                     if (global_var.email_format == "SUBJECT")
                                                     {
-                                                        MapiTask task1 = new MapiTask(sub1, "", st, et);
+                                                        MapiTask task = new MapiTask(subject, "", st, et);
                                                         // Named with j, which counts across folders, e.g.
                                                         // "user1(7).msg"; the MSG path uses the per-folder
                                                         // count instead.
-                                                        task1.Save(eml_outputpath + global_var.tgz_name + "(" + j + ").msg", Aspose.Email.Outlook.TaskSaveFormat.Msg);
+                                                        task.Save(outputPath + global_var.tgz_name + "(" + j + ").msg", Aspose.Email.Outlook.TaskSaveFormat.Msg);
                                                     }
                                                     else
                                                     {
@@ -1394,12 +1394,12 @@ namespace ZimbraExpoprtnw
                     }
                     // Cleanup for the last archive's EML folder: any direct subfolder left empty is
                     // deleted.
-                    string[] directories1 = Directory.GetDirectories(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\");
-                    foreach (var dir in directories1)
+                    string[] directories = Directory.GetDirectories(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\");
+                    foreach (var dir in directories)
                     {
-                        DirectoryInfo dir1 = new DirectoryInfo(dir);
-                        FileSystemInfo[] f3 = dir1.GetFileSystemInfos();
-                        if (f3.Length == 0)
+                        DirectoryInfo dirInfo = new DirectoryInfo(dir);
+                        FileSystemInfo[] entries = dirInfo.GetFileSystemInfos();
+                        if (entries.Length == 0)
                         {
 
                             Directory.Delete(dir);
