@@ -51,9 +51,9 @@ namespace ZimbraExpoprtnw
                         System.IO.DirectoryInfo di2 = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]);
                     }
                     output_path = global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\";
-                    string output1 = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
+                    string pdfAttachmentsPath = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
                     string att_path = global_var.output + global_var.output_name + "\\Attachments\\";
-                    System.IO.Directory.CreateDirectory(output1);
+                    System.IO.Directory.CreateDirectory(pdfAttachmentsPath);
                     System.IO.Directory.CreateDirectory(att_path);
                     string del_path = System.IO.Path.GetTempPath() + "BelvoTo-PDF\\";
                     global_var.total_count = 0;
@@ -72,7 +72,7 @@ namespace ZimbraExpoprtnw
                         Directory.CreateDirectory(System.IO.Path.Combine(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]));
                         FileInfo[] Files = d.GetFiles("*.eml").Union(d.GetFiles("*.meta")).Union(d.GetFiles("*.ics")).ToArray();
                         global_var.total_count = d.GetFiles("*.eml").Union(d.GetFiles("*.meta")).Union(d.GetFiles("*.ics")).ToArray().Length;
-                        string str = "";
+                        string fileName = "";
                         foreach (FileInfo file in Files)
                         {
                             if (file.Extension == ".eml")
@@ -94,12 +94,12 @@ namespace ZimbraExpoprtnw
                                     {
                                         Application.DoEvents();
                                     }
-                                    str = file.Name;
-                                    MailMessage eml_msg = MailMessage.Load(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
+                                    fileName = file.Name;
+                                    MailMessage eml_msg = MailMessage.Load(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + fileName);
                                     var subject = eml_msg.Subject;
                                     var to = eml_msg.To;
                                     var from = eml_msg.From;
-                                    var sentDate = eml_msg.HtmlBody;
+                                    var htmlBody = eml_msg.HtmlBody;
                                     var dt = eml_msg.Date;
                                     var body = eml_msg.Body;
                                     if (from == null)
@@ -114,7 +114,7 @@ namespace ZimbraExpoprtnw
                                             title_name.Append(mail_subject[i]);
                                         }
                                     }
-                                    string htmldata = "<span class='headerLineTitle'><b>From :</b></span><span class='headerLineText'>" + from + " &lt;" + from + "&gt;</span><br/><span class='headerLineTitle'><b>Sent :</b></span><span class='headerLineText'>" + dt + "</span><br/><span class='headerLineTitle'><b>To :</b></span><span class='headerLineText'>" + to + " &lt;" + to + "&gt;</span><br/><span class='headerLineTitle'><b>Subject :</b></span><span class='headerLineText'>&quot;" + subject + "&quot</span><br/><br/><br><center></center><br><hr>" + sentDate;
+                                    string htmldata = "<span class='headerLineTitle'><b>From :</b></span><span class='headerLineText'>" + from + " &lt;" + from + "&gt;</span><br/><span class='headerLineTitle'><b>Sent :</b></span><span class='headerLineText'>" + dt + "</span><br/><span class='headerLineTitle'><b>To :</b></span><span class='headerLineText'>" + to + " &lt;" + to + "&gt;</span><br/><span class='headerLineTitle'><b>Subject :</b></span><span class='headerLineText'>&quot;" + subject + "&quot</span><br/><br/><br><center></center><br><hr>" + htmlBody;
 
                                     HtmlSaveOptions htmlsave = new HtmlSaveOptions()
                                     {
@@ -135,12 +135,12 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -154,13 +154,13 @@ namespace ZimbraExpoprtnw
                                         {
                                             if (System.IO.File.Exists(output_path + title_name.ToString() + ".pdf") == true)
                                             {
-                                                int find = 1;
-                                                while (System.IO.File.Exists(output_path + title_name.ToString() + "(" + find.ToString() + ")" + ".pdf"))
+                                                int copyNumber = 1;
+                                                while (System.IO.File.Exists(output_path + title_name.ToString() + "(" + copyNumber.ToString() + ")" + ".pdf"))
                                                 {
-                                                    find++;
+                                                    copyNumber++;
                                                 }
-                                                System.IO.File.WriteAllBytes(output_path + title_name.ToString() + "(" + find.ToString() + ")" + ".pdf", pdfBytes);
-                                                title_name.Append("(" + find.ToString() + ")");
+                                                System.IO.File.WriteAllBytes(output_path + title_name.ToString() + "(" + copyNumber.ToString() + ")" + ".pdf", pdfBytes);
+                                                title_name.Append("(" + copyNumber.ToString() + ")");
                                             }
                                             else
                                             {
@@ -172,12 +172,12 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -198,12 +198,12 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -217,10 +217,10 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("yyyy/MM/dd");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            var str2 = from.ToString().Split('<');
+                                            var senderParts = from.ToString().Split('<');
                                             try
                                             {
-                                                System.IO.File.WriteAllBytes(output_path + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + date + ".pdf", pdfBytes);
+                                                System.IO.File.WriteAllBytes(output_path + senderParts[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + date + ".pdf", pdfBytes);
                                             }
                                             catch
                                             {
@@ -232,18 +232,18 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + str2.Last().Replace(">", "") + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + senderParts.Last().Replace(">", "") + title_name.ToString() + date, attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -251,14 +251,14 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("dd/MM/yyyy");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            string[] str2 = null;
+                                            string[] senderParts = null;
                                             if (from.ToString() != null)
                                             {
-                                                str2 = from.ToString().Split('<');
+                                                senderParts = from.ToString().Split('<');
                                             }
                                             try
                                             {
-                                                System.IO.File.WriteAllBytes(output_path + date + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + ".pdf", pdfBytes);
+                                                System.IO.File.WriteAllBytes(output_path + date + senderParts[1].Replace("\\", "").Replace(">", "").Replace("<", "") + title_name.ToString() + ".pdf", pdfBytes);
                                             }
                                             catch
                                             {
@@ -270,18 +270,18 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + str2.Last().Replace(">", "") + title_name.ToString() , attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + senderParts.Last().Replace(">", "") + title_name.ToString() , attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -289,10 +289,10 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("MM/dd/yyyy");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            var str2 = from.ToString().Split('<');
+                                            var senderParts = from.ToString().Split('<');
                                             try
                                             {
-                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + str2[1].Replace("\\", "").Replace(">", "").Replace("<", "") + ".pdf", pdfBytes);
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + senderParts[1].Replace("\\", "").Replace(">", "").Replace("<", "") + ".pdf", pdfBytes);
                                             }
                                             catch
                                             {
@@ -304,18 +304,18 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + title_name.ToString() + str2.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + senderParts.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -323,10 +323,10 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("yyyy/MM/dd");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            var str2 = from.ToString().Split('<');
+                                            var senderParts = from.ToString().Split('<');
                                             try
                                             {
-                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + str2[1].Replace("\\", "").Replace(">", "") + ".pdf", pdfBytes);
+                                                System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + senderParts[1].Replace("\\", "").Replace(">", "") + ".pdf", pdfBytes);
                                             }
                                             catch
                                             {
@@ -338,18 +338,18 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
                                                 {
                                                     attachment_file.Save(attch_path + att_file_name(attachment_file));
-                                                    attachment(output_path + date + title_name.ToString() + str2.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
+                                                    attachment(output_path + date + title_name.ToString() + senderParts.Last().Replace(">", ""), attch_path + att_file_name(attachment_file));
                                                 }
                                             }
                                         }
@@ -357,7 +357,7 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("yyyy/MM/dd");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            var str2 = from.ToString().Split('<');
+                                            var senderParts = from.ToString().Split('<');
                                             System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + ".pdf", pdfBytes);
                                             foreach (Attachment attachment_file in eml_msg.Attachments)
                                             {
@@ -365,12 +365,12 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     try
                                                     {
-                                                        attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                        attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                     }
                                                     catch (Exception ex)
                                                     {
                                                         failed = true;
-                                                        MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                        MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                     }
                                                 }
                                                 if (global_var.email_att == "EMBED_ATT")
@@ -415,52 +415,52 @@ namespace ZimbraExpoprtnw
                                     }
                                     if (global_var.chk_folder[k, k + 1] == "Briefcase")
                                     {
-                                        str = file.Name;
-                                        string txt1 = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
-                                        dynamic stuff = JsonConvert.DeserializeObject(txt1);
-                                        string Bsubject = stuff["subject"];
-                                        string Bdate = stuff["date"];
-                                        string Bsender = stuff["sender"];
-                                        string Bbody = stuff["metadata"];
-                                        string Bpath = stuff["Path"];
-                                        string[] Bpath2 = Bpath.Split('/');
-                                        if (Bpath.Contains("Briefcase"))
+                                        fileName = file.Name;
+                                        string metaText = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + fileName);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string subject = json["subject"];
+                                        string date = json["date"];
+                                        string sender = json["sender"];
+                                        string metadata = json["metadata"];
+                                        string path = json["Path"];
+                                        string[] pathParts = path.Split('/');
+                                        if (path.Contains("Briefcase"))
                                         {
-                                            MailMessage mail1 = new MailMessage();
-                                            mail1.To = Bsender;
-                                            mail1.From = Bsender;
-                                            mail1.Subject = Bsubject;
+                                            MailMessage newMail = new MailMessage();
+                                            newMail.To = sender;
+                                            newMail.From = sender;
+                                            newMail.Subject = subject;
                                             // The Briefcase file lies beside its .meta under the last
                                             // part of Path ("report.pdf" for "/Briefcase/report.pdf")
                                             // and is attached from there.
                                             try
                                             {
-                                                mail1.Attachments.Add(new Attachment(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + Bpath2[Bpath2.Length - 1]));
+                                                newMail.Attachments.Add(new Attachment(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + pathParts[pathParts.Length - 1]));
                                             }
                                             catch { }
                                             HtmlSaveOptions htmlsave = new HtmlSaveOptions()
                                             {
                                                 HtmlFormatOptions = HtmlFormatOptions.WriteHeader | HtmlFormatOptions.WriteCompleteEmailAddress
                                             };
-                                            mail1.Save(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html", htmlsave);
+                                            newMail.Save(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html", htmlsave);
                                             var html_doc_detail = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + title_name.ToString() + "(" + count + ")" + ".html");
                                             var htmlToPdfConverter = new NReco.PdfGenerator.HtmlToPdfConverter();
                                             var pdfBytes = htmlToPdfConverter.GeneratePdf(html_doc_detail);
                                             if (global_var.email_format == "SUBJECT")
                                             {
                                                 System.IO.File.WriteAllBytes(output_path + global_var.tgz_name + "(" + count + ")" + ".pdf", pdfBytes);
-                                                foreach (Attachment attachment_file in mail1.Attachments)
+                                                foreach (Attachment attachment_file in newMail.Attachments)
                                                 {
                                                     if (global_var.email_att == "SAVE_ATT_FOLDER")
                                                     {
                                                         try
                                                         {
-                                                            attachment_file.Save(output1 + att_file_name(attachment_file));
+                                                            attachment_file.Save(pdfAttachmentsPath + att_file_name(attachment_file));
                                                         }
                                                         catch (Exception ex)
                                                         {
                                                             failed = true;
-                                                            MessageBox.Show(str + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                            MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                         }
                                                     }
                                                     if (global_var.email_att == "EMBED_ATT")
@@ -480,37 +480,37 @@ namespace ZimbraExpoprtnw
                                     }
                                     else if (global_var.chk_folder[k, k + 1] == "Tasks")
                                     {
-                                        str = file.Name;
-                                        string txt1 = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + str);
-                                        dynamic stuff = JsonConvert.DeserializeObject(txt1);
-                                        string Bbody = stuff["metadata"];
-                                        if (Bbody.Contains("VALUE=DATE"))
+                                        fileName = file.Name;
+                                        string metaText = System.IO.File.ReadAllText(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + fileName);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string metadata = json["metadata"];
+                                        if (metadata.Contains("VALUE=DATE"))
                                         {
-                                            string Bsubject = stuff["subject"];
-                                            Regex vc_data = new Regex(@"VALUE=DATE");
-                                            int index_count = 0;
-                                            string[] date_value = new string[50];
-                                            foreach (Match match1 in vc_data.Matches(Bbody))
+                                            string subject = json["subject"];
+                                            Regex regex = new Regex(@"VALUE=DATE");
+                                            int dateCount = 0;
+                                            string[] dates = new string[50];
+                                            foreach (Match match in regex.Matches(metadata))
                                             {
-                                                string new_text = Bbody.Substring(match1.Index);
-                                                string[] date_strip = new_text.Split(':');
-                                                string first_date = date_strip[1];
-                                                string start_date_val = first_date.Substring(0, 4) + "-" + first_date.Substring(4, 2) + "-" + first_date.Substring(6, 2);
-                                                date_value[index_count] = start_date_val;
-                                                index_count++;
+                                                string dateText = metadata.Substring(match.Index);
+                                                string[] dateParts = dateText.Split(':');
+                                                string compactDate = dateParts[1];
+                                                string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2);
+                                                dates[dateCount] = isoDate;
+                                                dateCount++;
                                             }
-                                            string date_val1 = date_value[0];
-                                            string date_val2 = date_value[1];
-                                            DateTime start_date = Convert.ToDateTime(date_val1);
-                                            DateTime end_date = Convert.ToDateTime(date_val2);
-                                            var mail1 = new MailMessage();
-                                            mail1.Date = start_date;
-                                            mail1.Date = end_date;
-                                            mail1.Subject = Bsubject;
+                                            string startText = dates[0];
+                                            string dueText = dates[1];
+                                            DateTime startDate = Convert.ToDateTime(startText);
+                                            DateTime dueDate = Convert.ToDateTime(dueText);
+                                            var newMail = new MailMessage();
+                                            newMail.Date = startDate;
+                                            newMail.Date = dueDate;
+                                            newMail.Subject = subject;
                                             if (global_var.email_format == "SUBJECT")
                                             {
-                                                MapiTask msg = new MapiTask(Bsubject, "", start_date, end_date);
-                                                msg.Save(output_path + global_var.tgz_name + "(" + count + ")" + ".msg", TaskSaveFormat.Msg);
+                                                MapiTask task = new MapiTask(subject, "", startDate, dueDate);
+                                                task.Save(output_path + global_var.tgz_name + "(" + count + ")" + ".msg", TaskSaveFormat.Msg);
                                             }
                                             else
                                             {
