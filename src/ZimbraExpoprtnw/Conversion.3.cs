@@ -20,7 +20,7 @@ namespace ZimbraExpoprtnw
 {
     partial class Conversion
     {
-        public static void attachment(string path,string file_name)
+        public static void attachment(string path,string attachmentPath)
         {
             // The Aspose license is loaded from the working directory on every call, before any
             // PDF work.
@@ -60,9 +60,9 @@ namespace ZimbraExpoprtnw
                     else
                         cb.AddTemplate(page, 1.0F, 0, 0, 1.0F, 0, 0);
                 }
-                // The path given in file_name is used as both the file to read and the name shown
+                // The path given in attachmentPath is used as both the file to read and the name shown
                 // in the PDF.
-                PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, file_name, file_name, null);
+                PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, attachmentPath, attachmentPath, null);
                 pdfWriter.AddFileAttachment(fileSpec);
                 document.Close();
                 pdfReader.Close();
@@ -70,7 +70,7 @@ namespace ZimbraExpoprtnw
                 memoryStream.Close();
                 // The source file is deleted only after the rewritten PDF has been saved, so an
                 // earlier exception leaves both files in place.
-                File.Delete(file_name);
+                File.Delete(attachmentPath);
                
             }
             catch (Exception ex)
@@ -81,15 +81,15 @@ namespace ZimbraExpoprtnw
         }
 
         /// <summary>
-        /// Concatenates every page of every PDF in path1 and its sub-folders, in the order
+        /// Concatenates every page of every PDF in pdfFolder and its sub-folders, in the order
         /// Directory.GetFiles returns them, into global_var.output + global_var.output_name + "\\" +
         /// f_name + ".pdf". If the folders hold no PDFs, the method returns without creating that file.
         /// </summary>
-        public static void mrg_pdf(string path1,string f_name)
+        public static void mrg_pdf(string pdfFolder,string f_name)
         {
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
-            string[] files = Directory.GetFiles(path1, "*.pdf", SearchOption.AllDirectories);
+            string[] files = Directory.GetFiles(pdfFolder, "*.pdf", SearchOption.AllDirectories);
             if (files.Count() == 0)
                 return;
 
@@ -128,10 +128,10 @@ namespace ZimbraExpoprtnw
         }
 
         /// <summary>
-        /// Works like attachment, but embeds every file directly inside filePath (not subfolders)
+        /// Works like attachment, but embeds every file directly inside attachmentFolder (not subfolders)
         /// and deletes none of them.
         /// </summary>
-        public static void mrg_attch(string path, string filePath)
+        public static void mrg_attch(string path, string attachmentFolder)
         {
             License license = new License();
             license.SetLicense("Aspose.Email.lic");
@@ -148,11 +148,11 @@ namespace ZimbraExpoprtnw
                 document.Open();
                 document.AddDocListener(pdfWriter);
 
-                string []l=Directory.GetFiles(filePath);
-                foreach (string files in l)
+                string []attachmentFiles=Directory.GetFiles(attachmentFolder);
+                foreach (string attachmentFile in attachmentFiles)
                 {
                     // The full path of each file becomes its embedded name as well.
-                    PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, files, files, null);
+                    PdfFileSpecification fileSpec = PdfFileSpecification.FileEmbedded(pdfWriter, attachmentFile, attachmentFile, null);
                     pdfWriter.AddFileAttachment(fileSpec);
                 }
 
