@@ -40,7 +40,7 @@ namespace ZimbraExpoprtnw
             {
                 string folder_temp = Path.GetTempPath();
                 string attachtemp = Path.GetTempPath() + @"\ZIMBRA_Attachments\";
-                DirectoryInfo att = Directory.CreateDirectory(attachtemp);
+                DirectoryInfo attachmentDir = Directory.CreateDirectory(attachtemp);
                 int j;
                 int count1 = 0;
                 bool failed = false;
@@ -63,11 +63,11 @@ namespace ZimbraExpoprtnw
                         global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[j, j]);
                         // Scratch folder for the temporary .msg files used in the MSG round trip
                         // below.
-                        DirectoryInfo di = Directory.CreateDirectory(folder_temp + @"MBOX");
+                        DirectoryInfo msgTempDir = Directory.CreateDirectory(folder_temp + @"MBOX");
                         global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
                         global_var.chk_folder_name = global_var.chk_folder[j, j];
-                        string temp = Path.GetTempPath() + "MBOX_Attachments";
-                        DirectoryInfo dir2 = Directory.CreateDirectory(folder_temp);
+                        string mboxAttachmentsPath = Path.GetTempPath() + "MBOX_Attachments";
+                        DirectoryInfo tempDir = Directory.CreateDirectory(folder_temp);
                         // The counts restart for every folder, so the licence limit below applies
                         // per folder rather than per run.
                         global_var.mail_count = 0;
@@ -85,13 +85,13 @@ namespace ZimbraExpoprtnw
                             // The output layout is output + output_name, then \MBOX\, then
                             // tgz_name, then the folder, and inside it a file named after the
                             // folder with a .mbox extension.
-                            DirectoryInfo dir3 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1]);
+                            DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1]);
                             string destination = global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\";
-                            // dub is the source folder holding this folder's extracted files. It
+                            // sourceDir is the source folder holding this folder's extracted files. It
                             // is not created here, so if it is missing, GetFiles throws and the
                             // folder-level catch reports and skips this folder.
-                            DirectoryInfo dub = new DirectoryInfo(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\");
-                            DirectoryInfo cub = Directory.CreateDirectory(folder_temp + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\");
+                            DirectoryInfo sourceDir = new DirectoryInfo(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\");
+                            DirectoryInfo conversionDir = Directory.CreateDirectory(folder_temp + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\");
                             // FileMode.Create truncates an existing MBOX of the same name, so
                             // running a conversion again replaces the file instead of appending to
                             // it.
@@ -105,16 +105,16 @@ namespace ZimbraExpoprtnw
                                     // lists without removing anything. The order is every .eml,
                                     // then every .meta, then every .ics file, and .ics files match
                                     // neither branch below.
-                                    FileInfo[] files = dub.GetFiles("*.eml").Union(dub.GetFiles("*.meta")).Union(dub.GetFiles("*.ics")).ToArray();
+                                    FileInfo[] files = sourceDir.GetFiles("*.eml").Union(sourceDir.GetFiles("*.meta")).Union(sourceDir.GetFiles("*.ics")).ToArray();
                                     // total_count includes the .ics files and the items skipped
                                     // below, so it can exceed the number of items actually
                                     // written.
-                                    global_var.total_count = dub.GetFiles("*.eml").Union(dub.GetFiles("*.meta")).Union(dub.GetFiles("*.ics")).ToArray().Length;
-                                    string st = "";
-                                    // r numbers the temporary .msg and task files, keeping file
+                                    global_var.total_count = sourceDir.GetFiles("*.eml").Union(sourceDir.GetFiles("*.meta")).Union(sourceDir.GetFiles("*.ics")).ToArray().Length;
+                                    string fileName = "";
+                                    // fileNumber numbers the temporary .msg and task files, keeping file
                                     // names apart when sanitised subjects repeat.
-                                    int r = 0;
-                                    int cnt2 = 0;
+                                    int fileNumber = 0;
+                                    int fileCount = 0;
                                     foreach (FileInfo file in files)
                                     {
                                         if (file.Extension == ".eml")
@@ -141,25 +141,25 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     Application.DoEvents();
                                                 }
-                                                st = file.Name;
-                                                // The path is rebuilt from the same parts as dub, so
+                                                fileName = file.Name;
+                                                // The path is rebuilt from the same parts as sourceDir, so
                                                 // it names the same file as file.FullName.
-                                                MailMessage msgg = MailMessage.Load(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + st);
-                                                MailAddressCollection address = msgg.To;
-                                                MailAddress from = msgg.From;
-                                                string HB = msgg.HtmlBody;
-                                                string B = msgg.Body;
-                                                string subject = msgg.Subject;
-                                                DateTime dt = msgg.Date;
+                                                MailMessage loadedMail = MailMessage.Load(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + fileName);
+                                                MailAddressCollection toAddresses = loadedMail.To;
+                                                MailAddress from = loadedMail.From;
+                                                string htmlBody = loadedMail.HtmlBody;
+                                                string body = loadedMail.Body;
+                                                string subject = loadedMail.Subject;
+                                                DateTime dt = loadedMail.Date;
                                                 StringBuilder sb = new StringBuilder();
                                                 // Only ASCII letters, digits, dot, underscore, space
                                                 // and hyphen are kept, so the subject can be used in
                                                 // a file name. For example, "Re: Q3/Plan?" becomes
-                                                // "Re Q3Plan", and with r = 4 the temp file is Re
+                                                // "Re Q3Plan", and with fileNumber = 4 the temp file is Re
                                                 // Q3Plan4.msg.
-                                                for (int i = 0; i < msgg.Subject.Length; i++)
+                                                for (int i = 0; i < loadedMail.Subject.Length; i++)
                                                 {
-                                                    char ch = msgg.Subject[i];
+                                                    char ch = loadedMail.Subject[i];
                                                     if ((ch >= '0' && ch <= '9') || (ch >= 'A' && ch <= 'Z') || (ch >= 'a' && ch <= 'z') || ch == '.' || ch == '_' || ch == ' ' || ch == '-')
                                                     {
                                                         sb.Append(ch);
@@ -168,23 +168,23 @@ namespace ZimbraExpoprtnw
 
                                                 // The new message keeps only the fields copied below
                                                 // plus the attachments re-saved from disk.
-                                                MailMessage test = new MailMessage();
-                                                test.To = msgg.To;
+                                                MailMessage newMail = new MailMessage();
+                                                newMail.To = loadedMail.To;
                                                 // If assigning the loaded sender throws, a fixed
                                                 // placeholder address is used so the message can
                                                 // still be saved.
                                                 try
                                                 {
-                                                    test.From = msgg.From;
+                                                    newMail.From = loadedMail.From;
                                                 }
                                                 catch
                                                 {
-                                                    test.From = "example@example.com";
+                                                    newMail.From = "example@example.com";
                                                 }
-                                                test.HtmlBody = msgg.HtmlBody;
-                                                test.Body = msgg.Body;
-                                                test.Date = msgg.Date;
-                                                test.Subject = msgg.Subject;
+                                                newMail.HtmlBody = loadedMail.HtmlBody;
+                                                newMail.Body = loadedMail.Body;
+                                                newMail.Date = loadedMail.Date;
+                                                newMail.Subject = loadedMail.Subject;
                                                 // Each attachment is written to disk under its
                                                 // sanitised name and re-attached from that file. The
                                                 // first failure ends the loop for this message, and
@@ -192,11 +192,11 @@ namespace ZimbraExpoprtnw
                                                 // added so far.
                                                 try
                                                 {
-                                                    foreach (Attachment attachment in msgg.Attachments)
+                                                    foreach (Attachment attachment in loadedMail.Attachments)
                                                     {
                                                         string attachPath = AttachmentPath(attachtemp, attachment.Name);
                                                         attachment.Save(attachPath);
-                                                        test.Attachments.Add(new Aspose.Email.Mail.Attachment(attachPath));
+                                                        newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(attachPath));
                                                     }
                                                 }
                                                 catch { }
@@ -207,8 +207,8 @@ namespace ZimbraExpoprtnw
                                                     // the interpretor chosen for its message class, then
                                                     // appended. A failure anywhere in this chain drops
                                                     // only this message and is shown in an error box.
-                                                    test.Save(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
-                                                    MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg");
+                                                    newMail.Save(folder_temp + @"MBOX\" + sb.ToString() + fileNumber + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
+                                                    MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + fileNumber + ".msg");
 
                                                     MailMessageInterpretor interpretor = Aspose.Email.Outlook.MailMessageInterpretorFactory.Instance.GetIntepretor(message.MessageClass);
                                                     MailMessage mail = interpretor.Interpret(message);
@@ -218,12 +218,12 @@ namespace ZimbraExpoprtnw
                                                 catch (Exception ex)
                                                 {
                                                     failed = true;
-                                                    MessageBox.Show(st + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                    MessageBox.Show(fileName + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                 }
-                                                // r and mail_count rise even when the save failed,
+                                                // fileNumber and mail_count rise even when the save failed,
                                                 // so a dropped message still counts toward the
                                                 // licence limit.
-                                                r++;
+                                                fileNumber++;
                                                 global_var.mail_count++;
                                                 sb.Clear();
 
@@ -253,17 +253,17 @@ namespace ZimbraExpoprtnw
                                                 // without output.
                                                 if (global_var.chk_folder[j, j + 1] == "Briefcase")
                                                 {
-                                                    st = file.Name;
-                                                    string jsonn = File.ReadAllText(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + st);
+                                                    fileName = file.Name;
+                                                    string metaText = File.ReadAllText(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + fileName);
                                                     // The metadata file is JSON, and its fields are read
                                                     // by key through dynamic access.
-                                                    dynamic results = JsonConvert.DeserializeObject(jsonn);
-                                                    string subject = results["subject"];
-                                                    string date = results["date"];
-                                                    string sender = results["sender"];
-                                                    string meta = results["metadata"];
-                                                    string path = results["Path"];
-                                                    var division = path.Split('/');
+                                                    dynamic json = JsonConvert.DeserializeObject(metaText);
+                                                    string subject = json["subject"];
+                                                    string date = json["date"];
+                                                    string sender = json["sender"];
+                                                    string metadata = json["metadata"];
+                                                    string path = json["Path"];
+                                                    var pathParts = path.Split('/');
 
                                                     // Only items whose Path contains Briefcase become
                                                     // messages, with the sender as both To and From, the
@@ -271,26 +271,26 @@ namespace ZimbraExpoprtnw
                                                     // body is set.
                                                     if (path.Contains("Briefcase"))
                                                     {
-                                                        Aspose.Email.Mail.MailMessage message1 = new Aspose.Email.Mail.MailMessage();
-                                                        message1.To = sender;
-                                                        message1.From = sender;
-                                                        message1.Subject = subject;
+                                                        Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
+                                                        newMail.To = sender;
+                                                        newMail.From = sender;
+                                                        newMail.Subject = subject;
                                                         // The Briefcase file lies beside its .meta under the
                                                         // last part of Path ("report.pdf" for
                                                         // "/Briefcase/report.pdf") and is attached from there.
                                                         try
                                                         {
-                                                            message1.Attachments.Add(new Aspose.Email.Mail.Attachment(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + division[division.Length - 1]));
+                                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + pathParts[pathParts.Length - 1]));
                                                         }
                                                         catch { }
 
                                                         // sb is empty in this branch, so the temp file is
-                                                        // named by r alone, such as 7.msg. Neither r nor
+                                                        // named by fileNumber alone, such as 7.msg. Neither fileNumber nor
                                                         // mail_count is raised here, and an exception in
                                                         // this chain reaches only the folder-level catch,
                                                         // which ends this folder and reports it.
-                                                        message1.Save(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
-                                                        MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + r + ".msg");
+                                                        newMail.Save(folder_temp + @"MBOX\" + sb.ToString() + fileNumber + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsg);
+                                                        MapiMessage message = MapiMessage.FromFile(folder_temp + @"MBOX\" + sb.ToString() + fileNumber + ".msg");
 
                                                         MailMessageInterpretor interpretor = Aspose.Email.Outlook.MailMessageInterpretorFactory.Instance.GetIntepretor(message.MessageClass);
                                                         MailMessage mail = interpretor.Interpret(message);
@@ -300,61 +300,61 @@ namespace ZimbraExpoprtnw
                                                 }
                                                 else if (global_var.chk_folder[j, j + 1] == "Tasks")
                                                 {
-                                                    st = file.Name;
-                                                    string jsonn = File.ReadAllText(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + st);
-                                                    dynamic results = JsonConvert.DeserializeObject(jsonn);
-                                                    string meta = results["metadata"];
+                                                    fileName = file.Name;
+                                                    string metaText = File.ReadAllText(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + fileName);
+                                                    dynamic json = JsonConvert.DeserializeObject(metaText);
+                                                    string metadata = json["metadata"];
                                                     // Only task metadata containing VALUE=DATE, the
                                                     // iCalendar marker for date-only values, becomes a
-                                                    // task file; every other task entry only advances r.
-                                                    if (meta.Contains("VALUE=DATE"))
+                                                    // task file; every other task entry only advances fileNumber.
+                                                    if (metadata.Contains("VALUE=DATE"))
                                                     {
-                                                        string subject = results["subject"];
+                                                        string subject = json["subject"];
 
                                                         Regex regex = new Regex("VALUE=DATE");
-                                                        int match1 = 0;
-                                                        string[] tt = new string[50];
-                                                        foreach (Match match in regex.Matches(meta))
+                                                        int dateCount = 0;
+                                                        string[] dates = new string[50];
+                                                        foreach (Match match in regex.Matches(metadata))
                                                         {
-                                                            string part = meta.Substring(match.Index);
+                                                            string dateText = metadata.Substring(match.Index);
                                                             // The date is read from the text after the first
                                                             // colon of each extracted part. Its first eight
                                                             // characters, in yyyyMMdd form, are reshaped to
                                                             // yyyy-MM-dd so that Convert.ToDateTime can parse
                                                             // them.
-                                                            string[] word = part.Split(':');
-                                                            string words = word[1];
-                                                            string words1 = words.Substring(0, 4) + "-" + words.Substring(4, 2) + "-" + words.Substring(6, 2);
-                                                            tt[match1] = words1;
+                                                            string[] dateParts = dateText.Split(':');
+                                                            string compactDate = dateParts[1];
+                                                            string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2);
+                                                            dates[dateCount] = isoDate;
 
-                                                            match1++;
+                                                            dateCount++;
                                                         }
                                                         // The first two matches are used as the start date
                                                         // and the due date of the task.
-                                                        string dt1 = tt[0];
-                                                        string dt2 = tt[1];
+                                                        string startText = dates[0];
+                                                        string dueText = dates[1];
 
-                                                        DateTime sta_dt = Convert.ToDateTime(dt1);
-                                                        DateTime end_dt = Convert.ToDateTime(dt2);
-                                                        MailMessage message1 = new MailMessage();
+                                                        DateTime startDate = Convert.ToDateTime(startText);
+                                                        DateTime dueDate = Convert.ToDateTime(dueText);
+                                                        MailMessage newMail = new MailMessage();
 
-                                                        message1.Date = sta_dt;
-                                                        message1.Date = end_dt;
-                                                        message1.Subject = subject;
+                                                        newMail.Date = startDate;
+                                                        newMail.Date = dueDate;
+                                                        newMail.Subject = subject;
                                                         // The task is written as its own .msg file in the
                                                         // destination folder, not into the MBOX, and is
-                                                        // named tgz_name followed by r in brackets. For
-                                                        // example, acct(3).msg when tgz_name is acct and r
+                                                        // named tgz_name followed by fileNumber in brackets. For
+                                                        // example, acct(3).msg when tgz_name is acct and fileNumber
                                                         // is 3. It counts toward the licence limit.
-                                                        MapiTask mt = new MapiTask(subject, "", sta_dt, end_dt);
-                                                        mt.Save(destination + global_var.tgz_name + "(" + r + ").msg", TaskSaveFormat.Msg);
+                                                        MapiTask task = new MapiTask(subject, "", startDate, dueDate);
+                                                        task.Save(destination + global_var.tgz_name + "(" + fileNumber + ").msg", TaskSaveFormat.Msg);
                                                         global_var.mail_count++;
                                                     }
-                                                    r++;
+                                                    fileNumber++;
                                                 }
                                             }
                                         }
-                                        cnt2++;
+                                        fileCount++;
 
                                     }
                                 }
