@@ -3,7 +3,7 @@
  * into one or more Unicode PST files, all from one static method that shares its state through
  * global_var. The outer loop walks the selected folders in global_var.chk_folder up to
  * global_var.pos. For each folder it classifies the contents from their .meta files and then finds
- * or creates the matching PST folder, held in fi_cal. The inner loop sends each file by extension:
+ * or creates the matching PST folder, held in targetFolder. The inner loop sends each file by extension:
  * .eml becomes a mail item through a temporary MSG file, .meta becomes a briefcase item, task,
  * contact or calendar entry built from its JSON, and .ics becomes an appointment. The stop, pause,
  * licence and split-size globals are read between items, and the PST is disposed and a message box
@@ -51,7 +51,7 @@ namespace ZimbraExpoprtnw
                 // Collects the filename-safe characters of a mail subject to name that item's
                 // temporary MSG file. The builder is shared across items and cleared after each
                 // item is added.
-                StringBuilder filename_freq = new StringBuilder();
+                StringBuilder subjectName = new StringBuilder();
                 // Attachments are written here before they are re-attached. Path.GetTempPath
                 // already ends in a backslash, so the doubled separator is normalised later by
                 // Path.GetFullPath.
@@ -65,9 +65,9 @@ namespace ZimbraExpoprtnw
                 System.IO.Directory.CreateDirectory(temp + @"PST");
                 System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PST\");
                 // fi_contact and fi_subcal are fallback targets: they receive contacts and
-                // calendar entries when adding to fi_cal throws.
+                // calendar entries when adding to targetFolder throws.
                 Aspose.Email.Outlook.Pst.FolderInfo fi_contact = null;
-                Aspose.Email.Outlook.Pst.FolderInfo fi_cal = null;
+                Aspose.Email.Outlook.Pst.FolderInfo targetFolder = null;
                 Aspose.Email.Outlook.Pst.FolderInfo fi_subcal = null;
                 // Row j of chk_folder is read diagonally: entry [j, j] holds an archive path whose
                 // name without extension becomes tgz_name, and entry [j, j+1] holds the folder
@@ -82,7 +82,7 @@ namespace ZimbraExpoprtnw
                 Aspose.Email.Outlook.Pst.PersonalStorage personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst", FileFormatVersion.Unicode);
                 global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst";
                 bool iscreate = true;
-                int val = 1;
+                int folderNumber = 1;
                 string[] folders = new string[200];
                 bool cal_create = true;
                 // One pass per selected folder, with global_var.pos as the number of rows to read.
@@ -110,10 +110,10 @@ namespace ZimbraExpoprtnw
                         // folder as a calendar, and one containing firstName marks it as contacts.
                         // The two checks are independent, so both flags can end up set.
                         FileInfo[] meta_files = folder.GetFiles("*.meta");
-                        foreach (var metafiles_pst in meta_files)
+                        foreach (var metaFile in meta_files)
                         {
-                            string content = File.ReadAllText(metafiles_pst.FullName);
-                            if (metafiles_pst.Extension == ".meta")
+                            string metaText = File.ReadAllText(metaFile.FullName);
+                            if (metaFile.Extension == ".meta")
                             {
                                 // For folders whose name contains Inbox or Sent, the scan stops at
                                 // the first .meta file before testing any markers, so such folders
@@ -123,11 +123,11 @@ namespace ZimbraExpoprtnw
                                     break;
                                 }
                             }
-                            if (content.Contains("TZID"))
+                            if (metaText.Contains("TZID"))
                             {
                                 isCalendar = "Cal";
                             }
-                            if (content.Contains("firstName"))
+                            if (metaText.Contains("firstName"))
                             {
                                 isContact = "Contact";
                             }
@@ -138,10 +138,10 @@ namespace ZimbraExpoprtnw
                         // calendar entries are added.
                         if (isCalendar == "Cal")
                         {
-                            folders[val] = global_var.chk_folder[j, j + 1].ToString();
+                            folders[folderNumber] = global_var.chk_folder[j, j + 1].ToString();
                             try
                             {
-                                fi_cal = personalStorage.CreatePredefinedFolder(global_var.chk_folder[j, j + 1].ToString(), Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
+                                targetFolder = personalStorage.CreatePredefinedFolder(global_var.chk_folder[j, j + 1].ToString(), Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
                             }
 
                             catch
@@ -162,7 +162,7 @@ namespace ZimbraExpoprtnw
                         {
                             try
                             {
-                                fi_cal = personalStorage.CreatePredefinedFolder("Contacts", Aspose.Email.Outlook.Pst.StandardIpmFolder.Contacts);
+                                targetFolder = personalStorage.CreatePredefinedFolder("Contacts", Aspose.Email.Outlook.Pst.StandardIpmFolder.Contacts);
                             }
                             catch
                             {
@@ -181,19 +181,19 @@ namespace ZimbraExpoprtnw
                         }
 
 
-                        val++;
+                        folderNumber++;
                         // Only a folder named exactly Tasks gets the predefined Tasks folder. This
                         // call has no try of its own, so an exception here skips the whole folder
                         // through the outer catch.
                         if (global_var.chk_folder[j, j + 1] == "Tasks")
                         {
 
-                            fi_cal = personalStorage.CreatePredefinedFolder("Tasks", Aspose.Email.Outlook.Pst.StandardIpmFolder.Tasks);
+                            targetFolder = personalStorage.CreatePredefinedFolder("Tasks", Aspose.Email.Outlook.Pst.StandardIpmFolder.Tasks);
                         }
-                        // fi_cal is reset to the root-level folder with exactly this name, or null
+                        // targetFolder is reset to the root-level folder with exactly this name, or null
                         // when there is none. For flat names this decides the target; for nested
                         // names the walk below replaces it.
-                        fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                        targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
 
                         // Both counters are per folder, so the trial cap of 20 items applies to
                         // each folder separately rather than to the whole run.
@@ -201,78 +201,78 @@ namespace ZimbraExpoprtnw
                         global_var.total_count = 0;
                         // Nested names such as A\B\C are split on backslashes and walked from the
                         // second segment, starting at the root-level folder named fs[0]. Each step
-                        // looks up a segment under fi_cal and adds missing levels. fi_cal, as left
+                        // looks up a segment under targetFolder and adds missing levels. targetFolder, as left
                         // after the walk, is where this folder's items are added.
                         if (global_var.chk_folder[j, j + 1].Contains("\\"))
                         {
-                            Aspose.Email.Outlook.Pst.FolderInfo fiaa, fii;
-                            Aspose.Email.Outlook.Pst.FolderInfo test = null;
-                            string[] fs = global_var.chk_folder[j, j + 1].Split('\\');
-                            int size = fs.Length;
-                            fi_cal = personalStorage.RootFolder.GetSubFolder(fs[0]);
-                            for (int k = 1; k < size; k++)
+                            Aspose.Email.Outlook.Pst.FolderInfo segmentFolder, childFolder;
+                            Aspose.Email.Outlook.Pst.FolderInfo parentFolder = null;
+                            string[] segments = global_var.chk_folder[j, j + 1].Split('\\');
+                            int segmentCount = segments.Length;
+                            targetFolder = personalStorage.RootFolder.GetSubFolder(segments[0]);
+                            for (int k = 1; k < segmentCount; k++)
                             {
-                                fiaa = fi_cal.GetSubFolder(fs[k]);
-                                // When the segment is missing under fi_cal, earlier segments are
+                                segmentFolder = targetFolder.GetSubFolder(segments[k]);
+                                // When the segment is missing under targetFolder, earlier segments are
                                 // tried as an existing parent. If none is found, a new folder is
-                                // added under fi_cal: contact-class for contact folders, otherwise
-                                // a plain folder that becomes fi_cal.
-                                if (fiaa == null)
+                                // added under targetFolder: contact-class for contact folders, otherwise
+                                // a plain folder that becomes targetFolder.
+                                if (segmentFolder == null)
                                 {
                                     for (int a = 0; a < k; a++)
                                     {
-                                        test = fi_cal.GetSubFolder(fs[a]);
-                                        if (test != null)
+                                        parentFolder = targetFolder.GetSubFolder(segments[a]);
+                                        if (parentFolder != null)
                                             break; ;
                                     }
-                                    if (test == null)
+                                    if (parentFolder == null)
                                     {
                                         if (isContact == "Contact")
                                         {
-                                            fi_contact = fi_cal.AddSubFolder(fs[k], "IPF.Contact");
+                                            fi_contact = targetFolder.AddSubFolder(segments[k], "IPF.Contact");
 
                                         }
                                         else
                                         {
-                                            fi_cal = fi_cal.AddSubFolder(fs[k]);
+                                            targetFolder = targetFolder.AddSubFolder(segments[k]);
                                         }
                                     }
                                     else
                                     {
-                                        // An earlier segment exists as test, so fi_cal moves to
+                                        // An earlier segment exists as parentFolder, so targetFolder moves to
                                         // this segment beneath it. Unless this is the last segment
-                                        // (size equal to k + 1), the following segment is added
-                                        // below it and becomes fi_cal.
-                                        fii = test.GetSubFolder(fs[k]);
+                                        // (segmentCount equal to k + 1), the following segment is added
+                                        // below it and becomes targetFolder.
+                                        childFolder = parentFolder.GetSubFolder(segments[k]);
 
-                                        fi_cal = test.GetSubFolder(fs[k]);
-                                        if (fii == null && size != (k + 1))
+                                        targetFolder = parentFolder.GetSubFolder(segments[k]);
+                                        if (childFolder == null && segmentCount != (k + 1))
                                         {
-                                            test.AddSubFolder(fs[k + 1]);
-                                            fi_cal = test.GetSubFolder(fs[k + 1]);
+                                            parentFolder.AddSubFolder(segments[k + 1]);
+                                            targetFolder = parentFolder.GetSubFolder(segments[k + 1]);
                                         }
-                                        else if (size != (k + 1))
+                                        else if (segmentCount != (k + 1))
                                         {
                                             if (isContact == "Contact")
                                             {
-                                                fi_contact = fii.AddSubFolder(fs[k + 1], "IPF.Contact");
+                                                fi_contact = childFolder.AddSubFolder(segments[k + 1], "IPF.Contact");
                                             }
-                                            fi_cal = fii.AddSubFolder(fs[k + 1]);
-                                            fi_cal = fii.GetSubFolder(fs[k + 1]);
+                                            targetFolder = childFolder.AddSubFolder(segments[k + 1]);
+                                            targetFolder = childFolder.GetSubFolder(segments[k + 1]);
                                         }
                                     }
                                 }
                                 else
                                 {
                                     // The segment already exists, so the following segment is
-                                    // added beneath it if it is missing. On the last segment, fs[k
+                                    // added beneath it if it is missing. On the last segment, segments[k
                                     // + 1] lies past the end of the array, and the empty catch
                                     // absorbs that.
                                     try
                                     {
-                                        fii = fiaa.GetSubFolder(fs[k + 1]);
-                                        if (fii == null)
-                                            fiaa = fiaa.AddSubFolder(fs[k + 1]);
+                                        childFolder = segmentFolder.GetSubFolder(segments[k + 1]);
+                                        if (childFolder == null)
+                                            segmentFolder = segmentFolder.AddSubFolder(segments[k + 1]);
 
                                     }
                                     catch { }
@@ -283,18 +283,18 @@ namespace ZimbraExpoprtnw
                         else
                         {
                             // A flat name not yet in the PST gets a plain folder under the root,
-                            // which becomes fi_cal. A folder named Calendar is left null here, and
+                            // which becomes targetFolder. A folder named Calendar is left null here, and
                             // the calendar branches pick their own target.
-                            if (fi_cal == null)
+                            if (targetFolder == null)
                             {
                                 if ((global_var.chk_folder[j, j + 1] != "Calendar")) personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
-                                if ((global_var.chk_folder[j, j + 1] != "Calendar")) fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                if ((global_var.chk_folder[j, j + 1] != "Calendar")) targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
                             }
                         }
                         global_var.total_count = 0;
                         // Builds an MSG output path for this archive and folder from the output
                         // settings. chk_folder_name receives the archive entry of the current row.
-                        string path = global_var.output + global_var.output_name + "\\MSG\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\";
+                        string outputPath = global_var.output + global_var.output_name + "\\MSG\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\";
                         global_var.chk_folder_name = global_var.chk_folder[j, j];
                         int count = 0;
                         // CreateDirectory returns the existing folder unchanged, or creates it
@@ -342,8 +342,8 @@ namespace ZimbraExpoprtnw
                                     // Loads the extracted message by rebuilding its path from the
                                     // archive and folder names rather than using file.FullName.
                                     Aspose.Email.Mail.MailMessage oMsg = Aspose.Email.Mail.MailMessage.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
-                                    MailAddressCollection from = oMsg.To;
-                                    MailAddress To = oMsg.From;
+                                    MailAddressCollection toAddresses = oMsg.To;
+                                    MailAddress fromAddress = oMsg.From;
                                     string HtmlBody = oMsg.HtmlBody;
                                     string Body = oMsg.Body;
                                     string Subject = oMsg.Subject;
@@ -354,37 +354,37 @@ namespace ZimbraExpoprtnw
                                     foreach (char c in oMsg.Subject)
                                     {
                                         if (((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c == '.' || c == '_') || (c == ' ' || c == '-')))
-                                            filename_freq.Append(c);
+                                            subjectName.Append(c);
                                     }
                                     // A fresh MailMessage receives the recipients, sender, both
                                     // bodies, subject and date. Attachments are added further
                                     // down, after they have been written to disk.
-                                    MailMessage oMaila = new MailMessage();
-                                    oMaila.To = oMsg.To;
+                                    MailMessage newMail = new MailMessage();
+                                    newMail.To = oMsg.To;
                                     // If copying the sender throws, a fixed placeholder address is
                                     // used. A subject copy that throws becomes "No_Subject" in the
                                     // same way.
                                     try
                                     {
-                                        oMaila.From = oMsg.From;
+                                        newMail.From = oMsg.From;
                                     }
 
                                     catch
                                     {
-                                        oMaila.From = "example@example.com";
+                                        newMail.From = "example@example.com";
                                     }
-                                    oMaila.HtmlBody = oMsg.HtmlBody;
-                                    oMaila.Body = oMsg.Body;
+                                    newMail.HtmlBody = oMsg.HtmlBody;
+                                    newMail.Body = oMsg.Body;
                                     try
                                     {
-                                        oMaila.Subject = oMsg.Subject;
+                                        newMail.Subject = oMsg.Subject;
                                     }
                                     catch
                                     {
-                                        oMaila.Subject = "No_Subject";
+                                        newMail.Subject = "No_Subject";
                                     }
                                     
-                                    oMaila.Date = oMsg.Date;
+                                    newMail.Date = oMsg.Date;
                                     // An empty split_size means no splitting. Otherwise the file
                                     // at pst_path is measured before each item is added.
                                     if (global_var.split_size != "")
@@ -410,13 +410,13 @@ namespace ZimbraExpoprtnw
                                         {
                                             // Disposing closes the current file before a new one
                                             // is created with the counter suffix. The current
-                                            // folder name is re-added at the new root and fi_cal
+                                            // folder name is re-added at the new root and targetFolder
                                             // moves to it, so the rest of this folder continues in
                                             // the new file.
                                             personalStorage.Dispose();
                                             personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto_Converted_PST(" + pst_count + ").pst", FileFormatVersion.Unicode);
                                             personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
-                                            fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                            targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
                                             // pst_path is pointed at the new file for future size
                                             // checks. Only after that is pst_count increased, so the
                                             // new file and the new path carry the same number.
@@ -448,7 +448,7 @@ namespace ZimbraExpoprtnw
                                                 continue;
                                             }
                                             attachment.Save(attachment_file);
-                                            oMaila.Attachments.Add(new Aspose.Email.Mail.Attachment(attachment_file));
+                                            newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(attachment_file));
 
                                         }
                                     }
@@ -461,23 +461,23 @@ namespace ZimbraExpoprtnw
                                     {
                                         // The message goes through disk: it is saved as a Unicode
                                         // MSG under the temp PST folder, read back as a
-                                        // MapiMessage and added to fi_cal. The count suffix keeps
+                                        // MapiMessage and added to targetFolder. The count suffix keeps
                                         // names distinct within a folder, e.g. "Re Plan 2
                                         // final0.msg", then "Re Plan 2 final1.msg" for the next
                                         // item with the same subject.
-                                        oMaila.Save(temp + "PST\\" + filename_freq.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
+                                        newMail.Save(temp + "PST\\" + subjectName.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
                                         
-                                        fi_cal.AddMessage(MapiMessage.FromFile(temp + "PST\\" + filename_freq.ToString() + count + ".msg"));
+                                        targetFolder.AddMessage(MapiMessage.FromFile(temp + "PST\\" + subjectName.ToString() + count + ".msg"));
                                         // Only a successful add raises mail_count and advances
                                         // count. If any step throws, this message is reported and
                                         // skipped, and its subject stem is cleared all the same.
                                         global_var.mail_count = global_var.mail_count + 1;
-                                        filename_freq.Clear();
+                                        subjectName.Clear();
                                         count = count + 1;
                                     }
                                     catch (Exception ex)
                                     {
-                                        filename_freq.Clear();
+                                        subjectName.Clear();
                                         failed = true;
                                         MessageBox.Show(file.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
@@ -515,30 +515,30 @@ namespace ZimbraExpoprtnw
                                     if (global_var.chk_folder[j, j + 1] == "Briefcase")
                                     {
                                         filename = file.Name;
-                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
-                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
-                                        string subject = jsonObj["subject"];
-                                        string date = jsonObj["date"];
-                                        string sender = jsonObj["sender"];
-                                        string a = jsonObj["metadata"];
-                                        string item_path = jsonObj["Path"];
-                                        string[] b = item_path.Split('/');
+                                        string metaText = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string subject = json["subject"];
+                                        string date = json["date"];
+                                        string sender = json["sender"];
+                                        string metadata = json["metadata"];
+                                        string item_path = json["Path"];
+                                        string[] pathParts = item_path.Split('/');
 
                                         // Only entries whose Path value contains Briefcase become
                                         // items: a message with the sender as both To and From,
                                         // the subject and the file, and no body or date.
                                         if (item_path.Contains("Briefcase") == true)
                                         {
-                                            Aspose.Email.Mail.MailMessage oMaila = new Aspose.Email.Mail.MailMessage();
-                                            oMaila.To = sender;
-                                            oMaila.From = sender;
-                                            oMaila.Subject = subject;
+                                            Aspose.Email.Mail.MailMessage newMail = new Aspose.Email.Mail.MailMessage();
+                                            newMail.To = sender;
+                                            newMail.From = sender;
+                                            newMail.Subject = subject;
                                             // The Briefcase file lies beside its .meta under the last
                                             // part of Path ("report.pdf" for "/Briefcase/report.pdf")
                                             // and is attached from there.
                                             try
                                             {
-                                                oMaila.Attachments.Add(new Aspose.Email.Mail.Attachment(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + b[b.Length - 1]));
+                                                newMail.Attachments.Add(new Aspose.Email.Mail.Attachment(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + pathParts[pathParts.Length - 1]));
                                             }
                                             catch { }
                                             // Same size-based split as the mail branch, but the
@@ -561,7 +561,7 @@ namespace ZimbraExpoprtnw
                                                     personalStorage.Dispose();
                                                     personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\Belvoto(" + pst_count + ").pst", FileFormatVersion.Unicode);
                                                     personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1]);
-                                                    fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                                    targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
                                                     global_var.pst_path = global_var.output + global_var.output_name + @"\PST\Belvoto(" + pst_count + ").pst";
                                                     pst_count = pst_count + 1;
 
@@ -573,11 +573,11 @@ namespace ZimbraExpoprtnw
                                                 // Added through a temporary MSG file exactly as mail
                                                 // is. The name is built from the shared subject stem
                                                 // and count.
-                                                oMaila.Save(temp + "PST\\" + filename_freq.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
-                                                fi_cal.AddMessage(MapiMessage.FromFile(temp + "PST\\" + filename_freq.ToString() + count + ".msg"));
+                                                newMail.Save(temp + "PST\\" + subjectName.ToString() + count + ".msg", SaveOptions.DefaultMsgUnicode);
+                                                targetFolder.AddMessage(MapiMessage.FromFile(temp + "PST\\" + subjectName.ToString() + count + ".msg"));
 
                                                 global_var.mail_count = global_var.mail_count + 1;
-                                                filename_freq.Clear();
+                                                subjectName.Clear();
                                                 count = count + 1;
                                             }
                                             catch (Exception ex)
@@ -590,53 +590,53 @@ namespace ZimbraExpoprtnw
 
                                     else if (global_var.chk_folder[j, j + 1].Contains("Tasks"))
                                     {
-                                        DirectoryInfo dInfo1 = System.IO.Directory.CreateDirectory(temp + "pst_mapitask");
+                                        DirectoryInfo taskDir = System.IO.Directory.CreateDirectory(temp + "pst_mapitask");
                                         int count1 = 0;
                                         filename = file.Name;
-                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
-                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
-                                        string subject = jsonObj["metadata"];
-                                        if(subject.Contains("VALUE=DATE"))
+                                        string metaText = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string metadata = json["metadata"];
+                                        if(metadata.Contains("VALUE=DATE"))
                                         {
-                                            string Subject = jsonObj["subject"];
+                                            string taskSubject = json["subject"];
                                             Regex regex = new Regex("VALUE=DATE");
-                                            int part = 0;
-                                            string[] array = new string[50];
+                                            int dateCount = 0;
+                                            string[] dates = new string[50];
                                             // For each VALUE=DATE occurrence, the text from the
                                             // match on is split on colons. The first eight
                                             // characters after the first colon are read as
                                             // YYYYMMDD and rewritten as YYYY-MM-DD for
                                             // Convert.ToDateTime.
-                                            foreach (Match match in regex.Matches(subject))
+                                            foreach (Match match in regex.Matches(metadata))
                                             {
-                                                string ab = subject.Substring(match.Index);
-                                                string[] abc = ab.Split(':');
-                                                string ab1 = abc[1];
-                                                string ab2 = ab1.Substring(0, 4) + "-" + ab1.Substring(4, 2) + "-" + ab1.Substring(6, 2) ;
-                                                array[part] = ab2;
-                                                part = part + 1;
+                                                string dateText = metadata.Substring(match.Index);
+                                                string[] dateParts = dateText.Split(':');
+                                                string compactDate = dateParts[1];
+                                                string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2) ;
+                                                dates[dateCount] = isoDate;
+                                                dateCount = dateCount + 1;
                                             }
                                             // The first parsed date becomes the task start and the
                                             // second the due date. With only one occurrence,
-                                            // array[1] is null and Convert.ToDateTime returns
+                                            // dates[1] is null and Convert.ToDateTime returns
                                             // DateTime.MinValue.
-                                            string asText1 = array[0];
-                                            string asText2 = array[1];
+                                            string startText = dates[0];
+                                            string dueText = dates[1];
 
-                                            DateTime asInteger = Convert.ToDateTime(asText1);
-                                            DateTime asInteger2 = Convert.ToDateTime(asText2);
+                                            DateTime startDate = Convert.ToDateTime(startText);
+                                            DateTime dueDate = Convert.ToDateTime(dueText);
                                             // The task carries the subject with an empty body, is
                                             // marked assigned and personal, and is stamped with
                                             // the current time. A copy is saved to the temp folder
                                             // as an MSG named after the archive and count, and
-                                            // then the task is added to fi_cal.
-                                            MapiTask tk2 = new MapiTask(Subject, "", asInteger, asInteger2);
-                                            tk2.History = MapiTaskHistory.Assigned;
-                                            tk2.LastUpdate = System.DateTime.Now;
-                                            tk2.Sensitivity = MapiSensitivity.Personal;
-                                            tk2.EstimatedEffort = 5;
-                                            tk2.Save((temp + global_var.tgz_name + "(" + count + ").msg"), TaskSaveFormat.Msg);
-                                            fi_cal.AddMapiMessageItem(tk2);
+                                            // then the task is added to targetFolder.
+                                            MapiTask task = new MapiTask(taskSubject, "", startDate, dueDate);
+                                            task.History = MapiTaskHistory.Assigned;
+                                            task.LastUpdate = System.DateTime.Now;
+                                            task.Sensitivity = MapiSensitivity.Personal;
+                                            task.EstimatedEffort = 5;
+                                            task.Save((temp + global_var.tgz_name + "(" + count + ").msg"), TaskSaveFormat.Msg);
+                                            targetFolder.AddMapiMessageItem(task);
                                             global_var.mail_count = global_var.mail_count + 1;
                                             count = count + 1;
                                         }
@@ -647,9 +647,9 @@ namespace ZimbraExpoprtnw
                                     else if (isContact == "Contact")
                                     {
                                         filename = file.Name;
-                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
-                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
-                                        string getdata = jsonObj["metadata"];
+                                        string metaText = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string metadata = json["metadata"];
                                         string firstName = "";
                                         string lastName = "";
                                         string HomeCity = "";
@@ -663,7 +663,7 @@ namespace ZimbraExpoprtnw
                                         // A contact is built only when the metadata contains at
                                         // least one of the listed keys; company or jobTitle alone
                                         // is not enough.
-                                        if ((getdata.Contains("firstName")) || (getdata.Contains("lastName")) || (getdata.Contains("homeCity")) || (getdata.Contains("homeCountry")) || (getdata.Contains("homeStreet")) || (getdata.Contains("email")) || (getdata.Contains("mobilePhone")))
+                                        if ((metadata.Contains("firstName")) || (metadata.Contains("lastName")) || (metadata.Contains("homeCity")) || (metadata.Contains("homeCountry")) || (metadata.Contains("homeStreet")) || (metadata.Contains("email")) || (metadata.Contains("mobilePhone")))
                                         {
 
 
@@ -676,25 +676,25 @@ namespace ZimbraExpoprtnw
                                             // name empty.
                                             try
                                             {
-                                                int first = getdata.IndexOf("firstName");
-                                                string First = getdata.Substring(first);
-                                                string[] person = First.Split(':');
-                                                string person1 = person[1];
+                                                int firstNameIndex = metadata.IndexOf("firstName");
+                                                string firstNameText = metadata.Substring(firstNameIndex);
+                                                string[] firstNameParts = firstNameText.Split(':');
+                                                string firstNameValue = firstNameParts[1];
                                                 // "[0-9]" strips digits anywhere in the value. The
                                                 // "\d+$" pattern used for the address fields strips
                                                 // only a trailing run, so "Main St 12" becomes "Main
                                                 // St ".
-                                                firstName = Regex.Replace(person1, "[0-9]", "");
+                                                firstName = Regex.Replace(firstNameValue, "[0-9]", "");
                                             }
                                             catch
                                             {
                                                 try
                                                 {
-                                                    int first = getdata.IndexOf("firstName");
-                                                    string First = getdata.Substring(first, 20);
-                                                    string[] person = First.Split(':');
-                                                    string person1 = person[1];
-                                                    firstName = Regex.Replace(person1, "[0-9]", "");
+                                                    int firstNameIndex = metadata.IndexOf("firstName");
+                                                    string firstNameText = metadata.Substring(firstNameIndex, 20);
+                                                    string[] firstNameParts = firstNameText.Split(':');
+                                                    string firstNameValue = firstNameParts[1];
+                                                    firstName = Regex.Replace(firstNameValue, "[0-9]", "");
                                                 }
                                                 catch { }
                                             }
@@ -702,11 +702,11 @@ namespace ZimbraExpoprtnw
                                             {
                                                 // When the lastName key is missing, IndexOf gives -1,
                                                 // Substring throws, and the name stays empty.
-                                                int pos2 = getdata.IndexOf("lastName");
-                                                string Last = getdata.Substring(pos2);
-                                                string[] person2 = Last.Split(':');
-                                                string person3 = person2[1];
-                                                lastName = Regex.Replace(person3, "[0-9]", "");
+                                                int lastNameIndex = metadata.IndexOf("lastName");
+                                                string lastNameText = metadata.Substring(lastNameIndex);
+                                                string[] lastNameParts = lastNameText.Split(':');
+                                                string lastNameValue = lastNameParts[1];
+                                                lastName = Regex.Replace(lastNameValue, "[0-9]", "");
                                             }
                                             catch
                                             {
@@ -714,17 +714,17 @@ namespace ZimbraExpoprtnw
 
                                             // For the address, email, phone, company and title
                                             // fields, a missing key makes the field "Not Available".
-                                            int pos5 = getdata.IndexOf("homeCity");
+                                            int cityIndex = metadata.IndexOf("homeCity");
 
                                             try
                                             {
-                                                string HomeCit = getdata.Substring(pos5);
-                                                string[] person5 = HomeCit.Split(':');
-                                                string person6 = person5[1];
+                                                string cityText = metadata.Substring(cityIndex);
+                                                string[] cityParts = cityText.Split(':');
+                                                string cityValue = cityParts[1];
                                                 string pattern = "\\d+$";
                                                 string replacement = "";
                                                 Regex rgx = new Regex(pattern);
-                                                string result = rgx.Replace(person6, replacement);
+                                                string result = rgx.Replace(cityValue, replacement);
                                                 // Commas in the city value become spaces, so a
                                                 // comma-separated value reads as words when the
                                                 // address is joined later.
@@ -737,14 +737,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int pos8 = getdata.IndexOf("homeCountry");
-                                                string HomeCountr = getdata.Substring(pos8);
-                                                string[] person8 = HomeCountr.Split(':');
-                                                string person9 = person8[1];
+                                                int countryIndex = metadata.IndexOf("homeCountry");
+                                                string countryText = metadata.Substring(countryIndex);
+                                                string[] countryParts = countryText.Split(':');
+                                                string countryValue = countryParts[1];
                                                 string pattern = "\\d+$";
                                                 string replacement = "";
                                                 Regex rgx = new Regex(pattern);
-                                                HomeCountry = rgx.Replace(person9, replacement);
+                                                HomeCountry = rgx.Replace(countryValue, replacement);
 
                                             }
                                             catch
@@ -755,16 +755,16 @@ namespace ZimbraExpoprtnw
                                             try
                                             {
 
-                                                int pos11 = getdata.IndexOf("homeStreet");
+                                                int streetIndex = metadata.IndexOf("homeStreet");
                                                 // Trailing digits and commas of the street are
                                                 // handled as for the city.
-                                                string homestreet = getdata.Substring(pos11);
-                                                string[] person11 = homestreet.Split(':');
-                                                string person12 = person11[1];
+                                                string streetText = metadata.Substring(streetIndex);
+                                                string[] streetParts = streetText.Split(':');
+                                                string streetValue = streetParts[1];
                                                 string pattern = "\\d+$";
                                                 string replacement = "";
                                                 Regex rgx = new Regex(pattern);
-                                                string result = rgx.Replace(person12, replacement);
+                                                string result = rgx.Replace(streetValue, replacement);
                                                 HomeStreet = result.Replace(",", " ");
                                             }
                                             catch
@@ -774,13 +774,13 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int pos14 = getdata.IndexOf("email");
+                                                int emailIndex = metadata.IndexOf("email");
                                                 // The trailing digits, the next key's length, are
                                                 // removed from the extracted value.
-                                                string Email1 = getdata.Substring(pos14);
-                                                string[] person14 = Email1.Split(':');
-                                                string person15 = person14[1];
-                                                Email = Regex.Replace(person15, "[0-9]+$", "");
+                                                string emailText = metadata.Substring(emailIndex);
+                                                string[] emailParts = emailText.Split(':');
+                                                string emailValue = emailParts[1];
+                                                Email = Regex.Replace(emailValue, "[0-9]+$", "");
                                             }
                                             catch
                                             {
@@ -788,13 +788,13 @@ namespace ZimbraExpoprtnw
                                             }
                                             try
                                             {
-                                                int pos16 = getdata.IndexOf("mobilePhone");
+                                                int mobileIndex = metadata.IndexOf("mobilePhone");
                                                 // The phone keeps its own declared length, the digits
                                                 // before the colon, so the next key's length digits
                                                 // are cut off and its own digits are kept.
-                                                string Mobile1 = getdata.Substring(pos16);
-                                                string[] person16 = Mobile1.Split(':');
-                                                Mobile = person16[1].Substring(0, int.Parse(Regex.Match(person16[0], @"\d+$").Value));
+                                                string mobileText = metadata.Substring(mobileIndex);
+                                                string[] mobileParts = mobileText.Split(':');
+                                                Mobile = mobileParts[1].Substring(0, int.Parse(Regex.Match(mobileParts[0], @"\d+$").Value));
                                             }
                                             catch
                                             {
@@ -803,14 +803,14 @@ namespace ZimbraExpoprtnw
                                             }
                                             try
                                             {
-                                                int pos18 = getdata.IndexOf("company");
-                                                string Company1 = getdata.Substring(pos18);
-                                                string[] person18 = Company1.Split(':');
-                                                string person19 = person18[1];
+                                                int companyIndex = metadata.IndexOf("company");
+                                                string companyText = metadata.Substring(companyIndex);
+                                                string[] companyParts = companyText.Split(':');
+                                                string companyValue = companyParts[1];
                                                 string pattern = "\\d+$";
                                                 string replacement = "";
                                                 Regex rgx = new Regex(pattern);
-                                                Company = rgx.Replace(person19, replacement);
+                                                Company = rgx.Replace(companyValue, replacement);
                                             }
                                             catch
                                             {
@@ -819,14 +819,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int pos21 = getdata.IndexOf("jobTitle");
-                                                string Title1 = getdata.Substring(pos21);
-                                                string[] person21 = Title1.Split(':');
-                                                string person22 = person21[1];
+                                                int jobTitleIndex = metadata.IndexOf("jobTitle");
+                                                string jobTitleText = metadata.Substring(jobTitleIndex);
+                                                string[] jobTitleParts = jobTitleText.Split(':');
+                                                string jobTitleValue = jobTitleParts[1];
                                                 string pattern = "\\d+$";
                                                 string replacement = "";
                                                 Regex rgx = new Regex(pattern);
-                                                Title = rgx.Replace(person22, replacement);
+                                                Title = rgx.Replace(jobTitleValue, replacement);
                                             }
                                             catch
                                             {
@@ -838,25 +838,25 @@ namespace ZimbraExpoprtnw
                                             // the mobile value is stored as the business
                                             // telephone. The home address is city, street and
                                             // country concatenated with no separator.
-                                            Aspose.Email.Outlook.MapiContact mc = new Aspose.Email.Outlook.MapiContact();
-                                            mc.ProfessionalInfo = new Aspose.Email.Outlook.MapiContactProfessionalPropertySet(Company, Title);
-                                            mc.NameInfo.DisplayName = firstName + " " + lastName;
-                                            mc.Telephones.BusinessTelephoneNumber = Mobile;
-                                            mc.ProfessionalInfo.CompanyName = Company;
-                                            mc.ElectronicAddresses.Email1 = Email;
-                                            mc.PhysicalAddresses.HomeAddress.Address = HomeCity + HomeStreet + HomeCountry;
+                                            Aspose.Email.Outlook.MapiContact contact = new Aspose.Email.Outlook.MapiContact();
+                                            contact.ProfessionalInfo = new Aspose.Email.Outlook.MapiContactProfessionalPropertySet(Company, Title);
+                                            contact.NameInfo.DisplayName = firstName + " " + lastName;
+                                            contact.Telephones.BusinessTelephoneNumber = Mobile;
+                                            contact.ProfessionalInfo.CompanyName = Company;
+                                            contact.ElectronicAddresses.Email1 = Email;
+                                            contact.PhysicalAddresses.HomeAddress.Address = HomeCity + HomeStreet + HomeCountry;
                                             // Adds to the root-level folder named after this
                                             // folder. If that add throws, for instance because the
                                             // lookup gave null, fi_contact from the setup step is
                                             // used instead.
-                                            fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                            targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
                                             try
                                             {
-                                                fi_cal.AddMapiMessageItem(mc);
+                                                targetFolder.AddMapiMessageItem(contact);
                                             }
                                             catch
                                             {
-                                                fi_contact.AddMapiMessageItem(mc);
+                                                fi_contact.AddMapiMessageItem(contact);
                                             }
                                             
                                         }
@@ -871,42 +871,42 @@ namespace ZimbraExpoprtnw
                                         filename = file.Name;
                                         // The calendar entry is read from the JSON object by key;
                                         // subject and metadata drive what follows.
-                                        string content = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
-                                        dynamic jsonObj = JsonConvert.DeserializeObject(content);
-                                        string subject = jsonObj["subject"];
-                                        string sender = jsonObj["sender"];
-                                        string date = jsonObj["date"];
-                                        string metadata = jsonObj["metadata"];
+                                        string metaText = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
+                                        dynamic json = JsonConvert.DeserializeObject(metaText);
+                                        string subject = json["subject"];
+                                        string sender = json["sender"];
+                                        string date = json["date"];
+                                        string metadata = json["metadata"];
                                         // Only metadata containing TZID in any letter case is
                                         // processed, but the regex below searches for the
                                         // upper-case form only.
                                         if (metadata.ToUpper().Contains("TZID"))
                                         {
                                             Regex regex = new Regex("TZID");
-                                            int part = 0;
-                                            string[] array = new string[50];
-                                            string arrayText, arrayText2, path1;
-                                            DateTime asText1, asText2;
+                                            int timeCount = 0;
+                                            string[] times = new string[50];
+                                            string endText, startText, tzidPart;
+                                            DateTime endTime, startTime;
 
                                             
                                             // Each TZID occurrence yields one date-time. The text
                                             // after the first colon is read as YYYYMMDDTHHMMSS,
                                             // rearranged into "YYYY-MM-DD T HH:MM:SS", and the
                                             // letter T is removed. A failing occurrence is skipped
-                                            // by its own try, so array holds only successful
+                                            // by its own try, so times holds only successful
                                             // parses, in order.
                                             foreach (Match match in regex.Matches(metadata))
                                             {
                                                 try
                                                 {
-                                                    path1 = metadata.Substring(match.Index);
-                                                    string[] a = path1.Split(':');
-                                                    string a1 = a[1];
-                                                    string a2 = a1.Substring(0, 4) + "-" + a1.Substring(4, 2) + "-" + a1.Substring(6, 2) + " " + a1.Substring(8, 1) + " " + a1.Substring(9, 2) + ":"
-                                                        + a1.Substring(11, 2) + ":" + a1.Substring(13, 2);
-                                                    string a3 = a2.Replace("T", "");
-                                                    array[part] = a3;
-                                                    part = part + 1;
+                                                    tzidPart = metadata.Substring(match.Index);
+                                                    string[] timeParts = tzidPart.Split(':');
+                                                    string compactTime = timeParts[1];
+                                                    string spacedTime = compactTime.Substring(0, 4) + "-" + compactTime.Substring(4, 2) + "-" + compactTime.Substring(6, 2) + " " + compactTime.Substring(8, 1) + " " + compactTime.Substring(9, 2) + ":"
+                                                        + compactTime.Substring(11, 2) + ":" + compactTime.Substring(13, 2);
+                                                    string timeText = spacedTime.Replace("T", "");
+                                                    times[timeCount] = timeText;
+                                                    timeCount = timeCount + 1;
                                                 }
 
                                                 catch
@@ -916,12 +916,12 @@ namespace ZimbraExpoprtnw
                                             // The first two stored values become the entry's two
                                             // times. A missing value passes null to
                                             // Convert.ToDateTime, which gives DateTime.MinValue.
-                                            arrayText = array[0];
-                                            asText1 = Convert.ToDateTime(arrayText);
-                                            arrayText2 = array[1];
-                                            asText2 = Convert.ToDateTime(arrayText2);
+                                            endText = times[0];
+                                            endTime = Convert.ToDateTime(endText);
+                                            startText = times[1];
+                                            startTime = Convert.ToDateTime(startText);
 
-                                            string location = "";
+                                            string description = "";
                                             // Without a desc key in the metadata, the entry has an
                                             // empty description. With one, the text from it on
                                             // supplies the text after its first colon, or null when
@@ -929,36 +929,36 @@ namespace ZimbraExpoprtnw
                                             if (metadata.Contains("desc"))
                                             {
                                                 
-                                                    int pos = metadata.IndexOf("desc");
-                                                    string metadata2 = metadata.Substring(pos);
-                                                if (metadata2.Contains("<html>"))
+                                                    int descIndex = metadata.IndexOf("desc");
+                                                    string descText = metadata.Substring(descIndex);
+                                                if (descText.Contains("<html>"))
                                                 {
-                                                    location = null;
+                                                    description = null;
                                                 }
                                                 else { 
-                                                    string[] check = metadata2.Split(':');
-                                                location = check[1];
+                                                    string[] descParts = descText.Split(':');
+                                                description = descParts[1];
                                                 
                                                 }
                                             }
 
-                                                string checking = asText2.ToString();
-                                                string checking1 = asText1.ToString();
+                                                string startTimeText = startTime.ToString();
+                                                string endTimeText = endTime.ToString();
 
                                                 // The target is again the root-level folder with
                                                 // this folder's name. When adding there throws, the
                                                 // appointment folder kept in fi_subcal during setup
                                                 // is used.
-                                                fi_cal = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
-                                                MapiCalendar mc = new MapiCalendar("", subject, location, asText2, asText1);
+                                                targetFolder = personalStorage.RootFolder.GetSubFolder(global_var.chk_folder[j, j + 1]);
+                                                MapiCalendar calendarItem = new MapiCalendar("", subject, description, startTime, endTime);
                                                    
                                                     try
                                                     {
-                                                        fi_cal.AddMapiMessageItem(mc);
+                                                        targetFolder.AddMapiMessageItem(calendarItem);
                                                     }
                                                     catch
                                                     {
-                                                        fi_subcal.AddMapiMessageItem(mc);
+                                                        fi_subcal.AddMapiMessageItem(calendarItem);
                                                     }
 
                                             }
@@ -986,21 +986,21 @@ namespace ZimbraExpoprtnw
                                 // The library's Appointment type parses the iCalendar file. Its
                                 // summary, location, description, start and end are copied into a
                                 // MapiCalendar.
-                                Aspose.Email.Mail.Appointment acs = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
+                                Aspose.Email.Mail.Appointment appointment = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\" + filename);
                                 
-                                string subject = acs.Summary;
-                                string location = acs.Location;
-                                string description = acs.Description;
-                                DateTime asText1 = acs.StartDate;
-                                DateTime asText2 = acs.EndDate;
-                                string NewAsText1 = asText1.ToString();
-                                string NewAsText2 = asText2.ToString();
+                                string subject = appointment.Summary;
+                                string location = appointment.Location;
+                                string description = appointment.Description;
+                                DateTime startTime = appointment.StartDate;
+                                DateTime endTime = appointment.EndDate;
+                                string startTimeText = startTime.ToString();
+                                string endTimeText = endTime.ToString();
 
                                 // Every .ics item goes into the root-level folder named Calendars,
                                 // whichever selected folder it came from, created on first use.
-                                fi_cal = personalStorage.CreatePredefinedFolder("Calendars", Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
-                                MapiCalendar mc = new MapiCalendar(location, subject, description, asText1, asText2);
-                                fi_cal.AddMapiMessageItem(mc);
+                                targetFolder = personalStorage.CreatePredefinedFolder("Calendars", Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
+                                MapiCalendar calendarItem = new MapiCalendar(location, subject, description, startTime, endTime);
+                                targetFolder.AddMapiMessageItem(calendarItem);
                             }
                         }
                     }
