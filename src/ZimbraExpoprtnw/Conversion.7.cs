@@ -34,18 +34,18 @@ namespace ZimbraExpoprtnw
 			license.SetLicense("Aspose.Email.lic");
 			if (!global_var.stop)
 			{
-				// str2 holds the current database size text used by the split check.
-				string str2 = "";
+				// nsfSizeText holds the current database size text used by the split check.
+				string nsfSizeText = "";
 				bool failed = false;
-				FolderInfo info = null;
+				FolderInfo folderInfo = null;
 				string tempPath = Path.GetTempPath();
 				int index = 0;
-				DirectoryInfo info2 = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\NSF");
+				DirectoryInfo nsfOutputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\NSF");
 				// Each attachment is written into this temp folder before being embedded, so the
 				// folder must exist first.
-				DirectoryInfo info3 = Directory.CreateDirectory(Path.GetTempPath() + @"\TGZ_NSF_Attachments");
-				string path = Path.GetTempPath() + @"\TGZ_NSF_Attachments\";
-				string str7 = global_var.output + global_var.output_name + @"\NSF\";
+				DirectoryInfo attachmentTempDir = Directory.CreateDirectory(Path.GetTempPath() + @"\TGZ_NSF_Attachments");
+				string attachmentTempPath = Path.GetTempPath() + @"\TGZ_NSF_Attachments\";
+				string nsfOutputPath = global_var.output + global_var.output_name + @"\NSF\";
 				NotesSession session = new NotesSession();
 				// An empty string initialises the session with the current Notes user id.
 				session.Initialize("");
@@ -55,64 +55,64 @@ namespace ZimbraExpoprtnw
 				NotesMIMEHeader header;
 				NotesMIMEEntity entity;
 				NotesStream stream;
-				NotesEmbeddedObject obj3;
-				NotesDatabase hub = null;
+				NotesEmbeddedObject embeddedObject;
+				NotesDatabase mailTemplate = null;
 				// An empty server name gives the local data directory, where the mail templates
 				// are looked up.
 				directory = session.GetDbDirectory("");
 				// Templates are tried newest first, and each failure falls through to the next. If
-				// every one fails, only a message box is shown and hub stays null.
+				// every one fails, only a message box is shown and mailTemplate stays null.
 				try
 				{
-					hub = directory.OpenDatabase("mail9.ntf", true);
+					mailTemplate = directory.OpenDatabase("mail9.ntf", true);
 				}
 				catch (Exception)
 				{
 					try
 					{
-						hub = directory.OpenDatabase("mail85.ntf", true);
+						mailTemplate = directory.OpenDatabase("mail85.ntf", true);
 					}
 					catch (Exception)
 					{
 						try
 						{
-							hub = directory.OpenDatabase("mail8.ntf", true);
+							mailTemplate = directory.OpenDatabase("mail8.ntf", true);
 						}
 						catch (Exception)
 						{
 							try
 							{
-								hub = directory.OpenDatabase("mail7.ntf", true);
+								mailTemplate = directory.OpenDatabase("mail7.ntf", true);
 							}
 							catch (Exception)
 							{
 								try
 								{
-									hub = directory.OpenDatabase("mail65.ntf", true);
+									mailTemplate = directory.OpenDatabase("mail65.ntf", true);
 								}
 								catch (Exception)
 								{
 									try
 									{
-										hub = directory.OpenDatabase("mail6.ntf", true);
+										mailTemplate = directory.OpenDatabase("mail6.ntf", true);
 									}
 									catch (Exception)
 									{
 										try
 										{
-											hub = directory.OpenDatabase("mail5.ntf", true);
+											mailTemplate = directory.OpenDatabase("mail5.ntf", true);
 										}
 										catch (Exception)
 										{
 											try
 											{
-												hub = directory.OpenDatabase("mail45.ntf", true);
+												mailTemplate = directory.OpenDatabase("mail45.ntf", true);
 											}
 											catch (Exception)
 											{
 												try
 												{
-													hub = directory.OpenDatabase("mail4.ntf", true);
+													mailTemplate = directory.OpenDatabase("mail4.ntf", true);
 												}
 												catch (Exception)
 												{
@@ -126,7 +126,7 @@ namespace ZimbraExpoprtnw
 						}
 					}
 				}
-				if (hub == null)
+				if (mailTemplate == null)
 				{
 					return;
 				}
@@ -134,17 +134,17 @@ namespace ZimbraExpoprtnw
 				// backup entry.
 				global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[index, index]);
 				// A database left by an earlier run into the same folder is opened and added to.
-				database = File.Exists(str7 + global_var.tgz_name + ".nsf") ? directory.OpenDatabase(str7 + global_var.tgz_name + ".nsf", true) : hub.CreateFromTemplate("", str7 + global_var.tgz_name + ".nsf", true, 0);
-				global_var.nsf_path = str7 + global_var.tgz_name + ".nsf";
+				database = File.Exists(nsfOutputPath + global_var.tgz_name + ".nsf") ? directory.OpenDatabase(nsfOutputPath + global_var.tgz_name + ".nsf", true) : mailTemplate.CreateFromTemplate("", nsfOutputPath + global_var.tgz_name + ".nsf", true, 0);
+				global_var.nsf_path = nsfOutputPath + global_var.tgz_name + ".nsf";
 				database.Title = "BelvoTo";
 				database.GrantAccess("Default", ACLLEVEL.ACLLEVEL_READER);
 				// Reopens the new database by its path, and all later documents are created
 				// through this handle.
 				database = directory.OpenDatabase(global_var.nsf_path, true);
 				global_var.total_count = 0;
-				// num2 counts the split databases and becomes the "(n)" suffix of each new file
+				// splitCount counts the split databases and becomes the "(n)" suffix of each new file
 				// name.
-				int num2 = 0;
+				int splitCount = 0;
 				index = 0;
 				// Rows of chk_folder are read on the diagonal: [i,i] is the backup file name and
 				// [i,i+1] is the folder name inside it.
@@ -165,44 +165,44 @@ namespace ZimbraExpoprtnw
 						global_var.total_count = 0;
 						global_var.chk_folder_name = global_var.chk_folder[index, index];
 						global_var.tgz_folder_name = global_var.chk_folder[index, index + 1];
-						int num = 0;
-						DirectoryInfo info4 = Directory.CreateDirectory(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim());
-						DirectoryInfo info5 = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\");
-						DirectoryInfo info6 = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\");
+						int htmlIndex = 0;
+						DirectoryInfo htmlTempDir = Directory.CreateDirectory(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim());
+						DirectoryInfo sourceDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\");
+						DirectoryInfo metaScanDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						// Scans the folder's .meta files only to set the calendar and contact
 						// markers; value becomes "Cal" once one of them contains TZID.
-						string value = "";
-						string str4 = "";
-						FileInfo[] files = info6.GetFiles("*.meta");
-						string needle = "TZID";
-						string str17 = "firstName";
-						foreach (FileInfo info7 in files)
+						string isCalendar = "";
+						string isContact = "";
+						FileInfo[] files = metaScanDir.GetFiles("*.meta");
+						string calendarKey = "TZID";
+						string contactKey = "firstName";
+						foreach (FileInfo metaFile in files)
 						{
-							string haystack = File.ReadAllText(info7.FullName);
+							string metaText = File.ReadAllText(metaFile.FullName);
 							// For Inbox or Sent folders the scan stops at the first file, so those
 							// folders are never marked.
-							if ((info7.Extension == ".meta") && (global_var.chk_folder[index, index + 1].Contains("Inbox") || global_var.chk_folder[index, index + 1].Contains("Sent")))
+							if ((metaFile.Extension == ".meta") && (global_var.chk_folder[index, index + 1].Contains("Inbox") || global_var.chk_folder[index, index + 1].Contains("Sent")))
 							{
 								break;
 							}
-							if (haystack.Contains(needle))
+							if (metaText.Contains(calendarKey))
 							{
-								value = "Cal";
+								isCalendar = "Cal";
 							}
-							if (haystack.Contains(str17))
+							if (metaText.Contains(contactKey))
 							{
-								str4 = "Contact";
+								isContact = "Contact";
 							}
 						}
 						StringBuilder builder = new StringBuilder();
 						// Files are processed as all .eml files first, then .meta, then .ics, in
 						// the order Union produces.
-						FileInfo[] infoArray2 = info5.GetFiles("*.eml").Union<FileInfo>(info5.GetFiles("*.meta")).Union<FileInfo>(info5.GetFiles("*.ics")).ToArray<FileInfo>();
-						global_var.total_count = info5.GetFiles("*.eml").Union<FileInfo>(info5.GetFiles("*.meta")).Union<FileInfo>(info5.GetFiles("*.ics")).ToArray<FileInfo>().Length;
-						string file = "";
-						foreach (FileInfo info8 in infoArray2)
+						FileInfo[] stagedFiles = sourceDir.GetFiles("*.eml").Union<FileInfo>(sourceDir.GetFiles("*.meta")).Union<FileInfo>(sourceDir.GetFiles("*.ics")).ToArray<FileInfo>();
+						global_var.total_count = sourceDir.GetFiles("*.eml").Union<FileInfo>(sourceDir.GetFiles("*.meta")).Union<FileInfo>(sourceDir.GetFiles("*.ics")).ToArray<FileInfo>().Length;
+						string fileName = "";
+						foreach (FileInfo stagedFile in stagedFiles)
 						{
-							if (info8.Extension == ".eml")
+							if (stagedFile.Extension == ".eml")
 							{
 								if (global_var.stop)
 								{
@@ -223,8 +223,8 @@ namespace ZimbraExpoprtnw
 									{
 										Application.DoEvents();
 									}
-									file = info8.Name;
-									Aspose.Email.Mail.MailMessage message = Aspose.Email.Mail.MailMessage.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\" + file);
+									fileName = stagedFile.Name;
+									Aspose.Email.Mail.MailMessage message = Aspose.Email.Mail.MailMessage.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\" + fileName);
 									MailAddressCollection to = message.To;
 									MailAddress sender = message.From;
 									if (sender == null)
@@ -237,7 +237,7 @@ namespace ZimbraExpoprtnw
 									DateTime date = message.Date;
 									// Keeps only ASCII letters, digits, '.', '_', ' ' and '-' for
 									// a file-system-safe name. For example, "Re: Q3/Plan" becomes
-									// "Re Q3Plan", saved as "Re Q3Plan0.html" when num is 0.
+									// "Re Q3Plan", saved as "Re Q3Plan0.html" when htmlIndex is 0.
 									foreach (char ch in message.Subject)
 									{
 										if ((((ch >= '0') && (ch <= '9')) || ((ch >= 'A') && (ch <= 'Z'))) || ((((ch >= 'a') && (ch <= 'z')) || (ch == '.')) || (((ch == '_') || (ch == ' ')) || (ch == '-'))))
@@ -252,34 +252,34 @@ namespace ZimbraExpoprtnw
 									// created and used from then on.
 									if (global_var.split_size != "")
 									{
-										FileInfo info11 = new FileInfo(global_var.nsf_path);
+										FileInfo nsfFile = new FileInfo(global_var.nsf_path);
 										if (global_var.split_size.Contains("MB"))
 										{
-											str2 = (Convert.ToDouble(info11.Length) / 1048576.0).ToString(".00") + " MB";
+											nsfSizeText = (Convert.ToDouble(nsfFile.Length) / 1048576.0).ToString(".00") + " MB";
 										}
 										else if (global_var.split_size.Contains("GB"))
 										{
-											str2 = (Convert.ToDouble(info11.Length) / 1073741824.0).ToString(".00") + " GB";
+											nsfSizeText = (Convert.ToDouble(nsfFile.Length) / 1073741824.0).ToString(".00") + " GB";
 										}
-										if (Convert.ToDouble(str2.Replace(" MB", "").Replace(" GB", "")) >= Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", "")))
+										if (Convert.ToDouble(nsfSizeText.Replace(" MB", "").Replace(" GB", "")) >= Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", "")))
 										{
-											num2++;
-											database = File.Exists(str7 + global_var.tgz_name + "(" + num2 + ").nsf") ? directory.OpenDatabase(str7 + global_var.tgz_name + "(" + num2 + ").nsf", true) : hub.CreateFromTemplate("", str7 + global_var.tgz_name + "(" + num2 + ").nsf", true, 0);
+											splitCount++;
+											database = File.Exists(nsfOutputPath + global_var.tgz_name + "(" + splitCount + ").nsf") ? directory.OpenDatabase(nsfOutputPath + global_var.tgz_name + "(" + splitCount + ").nsf", true) : mailTemplate.CreateFromTemplate("", nsfOutputPath + global_var.tgz_name + "(" + splitCount + ").nsf", true, 0);
 											database.Title = "BelvoTo";
 											database.GrantAccess("Default", ACLLEVEL.ACLLEVEL_READER);
-											global_var.nsf_path = str7 + global_var.tgz_name + "(" + num2 + ").nsf";
+											global_var.nsf_path = nsfOutputPath + global_var.tgz_name + "(" + splitCount + ").nsf";
 										}
 									}
 									// The message is rendered to HTML in temp, and that file is
 									// streamed back below as the Notes body.
-									message.Save(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + builder.ToString() + num + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
+									message.Save(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + builder.ToString() + htmlIndex + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
 									stream = session.CreateStream();
-									NotesDocument document3 = database.CreateDocument();
-									document3.ReplaceItemValue("Form", "Message");
-									MIME_ENCODING mIME_ENCODING = 0;
+									NotesDocument document = database.CreateDocument();
+									document.ReplaceItemValue("Form", "Message");
+									MIME_ENCODING encoding = 0;
 									// Subject, SendTo and From are set as MIME headers on the Body
 									// entity, not as separate items.
-									entity = document3.CreateMIMEEntity("Body");
+									entity = document.CreateMIMEEntity("Body");
 									header = entity.CreateHeader("Subject");
 									header.SetHeaderVal(subject);
 									header = entity.CreateHeader("SendTo");
@@ -295,13 +295,13 @@ namespace ZimbraExpoprtnw
 									{
 										header.SetHeaderVal("email@email.com");
 									}
-									document3.ReplaceItemValue("PostedDate", message.Date);
+									document.ReplaceItemValue("PostedDate", message.Date);
 									// Reads the HTML file that was just saved, so the path must
-									// match the Save call exactly, including num.
-									stream.Open(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + builder.ToString() + num + ".html", "");
-									entity.SetContentFromText(stream, "text/HTML;charset=UTF-8", mIME_ENCODING);
+									// match the Save call exactly, including htmlIndex.
+									stream.Open(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + builder.ToString() + htmlIndex + ".html", "");
+									entity.SetContentFromText(stream, "text/HTML;charset=UTF-8", encoding);
 									session.ConvertMime = true;
-									item = document3.CreateRichTextItem("Attachment");
+									item = document.CreateRichTextItem("Attachment");
 									// ':' is removed and any path part is dropped from each
 									// attachment name. An attachment with the same name as an
 									// earlier one overwrites its temp file before that file is
@@ -309,23 +309,23 @@ namespace ZimbraExpoprtnw
 									foreach (Aspose.Email.Mail.Attachment attachment in message.Attachments)
 									{
 										string attachmentName = Path.GetFileName(attachment.Name.Replace(":", ""));
-										attachment.Save(path + attachmentName);
-										obj3 = item.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", path + attachmentName, "Attachment");
+										attachment.Save(attachmentTempPath + attachmentName);
+										embeddedObject = item.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", attachmentTempPath + attachmentName, "Attachment");
 									}
 									// Forces the save, and PutInFolder then creates the target
 									// folder if it is missing.
-									document3.Save(true, true, false);
-									document3.PutInFolder(global_var.chk_folder[index, index + 1], true);
+									document.Save(true, true, false);
+									document.PutInFolder(global_var.chk_folder[index, index + 1], true);
 									global_var.mail_count++;
-									// The builder is cleared so the next subject starts empty. num
+									// The builder is cleared so the next subject starts empty. htmlIndex
 									// keeps HTML file names unique even for repeated subjects.
 									builder.Clear();
-									num++;
+									htmlIndex++;
 									// Closing the stream releases the HTML file.
 									stream.Close();
 								}
 							}
-							else if (info8.Extension == ".meta")
+							else if (stagedFile.Extension == ".meta")
 							{
 								if (global_var.stop)
 								{
@@ -346,31 +346,31 @@ namespace ZimbraExpoprtnw
 									// skipped without counting.
 									if (global_var.chk_folder[index, index + 1].Contains("Tasks"))
 									{
-										DirectoryInfo info9 = Directory.CreateDirectory(tempPath + @"NSF_tasks");
-										file = info8.Name;
-										string str20 = File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + file);
-										dynamic viewChildden = JsonConvert.DeserializeObject(str20);
-										string str21 = viewChildden["metadata"];
-										if (str21.Contains("VALUE=DATE"))
+										DirectoryInfo tasksTempDir = Directory.CreateDirectory(tempPath + @"NSF_tasks");
+										fileName = stagedFile.Name;
+										string metaText = File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + fileName);
+										dynamic json = JsonConvert.DeserializeObject(metaText);
+										string metadata = json["metadata"];
+										if (metadata.Contains("VALUE=DATE"))
 										{
-											string str22 = viewChildden["subject"];
+											string subject = json["subject"];
 											Regex regex = new Regex("VALUE=DATE");
-											int num5 = 0;
-											string[] strArray = new string[50];
+											int dateCount = 0;
+											string[] dates = new string[50];
 											// For each match, the text after the first ':' is
 											// taken and its first eight characters are read as
 											// YYYYMMDD and joined with hyphens. Matches that fail
 											// to parse are dropped silently.
-											foreach (Match match in regex.Matches(str21))
+											foreach (Match match in regex.Matches(metadata))
 											{
 												try
 												{
-													string str23 = str21.Substring(match.Index);
-													string[] strArray2 = str23.Split(new char[] { ':' });
-													string str24 = strArray2[1];
-													string str25 = str24.Substring(0, 4) + "-" + str24.Substring(4, 2) + "-" + str24.Substring(6, 2);
-													strArray[num5] = str25;
-													num5++;
+													string dateText = metadata.Substring(match.Index);
+													string[] dateParts = dateText.Split(new char[] { ':' });
+													string compactDate = dateParts[1];
+													string isoDate = compactDate.Substring(0, 4) + "-" + compactDate.Substring(4, 2) + "-" + compactDate.Substring(6, 2);
+													dates[dateCount] = isoDate;
+													dateCount++;
 												}
 												catch (Exception)
 												{
@@ -379,42 +379,42 @@ namespace ZimbraExpoprtnw
 											// The first two extracted dates become start and due.
 											// A missing entry is null, and Convert.ToDateTime
 											// turns null into DateTime.MinValue.
-											string s = strArray[0];
-											string str27 = strArray[1];
-											DateTime time = Convert.ToDateTime(s);
-											DateTime time2 = Convert.ToDateTime(str27);
+											string startText = dates[0];
+											string dueText = dates[1];
+											DateTime startDate = Convert.ToDateTime(startText);
+											DateTime dueDate = Convert.ToDateTime(dueText);
 											stream = session.CreateStream();
 											NotesDocument document = database.CreateDocument();
 											document.ReplaceItemValue("Form", "Task");
 											entity = document.CreateMIMEEntity("Body");
 											header = entity.CreateHeader("Subject");
-											header.SetHeaderVal(str22);
+											header.SetHeaderVal(subject);
 											header = entity.CreateHeader("StartDate");
-											header.SetHeaderVal(time.ToString());
+											header.SetHeaderVal(startDate.ToString());
 											header = entity.CreateHeader("DueDate");
-											header.SetHeaderVal(time2.ToString());
+											header.SetHeaderVal(dueDate.ToString());
 											header = entity.CreateHeader("Description");
-											header.SetHeaderVal(str22);
+											header.SetHeaderVal(subject);
 											document.Save(true, true, false);
 											global_var.mail_count++;
 											stream.Close();
 										}
 									}
-									else if (value == "Cal")
+									else if (isCalendar == "Cal")
 									{
 										string tzidPart = null;
-										string str36 = info8.Name;
-										string str37 = File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim() + @"\" + str36);
-										dynamic obj5 = JsonConvert.DeserializeObject(str37);
-										string str38 = obj5["subject"];
-										string str39 = obj5["sender"];
-										string str40 = obj5["date"];
-										string metadata = obj5["metadata"];
+										string calendarFileName = stagedFile.Name;
+										string metaText = File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim() + @"\" + calendarFileName);
+										dynamic json = JsonConvert.DeserializeObject(metaText);
+										string subject = json["subject"];
+										string sender = json["sender"];
+										string date = json["date"];
+										string metadata = json["metadata"];
 										if (metadata.ToUpper().Contains("TZID"))
 										{
 											Regex regex = new Regex("TZID");
-											int num7 = 0;
-											string[] strArray = new string[50];
+											int timeCount = 0;
+											string[] times = new string[50];
 											foreach (Match match in regex.Matches(metadata))
 											{
 												try
@@ -424,12 +424,12 @@ namespace ZimbraExpoprtnw
 													// T hh:mm:ss" and the 'T' is then removed, so
 													// Convert.ToDateTime can parse it.
 													tzidPart = metadata.Substring(match.Index);
-													string[] strArray3 = tzidPart.Split(new char[] { ':' });
-													string str41 = strArray3[1];
-													string str42 = str41.Substring(0, 4) + "-" + str41.Substring(4, 2) + "-" + str41.Substring(6, 2) + " " + str41.Substring(8, 1) + " " + str41.Substring(9, 2) + ":" + str41.Substring(11, 2) + ":" + str41.Substring(13, 2);
-													string str43 = str42.Replace("T", "");
-													strArray[num7] = str43;
-													num7++;
+													string[] timeParts = tzidPart.Split(new char[] { ':' });
+													string compactTime = timeParts[1];
+													string spacedTime = compactTime.Substring(0, 4) + "-" + compactTime.Substring(4, 2) + "-" + compactTime.Substring(6, 2) + " " + compactTime.Substring(8, 1) + " " + compactTime.Substring(9, 2) + ":" + compactTime.Substring(11, 2) + ":" + compactTime.Substring(13, 2);
+													string timeText = spacedTime.Replace("T", "");
+													times[timeCount] = timeText;
+													timeCount++;
 												}
 												catch (Exception)
 												{
@@ -438,32 +438,32 @@ namespace ZimbraExpoprtnw
 											// The first two parsed values are used, and a missing
 											// one becomes DateTime.MinValue. StartDate receives
 											// the second value and DueDate the first.
-											string str44 = strArray[0];
-											DateTime time3 = Convert.ToDateTime(str44);
-											string str45 = strArray[1];
-											DateTime time4 = Convert.ToDateTime(str45);
-											string str46 = time4.ToString();
-											string str47 = time3.ToString();
+											string endText = times[0];
+											DateTime endTime = Convert.ToDateTime(endText);
+											string startText = times[1];
+											DateTime startTime = Convert.ToDateTime(startText);
+											string startTimeText = startTime.ToString();
+											string endTimeText = endTime.ToString();
 											stream = session.CreateStream();
-											NotesDocument document2 = database.CreateDocument();
-											document2.ReplaceItemValue("Form", "Appointment");
-											entity = document2.CreateMIMEEntity("Body");
+											NotesDocument document = database.CreateDocument();
+											document.ReplaceItemValue("Form", "Appointment");
+											entity = document.CreateMIMEEntity("Body");
 											header = entity.CreateHeader("Subject");
-											header.SetHeaderVal(str38);
+											header.SetHeaderVal(subject);
 											header = entity.CreateHeader("StartDate");
-											header.SetHeaderVal(str46);
+											header.SetHeaderVal(startTimeText);
 											header = entity.CreateHeader("DueDate");
-											header.SetHeaderVal(str47);
+											header.SetHeaderVal(endTimeText);
 											header = entity.CreateHeader("Description");
-											header.SetHeaderVal(str38);
-											document2.Save(true, true, false);
+											header.SetHeaderVal(subject);
+											document.Save(true, true, false);
 											global_var.mail_count++;
 											stream.Close();
 										}
 									}
 								}
 							}
-							else if (info8.Extension == ".ics")
+							else if (stagedFile.Extension == ".ics")
 							{
 								// .ics files are loaded with Aspose and stored as Appointment
 								// documents holding summary, start, end and description. Unlike the other
@@ -472,26 +472,26 @@ namespace ZimbraExpoprtnw
 								{
 									break;
 								}
-								string str48 = info8.Name;
-								Aspose.Email.Mail.Appointment appointment = Aspose.Email.Mail.Appointment.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim() + @"\" + str48);
-								string str28 = appointment.Summary;
-								string str29 = appointment.Location;
-								string str30 = appointment.Description;
+								string icsFileName = stagedFile.Name;
+								Aspose.Email.Mail.Appointment appointment = Aspose.Email.Mail.Appointment.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim() + @"\" + icsFileName);
+								string summary = appointment.Summary;
+								string location = appointment.Location;
+								string description = appointment.Description;
 								DateTime startDate = appointment.StartDate;
 								DateTime endDate = appointment.EndDate;
 								stream = session.CreateStream();
-								NotesDocument document4 = database.CreateDocument();
-								document4.ReplaceItemValue("Form", "Appointment");
-								entity = document4.CreateMIMEEntity("Body");
+								NotesDocument document = database.CreateDocument();
+								document.ReplaceItemValue("Form", "Appointment");
+								entity = document.CreateMIMEEntity("Body");
 								header = entity.CreateHeader("Subject");
-								header.SetHeaderVal(str28);
+								header.SetHeaderVal(summary);
 								header = entity.CreateHeader("StartDate");
 								header.SetHeaderVal(startDate.ToString());
 								header = entity.CreateHeader("DueDate");
 								header.SetHeaderVal(endDate.ToString());
 								header = entity.CreateHeader("Description");
-								header.SetHeaderVal(str30);
-								document4.Save(true, true, false);
+								header.SetHeaderVal(description);
+								document.Save(true, true, false);
 								global_var.mail_count++;
 								stream.Close();
 							}
