@@ -31,95 +31,95 @@ namespace ZimbraExpoprtnw
             // A stop requested before the call skips everything, so no database is created.
             if (global_var.stop == false)
             {
-                string atsize = "";
+                string nsfSize = "";
                 Aspose.Email.Outlook.Pst.FolderInfo f_info = null;
                 string path = System.IO.Path.GetTempPath();
 
-                int m = 0;
+                int row = 0;
 
                 // CreateDirectory does nothing if the folder already exists, so repeated runs
                 // reuse the same output folder.
                 System.IO.DirectoryInfo directory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
 
-                System.IO.DirectoryInfo directory_1 = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
+                System.IO.DirectoryInfo attachmentDirectory = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
 
                 string tempPath = System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments\\";
                 string finalPath = global_var.output + global_var.output_name + "\\NSF\\";
                 // One session serves the whole method, and every database and document below is
                 // opened through it.
-                Domino.NotesSession s = new Domino.NotesSession();
-                s.Initialize("");
-                Domino.NotesDatabase databaseInfo;
+                Domino.NotesSession session = new Domino.NotesSession();
+                session.Initialize("");
+                Domino.NotesDatabase database;
                 Domino.NotesDbDirectory notesDir = null;
-                databaseInfo = null;
-                Domino.NotesDatabase d = null;
+                database = null;
+                Domino.NotesDatabase template = null;
 
-                notesDir = s.GetDbDirectory("");
+                notesDir = session.GetDbDirectory("");
                 // The contacts database is always built from the pernames.ntf template found
                 // through the local database directory; there is no fallback template here.
-                d = notesDir.OpenDatabase("pernames.ntf", true);
+                template = notesDir.OpenDatabase("pernames.ntf", true);
                 // An empty server name makes the database local; the true argument makes it
                 // inherit design changes from the template, and 0 sets no size limit.
                 // A contacts.nsf left by an earlier run into the same folder is opened and added to.
-                databaseInfo = System.IO.File.Exists(finalPath + "contacts.nsf") ? notesDir.OpenDatabase(finalPath + "contacts.nsf", true) : d.CreateFromTemplate("", (finalPath + "contacts.nsf"), true, 0);
+                database = System.IO.File.Exists(finalPath + "contacts.nsf") ? notesDir.OpenDatabase(finalPath + "contacts.nsf", true) : template.CreateFromTemplate("", (finalPath + "contacts.nsf"), true, 0);
 
                 string db_new_path = finalPath + "contacts.nsf";
 
-                databaseInfo.Title = "BelvoTo";
+                database.Title = "BelvoTo";
                 // The Default entry of the access list is set to reader before the database is
                 // opened again by its file path.
-                databaseInfo.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
+                database.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
 
                 // The handle returned by CreateFromTemplate is replaced with a fresh open of the
                 // same file, and every document below is created through this second handle.
-                databaseInfo = notesDir.OpenDatabase(db_new_path, true);
+                database = notesDir.OpenDatabase(db_new_path, true);
 
                 global_var.total_count = 0;
 
-                int count_req = 0;
+                int metaFileCount = 0;
 
-                m = 0;
-                // Rows 0 through pos-1 of chk_folder are read along the diagonal: [m,m] holds the
+                row = 0;
+                // Rows 0 through pos-1 of chk_folder are read along the diagonal: [row,row] holds the
                 // archive path, whose file name without extension names the extraction subfolder,
-                // and [m,m+1] holds the mail folder name inside it.
-                while (m < global_var.pos)
+                // and [row,row+1] holds the mail folder name inside it.
+                while (row < global_var.pos)
                 {
                     // Any exception in a row abandons the rest of that row's files; the catch
-                    // shows it in an error box and m++ below still moves on to the next row.
+                    // shows it in an error box and row++ below still moves on to the next row.
                     try
                     {
                         if (global_var.stop == true)
                         { break; }
 
-                        global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[m, m]);
+                        global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[row, row]);
                         global_var.mail_count = 0;
                         // mail_count is reset for every row, so the 20-item limit below applies to
                         // each folder separately rather than to the whole run.
                         global_var.total_count = 0;
-                        global_var.chk_folder_name = global_var.chk_folder[m, m];
+                        global_var.chk_folder_name = global_var.chk_folder[row, row];
 
-                        global_var.tgz_folder_name = global_var.chk_folder[m, m + 1];
+                        global_var.tgz_folder_name = global_var.chk_folder[row, row + 1];
                         int count_inner = 0;
                         // The source folder is built as temp path + extraction folder + archive
                         // name + folder name, the same layout the message converter reads from.
-                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[m, m + 1] + "\\");
+                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1] + "\\");
 
                         System.Text.StringBuilder newFileName = new System.Text.StringBuilder();
 
                         // total_count counts .eml, .meta and .ics files together, but the loop
                         // below acts only on .meta files, so it can be larger than the number of
                         // contacts written.
-                        System.IO.FileInfo[] fi = (from f in di.GetFiles("*.eml").Union(di.GetFiles("*.meta")).Union(di.GetFiles("*.ics")) select f).ToArray();
+                        System.IO.FileInfo[] files = (from f in di.GetFiles("*.eml").Union(di.GetFiles("*.meta")).Union(di.GetFiles("*.ics")) select f).ToArray();
                         global_var.total_count = (from f in di.GetFiles("*.eml").Union(di.GetFiles("*.meta")).Union(di.GetFiles("*.ics")) select f).ToArray().Length;
 
                         string strSender = "";
-                        foreach (System.IO.FileInfo fileInfo in fi)
+                        foreach (System.IO.FileInfo fileInfo in files)
                         {
                             if (fileInfo.Extension == ".meta")
                             {
                                 // Only folders whose name contains "Contacts" are treated as
                                 // contact sources; .meta files in any other folder are skipped.
-                                if (global_var.chk_folder[m,m + 1].Contains("Contacts"))
+                                if (global_var.chk_folder[row,row + 1].Contains("Contacts"))
                                 {
                                     // The break leaves the file loop, which ends this row; the
                                     // outer loop then checks stop again and breaks too.
@@ -144,20 +144,20 @@ namespace ZimbraExpoprtnw
                                             System.Windows.Forms.Application.DoEvents();
                                         }
 
-                                        string name = fileInfo.Name;
+                                        string fileName = fileInfo.Name;
                                         // Each .meta file is parsed as JSON into a dynamic object,
                                         // so a missing key or a non-string value only fails when
                                         // it is read below.
-                                        dynamic data = Newtonsoft.Json.JsonConvert.DeserializeObject(System.IO.File.ReadAllText(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[m, m + 1].Trim() + "\\" + name));
-                                        string sub = data["subject"];
+                                        dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(System.IO.File.ReadAllText(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[row, row + 1].Trim() + "\\" + fileName));
+                                        string subject = json["subject"];
 
-                                        string send = data["sender"];
+                                        string sender = json["sender"];
 
-                                        string datestring = data["date"];
+                                        string datestring = json["date"];
 
                                         // Every contact field is scraped from this single metadata
                                         // string by text search, not by JSON parsing.
-                                        string temp = data["metadata"];
+                                        string metadata = json["metadata"];
 
                                         string firstName = "";
                                         string lastName = "";
@@ -170,36 +170,36 @@ namespace ZimbraExpoprtnw
                                         string jobTitle = "";
 
                                         // The extraction runs only if at least one of these keys
-                                        // appears; otherwise no document is created, but count_req
+                                        // appears; otherwise no document is created, but metaFileCount
                                         // is still incremented.
-                                        if (temp.Contains("firstName") || temp.Contains("lastName") || temp.Contains("homeCity") || temp.Contains("homeCountry") || temp.Contains("homeStreet") || temp.Contains("email") || temp.Contains("mobilePhone"))
+                                        if (metadata.Contains("firstName") || metadata.Contains("lastName") || metadata.Contains("homeCity") || metadata.Contains("homeCountry") || metadata.Contains("homeStreet") || metadata.Contains("email") || metadata.Contains("mobilePhone"))
                                         {
 
                                             try
                                             {
                                                 // The text from the key to the end is taken; if the
-                                                // slice holds no colon and word[1] throws, the catch
+                                                // slice holds no colon and firstNameParts[1] throws, the catch
                                                 // retries with a fixed 20-character slice. If
                                                 // "firstName" is missing, IndexOf returns -1 and
                                                 // both attempts throw, leaving the first name empty.
-                                                int index = temp.IndexOf("firstName");
-                                                var name_1 = temp.Substring(index);
-                                                string[] word = name_1.Split(':');
-                                                var first = word[1];
-                                                // word[1] is the text between the first and second
+                                                int firstNameIndex = metadata.IndexOf("firstName");
+                                                var firstNameText = metadata.Substring(firstNameIndex);
+                                                string[] firstNameParts = firstNameText.Split(':');
+                                                var firstNameValue = firstNameParts[1];
+                                                // firstNameParts[1] is the text between the first and second
                                                 // colon of the slice, so it can carry the start of
                                                 // the next key; every digit is removed from it.
-                                                firstName = System.Text.RegularExpressions.Regex.Replace(first, "[0-9]", "");
+                                                firstName = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                             }
                                             catch
                                             {
                                                 try
                                                 {
-                                                    int ind = temp.IndexOf("firstName");
-                                                    var nam = temp.Substring(ind, 20);
-                                                    string[] wor = nam.Split(':');
-                                                    var fir = wor[1];
-                                                    firstName = System.Text.RegularExpressions.Regex.Replace(fir, "[0-9]", "");
+                                                    int firstNameIndex = metadata.IndexOf("firstName");
+                                                    var firstNameText = metadata.Substring(firstNameIndex, 20);
+                                                    string[] firstNameParts = firstNameText.Split(':');
+                                                    var firstNameValue = firstNameParts[1];
+                                                    firstName = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                                 }
                                                 catch
                                                 {
@@ -210,17 +210,17 @@ namespace ZimbraExpoprtnw
                                             {
                                                 // A lastName failure leaves it empty rather than
                                                 // "Not Available", unlike the fields below.
-                                                int inde = temp.IndexOf("lastName");
-                                                var nam = temp.Substring(inde);
-                                                string[] wo = nam.Split(':');
-                                                var las = wo[1];
-                                                lastName = System.Text.RegularExpressions.Regex.Replace(las, "[0-9]", "");
+                                                int lastNameIndex = metadata.IndexOf("lastName");
+                                                var lastNameText = metadata.Substring(lastNameIndex);
+                                                string[] lastNameParts = lastNameText.Split(':');
+                                                var lastNameValue = lastNameParts[1];
+                                                lastName = System.Text.RegularExpressions.Regex.Replace(lastNameValue, "[0-9]", "");
                                             }
                                             catch
                                             {
                                             }
 
-                                            int index1 = temp.IndexOf("homeCity");
+                                            int cityIndex = metadata.IndexOf("homeCity");
                                             try
                                             {
                                                 // The slice again runs to the end of the text.
@@ -228,13 +228,13 @@ namespace ZimbraExpoprtnw
                                                 // become spaces; for example a city value of
                                                 // "Leeds,12" gives "Leeds 12" and then "Leeds " once
                                                 // the trailing digits are gone.
-                                                City = temp.Substring(index1);
-                                                string[] word_city = City.Split(':');
-                                                var city = word_city[1];
+                                                City = metadata.Substring(cityIndex);
+                                                string[] cityParts = City.Split(':');
+                                                var cityValue = cityParts[1];
                                                 string pattern = @"\d+$";
                                                 string replacement = "";
                                                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                string result = rgx.Replace(city, replacement);
+                                                string result = rgx.Replace(cityValue, replacement);
                                                 City = result.Replace(",", " ");
                                             }
                                             catch
@@ -247,14 +247,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int inde = temp.IndexOf("homeCountry");
-                                                var nam = temp.Substring(inde);
-                                                string[] wo = nam.Split(':');
-                                                var las = wo[1];
+                                                int countryIndex = metadata.IndexOf("homeCountry");
+                                                var countryText = metadata.Substring(countryIndex);
+                                                string[] countryParts = countryText.Split(':');
+                                                var countryValue = countryParts[1];
                                                 string pattern = @"\d+$";
                                                 string replacement = "";
                                                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                string result = rgx.Replace(las, replacement);
+                                                string result = rgx.Replace(countryValue, replacement);
                                                 Country = result;
                                             }
                                             catch
@@ -264,16 +264,16 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int index74 = temp.IndexOf("homeStreet");
+                                                int streetIndex = metadata.IndexOf("homeStreet");
                                                 // Street, company and job title each take the text
                                                 // from their key to the end.
-                                                var name_ = temp.Substring(index74);
-                                                string[] word_ = name_.Split(':');
-                                                var first_ = word_[1];
+                                                var streetText = metadata.Substring(streetIndex);
+                                                string[] streetParts = streetText.Split(':');
+                                                var streetValue = streetParts[1];
                                                 string pattern = @"\d+$";
                                                 string replacement = "";
                                                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                string result = rgx.Replace(first_, replacement);
+                                                string result = rgx.Replace(streetValue, replacement);
                                                 StreetAddress = result.Replace(",", " ");
                                             }
                                             catch
@@ -283,14 +283,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int index74 = temp.IndexOf("email");
-                                                var name_ = temp.Substring(index74);
-                                                string[] word_ = name_.Split(':');
-                                                var first_ = word_[1];
+                                                int emailIndex = metadata.IndexOf("email");
+                                                var emailText = metadata.Substring(emailIndex);
+                                                string[] emailParts = emailText.Split(':');
+                                                var emailValue = emailParts[1];
                                                 // Only the trailing digits, the next key's length,
                                                 // are stripped from the email value, so digits
                                                 // inside the address stay.
-                                                email = System.Text.RegularExpressions.Regex.Replace(first_, "[0-9]+$", "");
+                                                email = System.Text.RegularExpressions.Regex.Replace(emailValue, "[0-9]+$", "");
                                             }
                                             catch
                                             {
@@ -299,13 +299,13 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int index74 = temp.IndexOf("mobilePhone");
+                                                int mobileIndex = metadata.IndexOf("mobilePhone");
                                                 // The phone value keeps its digits: the piece after
                                                 // the first ':' is cut to the length declared by the
                                                 // digits just before that colon.
-                                                var name_ = temp.Substring(index74);
-                                                string[] word_ = name_.Split(':');
-                                                mobilePhone = word_[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(word_[0], @"\d+$").Value));
+                                                var mobileText = metadata.Substring(mobileIndex);
+                                                string[] mobileParts = mobileText.Split(':');
+                                                mobilePhone = mobileParts[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(mobileParts[0], @"\d+$").Value));
                                             }
                                             catch
                                             {
@@ -314,14 +314,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int index74 = temp.IndexOf("company");
-                                                var name_ = temp.Substring(index74);
-                                                string[] word_ = name_.Split(':');
-                                                var first_ = word_[1];
+                                                int companyIndex = metadata.IndexOf("company");
+                                                var companyText = metadata.Substring(companyIndex);
+                                                string[] companyParts = companyText.Split(':');
+                                                var companyValue = companyParts[1];
                                                 string pattern = @"\d+$";
                                                 string replacement = "";
                                                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                string result = rgx.Replace(first_, replacement);
+                                                string result = rgx.Replace(companyValue, replacement);
                                                 company = result;
                                             }
                                             catch
@@ -331,14 +331,14 @@ namespace ZimbraExpoprtnw
 
                                             try
                                             {
-                                                int index74 = temp.IndexOf("jobTitle");
-                                                var name_ = temp.Substring(index74);
-                                                string[] word_ = name_.Split(':');
-                                                var first_ = word_[1];
+                                                int jobTitleIndex = metadata.IndexOf("jobTitle");
+                                                var jobTitleText = metadata.Substring(jobTitleIndex);
+                                                string[] jobTitleParts = jobTitleText.Split(':');
+                                                var jobTitleValue = jobTitleParts[1];
                                                 string pattern = @"\d+$";
                                                 string replacement = "";
                                                 System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                string result = rgx.Replace(first_, replacement);
+                                                string result = rgx.Replace(jobTitleValue, replacement);
                                                 jobTitle = result;
                                             }
                                             catch
@@ -347,17 +347,17 @@ namespace ZimbraExpoprtnw
                                             }
 
 
-                                            Domino.NotesStream stream = s.CreateStream();
+                                            Domino.NotesStream stream = session.CreateStream();
                                             // Each contact becomes one new document in the
                                             // reopened contacts database.
-                                            Domino.NotesDocument newSample = databaseInfo.CreateDocument();
+                                            Domino.NotesDocument document = database.CreateDocument();
 
                                             Domino.NotesMIMEEntity mimeEntity;
                                             Domino.NotesMIMEHeader mimeHeader;
 
                                             // The contact values are written as headers on a MIME
                                             // entity named Body, not as separate document items.
-                                            mimeEntity = newSample.CreateMIMEEntity("Body");
+                                            mimeEntity = document.CreateMIMEEntity("Body");
 
                                             mimeHeader = mimeEntity.CreateHeader("FirstName");
                                             mimeHeader.SetHeaderVal(firstName);
@@ -390,21 +390,21 @@ namespace ZimbraExpoprtnw
 
                                             // Save(true, true, false) forces the save and does not
                                             // mark the document read.
-                                            newSample.Save(true, true, false);
+                                            document.Save(true, true, false);
 
                                             // The true argument makes Notes create the folder if
                                             // it does not exist yet, so each source folder name
                                             // becomes a folder in the database.
-                                            newSample.PutInFolder(global_var.chk_folder[m, m + 1], true);
+                                            document.PutInFolder(global_var.chk_folder[row, row + 1], true);
 
                                             // mail_count counts only documents that reached this
                                             // point and drives the 20-item limit above.
                                             global_var.mail_count = global_var.mail_count + 1;
 
                                         }
-                                        // count_req counts every .meta file that passed the stop
+                                        // metaFileCount counts every .meta file that passed the stop
                                         // check, whether or not a document was created.
-                                        count_req = count_req + 1;
+                                        metaFileCount = metaFileCount + 1;
                                     }
                                 }
                             }
@@ -413,9 +413,9 @@ namespace ZimbraExpoprtnw
                     }
                     catch (Exception ex)
                     {
-                        System.Windows.Forms.MessageBox.Show(global_var.chk_folder[m, m + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                        System.Windows.Forms.MessageBox.Show(global_var.chk_folder[row, row + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
-                    m++;
+                    row++;
                 }
                 // The counter is cleared after all rows so the next conversion starts from zero.
                 global_var.mail_count = 0;
@@ -434,13 +434,13 @@ namespace ZimbraExpoprtnw
             license.SetLicense("Aspose.Email.lic");
             if (global_var.stop == false)
             {
-                int m = 0;
+                int row = 0;
 
-                string atsize = "";
+                string nsfSize = "";
                 string path = System.IO.Path.GetTempPath();
-                Domino.NotesDatabase databaseInfo;
-                databaseInfo = null;
-                Domino.NotesDatabase d = null;
+                Domino.NotesDatabase database;
+                database = null;
+                Domino.NotesDatabase template = null;
                 bool failed = false;
 
                 // split_counter numbers the extra databases, starting at 1 for the first split;
@@ -452,10 +452,10 @@ namespace ZimbraExpoprtnw
                 global_var.tgz_path = "";
                 System.IO.DirectoryInfo finalDirectory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
 
-                m = 0;
-                // Each pass handles one row of chk_folder, read as in nsf_contact: [m,m] is the
-                // archive path and [m,m+1] the folder inside it.
-                while (m < global_var.pos)
+                row = 0;
+                // Each pass handles one row of chk_folder, read as in nsf_contact: [row,row] is the
+                // archive path and [row,row+1] the folder inside it.
+                while (row < global_var.pos)
                 {
                     // An exception anywhere in a row, including template or file failures, is
                     // shown in an error box and the loop moves on to the next row.
@@ -464,25 +464,25 @@ namespace ZimbraExpoprtnw
                         if (global_var.stop == true)
                         { break; }
 
-                        global_var.chk_folder_name = global_var.chk_folder[m,m];
-                        global_var.tgz_folder_name = global_var.chk_folder[m,m + 1];
+                        global_var.chk_folder_name = global_var.chk_folder[row,row];
+                        global_var.tgz_folder_name = global_var.chk_folder[row,row + 1];
 
-                        global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[m, m]);
+                        global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[row, row]);
 
-                        System.IO.DirectoryInfo directory1 = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
+                        System.IO.DirectoryInfo attachmentDirectory = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
                         string tempPath = System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments\\";
                         string finalPath = global_var.output + global_var.output_name + "\\NSF\\";
                         // A new Notes session and database directory are created on every row, while
                         // the database of the archive carries over to its later rows.
-                        Domino.NotesSession s = new Domino.NotesSession();
-                        s.Initialize("");
+                        Domino.NotesSession session = new Domino.NotesSession();
+                        session.Initialize("");
                         Domino.NotesDbDirectory notesDir = null;
 
-                        notesDir = s.GetDbDirectory("");
+                        notesDir = session.GetDbDirectory("");
 
                         // A database is created only when this row's archive path differs from the
                         // one stored in tgz_path by the previous row.
-                        if(global_var.tgz_path != global_var.chk_folder[m,m])
+                        if(global_var.tgz_path != global_var.chk_folder[row,row])
                         {
                             global_var.total_count = 0;
 
@@ -490,56 +490,56 @@ namespace ZimbraExpoprtnw
                             {
                                 // Mail templates are tried from the newest name down to the
                                 // oldest; the first one that opens is used, and if none opens a
-                                // message box is shown and d stays null.
-                                d = notesDir.OpenDatabase("mail9.ntf", true);
+                                // message box is shown and template stays null.
+                                template = notesDir.OpenDatabase("mail9.ntf", true);
                             }
                             catch
                             {
                                 try
                                 {
-                                    d = notesDir.OpenDatabase("mail85.ntf", true);
+                                    template = notesDir.OpenDatabase("mail85.ntf", true);
                                 }
                                 catch
                                 {
                                     try
                                     {
-                                        d = notesDir.OpenDatabase("mail8.ntf", true);
+                                        template = notesDir.OpenDatabase("mail8.ntf", true);
                                     }
                                     catch
                                     {
                                         try
                                         {
-                                            d = notesDir.OpenDatabase("mail7.ntf", true);
+                                            template = notesDir.OpenDatabase("mail7.ntf", true);
                                         }
                                         catch
                                         {
                                             try
                                             {
-                                                d = notesDir.OpenDatabase("mail65.ntf", true);
+                                                template = notesDir.OpenDatabase("mail65.ntf", true);
                                             }
                                             catch
                                             {
                                                 try
                                                 {
-                                                    d = notesDir.OpenDatabase("mail6.ntf", true);
+                                                    template = notesDir.OpenDatabase("mail6.ntf", true);
                                                 }
                                                 catch
                                                 {
                                                     try
                                                     {
-                                                        d = notesDir.OpenDatabase("mail5.ntf", true);
+                                                        template = notesDir.OpenDatabase("mail5.ntf", true);
                                                     }
                                                     catch
                                                     {
                                                         try
                                                         {
-                                                            d = notesDir.OpenDatabase("mail45.ntf", true);
+                                                            template = notesDir.OpenDatabase("mail45.ntf", true);
                                                         }
                                                         catch
                                                         {
                                                             try
                                                             {
-                                                                d = notesDir.OpenDatabase("mail4.ntf", true);
+                                                                template = notesDir.OpenDatabase("mail4.ntf", true);
                                                             }
                                                             catch
                                                             {
@@ -571,18 +571,18 @@ namespace ZimbraExpoprtnw
                             // The database is named after the archive file and built from the
                             // chosen template, local, inheriting design, with no size limit; one
                             // left by an earlier run into the same folder is opened and added to.
-                            databaseInfo = System.IO.File.Exists(finalPath + global_var.tgz_name + ".nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + ".nsf", true) : d.CreateFromTemplate("", (finalPath + global_var.tgz_name + ".nsf"), true, 0);
+                            database = System.IO.File.Exists(finalPath + global_var.tgz_name + ".nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + ".nsf", true) : template.CreateFromTemplate("", (finalPath + global_var.tgz_name + ".nsf"), true, 0);
 
                             // nsf_path records the file that the split-size check measures; it is
                             // updated whenever a numbered database is created.
                             global_var.nsf_path = (finalPath + global_var.tgz_name + ".nsf");
 
-                            databaseInfo.Title = "BelvoTo";
-                            databaseInfo.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
+                            database.Title = "BelvoTo";
+                            database.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
 
                             // As in nsf_contact, documents are written through a fresh open of the
                             // file rather than the handle returned by CreateFromTemplate.
-                            databaseInfo = notesDir.OpenDatabase(global_var.nsf_path, true);
+                            database = notesDir.OpenDatabase(global_var.nsf_path, true);
                         }
                         
 
@@ -590,20 +590,20 @@ namespace ZimbraExpoprtnw
 
                         // Storing the archive path here lets the next row skip database creation
                         // when it comes from the same archive.
-                        global_var.tgz_path = global_var.chk_folder[m, m];
+                        global_var.tgz_path = global_var.chk_folder[row, row];
 
-                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[m, m + 1].Trim() + "\\");
+                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[row, row + 1].Trim() + "\\");
 
                         int count_inner = 0;
                         System.Text.StringBuilder newFileName = new System.Text.StringBuilder();
 
                         // Only .eml files are converted here, and total_count is set to their
                         // number in this folder.
-                        System.IO.FileInfo[] fi = di.GetFiles("*.eml");
+                        System.IO.FileInfo[] files = di.GetFiles("*.eml");
                         global_var.total_count = di.GetFiles("*.eml").Length;
 
-                        string strSender = "";
-                        foreach (System.IO.FileInfo fileInfo in fi)
+                        string fileName = "";
+                        foreach (System.IO.FileInfo fileInfo in files)
                         {
                             
 
@@ -628,19 +628,19 @@ namespace ZimbraExpoprtnw
                                     System.Windows.Forms.Application.DoEvents();
                                 }
 
-                                strSender = fileInfo.Name;
+                                fileName = fileInfo.Name;
 
                                 // Load an existing Email Message
-                                Aspose.Email.Mail.MailMessage msg = Aspose.Email.Mail.MailMessage.Load(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[m, m + 1] + "\\" + strSender);
+                                Aspose.Email.Mail.MailMessage msg = Aspose.Email.Mail.MailMessage.Load(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[row, row + 1] + "\\" + fileName);
 
                                 Aspose.Email.Mail.MailAddressCollection to_address = msg.To;
                                 Aspose.Email.Mail.MailAddress from_address = msg.From;
-                                string new_html_body = msg.HtmlBody;
-                                string new_body = msg.Body;
+                                string htmlBody = msg.HtmlBody;
+                                string body = msg.Body;
 
-                                string new_subject = msg.Subject;
+                                string subject = msg.Subject;
 
-                                DateTime new_date = msg.Date;
+                                DateTime date = msg.Date;
 
                                 // The file name for the HTML copy keeps only ASCII letters,
                                 // digits, '.', '_', '-' and spaces from the subject; for example
@@ -661,30 +661,30 @@ namespace ZimbraExpoprtnw
                                     // The size of the current database file is read from disk
                                     // before every message, so the split happens on the first
                                     // message after the file crosses the limit.
-                                    System.IO.FileInfo file1 = new System.IO.FileInfo(global_var.nsf_path);
+                                    System.IO.FileInfo nsfFile = new System.IO.FileInfo(global_var.nsf_path);
 
                                     if (global_var.split_size.Contains("MB"))
                                     {
                                         // Bytes are converted to megabytes with two decimals; a
                                         // file of 524,288,000 bytes gives "500.00 MB".
-                                        atsize = ((Convert.ToDouble(file1.Length) / 1048576.0).ToString(".00") + " MB");
+                                        nsfSize = ((Convert.ToDouble(nsfFile.Length) / 1048576.0).ToString(".00") + " MB");
                                     }
                                     else if (global_var.split_size.Contains("GB"))
                                     {
-                                        atsize = ((Convert.ToDouble(file1.Length) / 1073741824.0).ToString(".00") + " GB");
+                                        nsfSize = ((Convert.ToDouble(nsfFile.Length) / 1073741824.0).ToString(".00") + " GB");
                                     }
                                     // Both sides are compared as plain numbers after their units
                                     // are removed; with the file at 500.00 and split_size "500
                                     // MB", 500 >= 500 is true and a new database is created.
-                                    if ((Convert.ToDouble(atsize.Replace(" MB", "").Replace(" GB", ""))) >= (Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", ""))))
+                                    if ((Convert.ToDouble(nsfSize.Replace(" MB", "").Replace(" GB", ""))) >= (Convert.ToDouble(global_var.split_size.Replace(" MB", "").Replace(" GB", ""))))
                                     {
                                         split_counter++;
 
                                         // Extra databases are named archive(1).nsf, archive(2).nsf
-                                        // and so on, created from the same template d.
-                                        databaseInfo = System.IO.File.Exists(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true) : d.CreateFromTemplate("", finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true, 0);
-                                        databaseInfo.Title = "BelvoTo";
-                                        databaseInfo.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
+                                        // and so on, created from the same template.
+                                        database = System.IO.File.Exists(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf") ? notesDir.OpenDatabase(finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true) : template.CreateFromTemplate("", finalPath + global_var.tgz_name + "(" + split_counter + ").nsf", true, 0);
+                                        database.Title = "BelvoTo";
+                                        database.GrantAccess("Default", Domino.ACLLEVEL.ACLLEVEL_READER);
                                         // After a split, nsf_path points to the new file, so the
                                         // next size check measures it instead of the full one.
                                         global_var.nsf_path = finalPath + global_var.tgz_name + "(" + split_counter + ").nsf";
@@ -693,29 +693,29 @@ namespace ZimbraExpoprtnw
 
                                 // HTML copies go to a separate folder tree under the temp path,
                                 // following the same archive and folder layout as the source.
-                                System.IO.DirectoryInfo directoryemail = System.IO.Directory.CreateDirectory(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[m, m + 1]);
+                                System.IO.DirectoryInfo htmlDirectory = System.IO.Directory.CreateDirectory(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1]);
 
                                 // count_inner is appended to the cleaned subject so messages with
                                 // the same subject get different file names, for example "Re Q3
                                 // plan0.html" and "Re Q3 plan1.html".
-                                msg.Save(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[m, m + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
+                                msg.Save(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[row, row + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
 
-                                Domino.NotesStream stream = s.CreateStream();
+                                Domino.NotesStream stream = session.CreateStream();
                                 
-                                Domino.NotesDocument newSample = databaseInfo.CreateDocument();
+                                Domino.NotesDocument document = database.CreateDocument();
 
                                 // Setting Form to Message makes the document use the mail
                                 // template's message form.
-                                newSample.ReplaceItemValue("Form", "Message");
+                                document.ReplaceItemValue("Form", "Message");
 
                                 Domino.NotesMIMEEntity mimeEntity;
                                 Domino.NotesMIMEHeader mimeHeader;
 
                                 // Subject, SendTo and From are written as headers on the Body MIME
                                 // entity, while PostedDate is set as an ordinary item.
-                                mimeEntity = newSample.CreateMIMEEntity("Body");
+                                mimeEntity = document.CreateMIMEEntity("Body");
                                 mimeHeader = mimeEntity.CreateHeader("Subject");
-                                mimeHeader.SetHeaderVal(new_subject);
+                                mimeHeader.SetHeaderVal(subject);
 
                                 mimeHeader = mimeEntity.CreateHeader("SendTo");
                                 // The recipient collection is written as text using its ToString
@@ -725,21 +725,21 @@ namespace ZimbraExpoprtnw
                                 mimeHeader = mimeEntity.CreateHeader("From");
                                 mimeHeader.SetHeaderVal((from_address).ToString());
 
-                                newSample.ReplaceItemValue("PostedDate",msg.Date);
+                                document.ReplaceItemValue("PostedDate",msg.Date);
 
                                 // The stream reads back the HTML file saved just above, so the
                                 // Save call must finish before this line.
-                                stream.Open((path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[m, m + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html"), "");
+                                stream.Open((path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[row, row + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html"), "");
 
                                 // The default value of the encoding enum is passed to
                                 // SetContentFromText.
-                                Domino.MIME_ENCODING enc_incrtype = default(Domino.MIME_ENCODING);
+                                Domino.MIME_ENCODING encoding = default(Domino.MIME_ENCODING);
 
                                 // The stream contents become the body of the MIME entity, marked
                                 // as UTF-8 HTML.
-                                mimeEntity.SetContentFromText(stream, "text/HTML;charset=UTF-8", enc_incrtype);
+                                mimeEntity.SetContentFromText(stream, "text/HTML;charset=UTF-8", encoding);
 
-                                s.ConvertMime = true;
+                                session.ConvertMime = true;
 
 
                                 // Attachment errors are caught here on their own, so a failed
@@ -749,14 +749,14 @@ namespace ZimbraExpoprtnw
                                 {
                                     // Every attachment of the message is embedded in one rich text
                                     // item named Attachment.
-                                    Domino.NotesRichTextItem item = newSample.CreateRichTextItem("Attachment");
-                                    foreach (var atctemp in msg.Attachments)
+                                    Domino.NotesRichTextItem item = document.CreateRichTextItem("Attachment");
+                                    foreach (var data in msg.Attachments)
                                     {
                                         // Colons are removed and GetFileName drops any folder part
                                         // of the name, so each attachment is written straight into
                                         // the temp attachment folder; files with the same name
                                         // overwrite each other.
-                                        string atcPath = System.IO.Path.GetFullPath(tempPath + System.IO.Path.GetFileName(atctemp.Name.Replace(":", "")));
+                                        string atcPath = System.IO.Path.GetFullPath(tempPath + System.IO.Path.GetFileName(data.Name.Replace(":", "")));
                                         // An attachment is skipped if its resolved path does not
                                         // sit directly inside the temp attachment folder.
                                         if (!string.Equals(System.IO.Path.GetDirectoryName(atcPath), System.IO.Path.GetFullPath(tempPath).TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
@@ -765,9 +765,9 @@ namespace ZimbraExpoprtnw
                                         }
                                         // The attachment must exist on disk before EmbedObject can
                                         // read it from that path.
-                                        atctemp.Save(atcPath);
-                                        Domino.NotesEmbeddedObject eo;
-                                        eo = item.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", atcPath, "Attachment");
+                                        data.Save(atcPath);
+                                        Domino.NotesEmbeddedObject embeddedObject;
+                                        embeddedObject = item.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", atcPath, "Attachment");
                                     }
                                 }
                                 catch
@@ -777,11 +777,11 @@ namespace ZimbraExpoprtnw
 
                                 // The document is saved with force on, and the false argument does
                                 // not mark it read.
-                                newSample.Save(true, true, false);
+                                document.Save(true, true, false);
 
                             // Passing true creates the Notes folder named after the source folder
                             // when it does not exist yet.
-                            newSample.PutInFolder(global_var.chk_folder[m, m + 1], true);
+                            document.PutInFolder(global_var.chk_folder[row, row + 1], true);
                             global_var.mail_count = global_var.mail_count + 1;
 
                             // The builder is shared by all messages in the folder, so it must be
@@ -797,9 +797,9 @@ namespace ZimbraExpoprtnw
                     catch (Exception ex)
                 {
                     failed = true;
-                    System.Windows.Forms.MessageBox.Show(global_var.chk_folder[m, m + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    System.Windows.Forms.MessageBox.Show(global_var.chk_folder[row, row + 1] + " could not be fully converted: " + ex.Message, "ZIMBRA Export", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
-                    m++;
+                    row++;
                 }
                 // The completion message is shown after the loop unless a row failed; it is
                 // shown even if attachments were skipped by the empty catch or the run was stopped.
