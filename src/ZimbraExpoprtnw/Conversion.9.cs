@@ -63,26 +63,26 @@ namespace ZimbraExpoprtnw
                                 // CreateDirectory also creates any missing parents and does
                                 // nothing if the folder exists, so re-running into the same output
                                 // location needs no cleanup first.
-                                DirectoryInfo df = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name);
+                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name);
                                 // CreateText overwrites an existing CSV of the same name, and the
                                 // using block closes the file even when the outer catch ends the
                                 // run early.
-                                using (System.IO.StreamWriter file = System.IO.File.CreateText(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name + "\\" + global_var.chk_folder[i, i + 1] + ".csv"))
+                                using (System.IO.StreamWriter csvWriter = System.IO.File.CreateText(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name + "\\" + global_var.chk_folder[i, i + 1] + ".csv"))
                                 {
                                     // Seven header columns, matching the seven values written per
                                     // record further down.
-                                    file.WriteLine("First Name" + "," + "Last Name" + "," + "City" + "," + "Country" + "," + "Street" + "," + "Email" + "," + "Mobile No");
+                                    csvWriter.WriteLine("First Name" + "," + "Last Name" + "," + "City" + "," + "Country" + "," + "Street" + "," + "Email" + "," + "Mobile No");
 
-                                    System.IO.DirectoryInfo directory1 = new System.IO.DirectoryInfo(temp + "BelvotoZimbraExport" + "\\" + convert_folder_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
+                                    System.IO.DirectoryInfo sourceDir = new System.IO.DirectoryInfo(temp + "BelvotoZimbraExport" + "\\" + convert_folder_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
                                     // The explicit Extension test below still filters the results,
                                     // so only names ending exactly in .meta are parsed.
-                                    System.IO.FileInfo[] files = directory1.GetFiles("*.meta");
+                                    System.IO.FileInfo[] files = sourceDir.GetFiles("*.meta");
                                     // Progress counters are reset for each folder: total_count is
                                     // the folder's .meta count and mail_count the number of
                                     // records processed so far.
                                     global_var.total_count = 0;
                                     global_var.mail_count = 0;
-                                    global_var.total_count = directory1.GetFiles("*.meta").Length;
+                                    global_var.total_count = sourceDir.GetFiles("*.meta").Length;
                                     foreach (System.IO.FileInfo fileTemp in files)
                                     {
                                         if (fileTemp.Extension == ".meta")
@@ -114,17 +114,17 @@ namespace ZimbraExpoprtnw
                                                 }
 
 
-                                                string metatext = fileTemp.Name;
+                                                string fileName = fileTemp.Name;
 
 
                                                 // The file is rebuilt from the same temp path as
-                                                // directory1, with the folder names trimmed.
-                                                string extractText = File.ReadAllText(temp + "BelvotoZimbraExport" + "\\" + convert_folder_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + metatext);
+                                                // sourceDir, with the folder names trimmed.
+                                                string metaText = File.ReadAllText(temp + "BelvotoZimbraExport" + "\\" + convert_folder_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + fileName);
                                                 // Each .meta file is a JSON object. Only its
                                                 // metadata string is used for fields, while subject,
                                                 // sender and date are read but not written to the
                                                 // CSV.
-                                                dynamic json = JsonConvert.DeserializeObject(extractText);
+                                                dynamic json = JsonConvert.DeserializeObject(metaText);
                                                 string subject = json["subject"];
                                                 string sender = json["sender"];
                                                 string date = json["date"];
@@ -153,15 +153,15 @@ namespace ZimbraExpoprtnw
                                                             // first and second colon. For example, a slice
                                                             // reading firstName:Ann7:x gives Ann7, and removing
                                                             // digits leaves Ann.
-                                                            int i1 = metadata.IndexOf("firstName");
+                                                            int firstNameIndex = metadata.IndexOf("firstName");
                                                             // The slice runs to the end of the text; the split
                                                             // below bounds the value. A missing key throws, and
                                                             // the catch then retries with a fixed 20-character
                                                             // slice.
-                                                            string sdsd = metadata.Substring(i1);
-                                                            string[] words = sdsd.Split(':');
-                                                            string col1 = words[1];
-                                                            fname = System.Text.RegularExpressions.Regex.Replace(col1, "[0-9]", "");
+                                                            string firstNameText = metadata.Substring(firstNameIndex);
+                                                            string[] firstNameParts = firstNameText.Split(':');
+                                                            string firstNameValue = firstNameParts[1];
+                                                            fname = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                                         }
                                                         catch
                                                         {
@@ -169,11 +169,11 @@ namespace ZimbraExpoprtnw
                                                             // fails, fname stays empty, as lname does.
                                                             try
                                                             {
-                                                                int i1 = metadata.IndexOf("firstName");
-                                                                string sdsd = metadata.Substring(i1, 20);
-                                                                string[] words = sdsd.Split(':');
-                                                                string col1 = words[1];
-                                                                fname = System.Text.RegularExpressions.Regex.Replace(col1, "[0-9]", "");
+                                                                int firstNameIndex = metadata.IndexOf("firstName");
+                                                                string firstNameText = metadata.Substring(firstNameIndex, 20);
+                                                                string[] firstNameParts = firstNameText.Split(':');
+                                                                string firstNameValue = firstNameParts[1];
+                                                                fname = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                                             }
                                                             catch { }
                                                         }
@@ -181,38 +181,38 @@ namespace ZimbraExpoprtnw
                                                         {
                                                             // On failure lname stays empty instead of getting a
                                                             // placeholder.
-                                                            int i2 = metadata.IndexOf("lastName");
-                                                            string sdsd1 = metadata.Substring(i2);
-                                                            string[] words1 = sdsd1.Split(':');
-                                                            var col2 = words1[1];
-                                                            lname = System.Text.RegularExpressions.Regex.Replace(col2, "[0-9]", "");
+                                                            int lastNameIndex = metadata.IndexOf("lastName");
+                                                            string lastNameText = metadata.Substring(lastNameIndex);
+                                                            string[] lastNameParts = lastNameText.Split(':');
+                                                            var lastNameValue = lastNameParts[1];
+                                                            lname = System.Text.RegularExpressions.Regex.Replace(lastNameValue, "[0-9]", "");
                                                         }
                                                         catch
                                                         {
 
                                                         }
 
-                                                        int i11 = metadata.IndexOf("homeCity");
+                                                        int cityIndex = metadata.IndexOf("homeCity");
 
 
                                                         try
                                                         {
                                                             // Where homeCity is missing, IndexOf returns -1 and
                                                             // Substring throws, so city becomes Not Available.
-                                                            string sdsds = metadata.Substring(i11);
-                                                            string[] words2 = sdsds.Split(':');
-                                                            string col3 = words2[1];
+                                                            string cityText = metadata.Substring(cityIndex);
+                                                            string[] cityParts = cityText.Split(':');
+                                                            string cityValue = cityParts[1];
                                                             // \d+$ removes only the trailing run of digits. For
                                                             // example, Oslo12 becomes Oslo, while digits inside
                                                             // the value are kept.
-                                                            string stringToRemove1 = @"\d+$";
-                                                            string patternToMatch1 = "";
-                                                            System.Text.RegularExpressions.Regex regex1 = new System.Text.RegularExpressions.Regex(stringToRemove1);
-                                                            string outputText1 = regex1.Replace(col3, patternToMatch1);
+                                                            string pattern = @"\d+$";
+                                                            string replacement = "";
+                                                            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                                                            string cityWithoutDigits = regex.Replace(cityValue, replacement);
                                                             // Commas become spaces so a city containing a comma
                                                             // does not shift the CSV columns. Only city and
                                                             // street get this treatment.
-                                                            city = outputText1.Replace(",", " ");
+                                                            city = cityWithoutDigits.Replace(",", " ");
                                                         }
                                                         catch
                                                         {
@@ -223,14 +223,14 @@ namespace ZimbraExpoprtnw
                                                         {
                                                             // Same slicing as homeCity; a missing key yields
                                                             // Not Available.
-                                                            int i21 = metadata.IndexOf("homeCountry");
-                                                            string sdsds1 = metadata.Substring(i21);
-                                                            string[] words3 = sdsds1.Split(':');
-                                                            string col4 = words3[1];
-                                                            string stringToRemove2 = @"\d+$";
-                                                            string patternToMatch2 = "";
-                                                            System.Text.RegularExpressions.Regex regex2 = new System.Text.RegularExpressions.Regex(stringToRemove2);
-                                                            country = regex2.Replace(col4, patternToMatch2);
+                                                            int countryIndex = metadata.IndexOf("homeCountry");
+                                                            string countryText = metadata.Substring(countryIndex);
+                                                            string[] countryParts = countryText.Split(':');
+                                                            string countryValue = countryParts[1];
+                                                            string pattern = @"\d+$";
+                                                            string replacement = "";
+                                                            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                                                            country = regex.Replace(countryValue, replacement);
                                                         }
                                                         catch
                                                         {
@@ -239,17 +239,17 @@ namespace ZimbraExpoprtnw
 
                                                         try
                                                         {
-                                                            int i31 = metadata.IndexOf("homeStreet");
-                                                            string sdsds12 = metadata.Substring(i31);
-                                                            string[] words4 = sdsds12.Split(':');
-                                                            string col5 = words4[1];
-                                                            string stringToRemove3 = @"\d+$";
-                                                            string patternToMatch3 = "";
-                                                            System.Text.RegularExpressions.Regex regex3 = new System.Text.RegularExpressions.Regex(stringToRemove3);
-                                                            string outputText = regex3.Replace(col5, patternToMatch3);
+                                                            int streetIndex = metadata.IndexOf("homeStreet");
+                                                            string streetText = metadata.Substring(streetIndex);
+                                                            string[] streetParts = streetText.Split(':');
+                                                            string streetValue = streetParts[1];
+                                                            string pattern = @"\d+$";
+                                                            string replacement = "";
+                                                            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                                                            string streetWithoutDigits = regex.Replace(streetValue, replacement);
                                                             // Commas become spaces here too, keeping the street
                                                             // in one CSV column.
-                                                            street = outputText.Replace(",", " ");
+                                                            street = streetWithoutDigits.Replace(",", " ");
                                                         }
                                                         catch
                                                         {
@@ -259,14 +259,14 @@ namespace ZimbraExpoprtnw
 
                                                         try
                                                         {
-                                                            int i41 = metadata.IndexOf("email");
+                                                            int emailIndex = metadata.IndexOf("email");
                                                             // The value ends at the next colon.
-                                                            string sdsds13 = metadata.Substring(i41);
-                                                            string[] words5 = sdsds13.Split(':');
-                                                            string col6 = words5[1];
+                                                            string emailText = metadata.Substring(emailIndex);
+                                                            string[] emailParts = emailText.Split(':');
+                                                            string emailValue = emailParts[1];
                                                             // Only the trailing digits, the next key's length,
                                                             // are removed from the email value.
-                                                            email = System.Text.RegularExpressions.Regex.Replace(col6, "[0-9]+$", "");
+                                                            email = System.Text.RegularExpressions.Regex.Replace(emailValue, "[0-9]+$", "");
                                                         }
                                                         catch
                                                         {
@@ -275,14 +275,14 @@ namespace ZimbraExpoprtnw
 
                                                         try
                                                         {
-                                                            int i51 = metadata.IndexOf("mobilePhone");
+                                                            int mobileIndex = metadata.IndexOf("mobilePhone");
                                                             // The number keeps its own declared length, the
                                                             // digits before the colon, so the next key's length
                                                             // is not taken with it.
-                                                            string sdsds14 = metadata.Substring(i51);
-                                                            string[] words6 = sdsds14.Split(':');
-                                                            var col7 = words6[1];
-                                                            mobile = col7.Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(words6[0], @"\d+$").Value));
+                                                            string mobileText = metadata.Substring(mobileIndex);
+                                                            string[] mobileParts = mobileText.Split(':');
+                                                            var mobileValue = mobileParts[1];
+                                                            mobile = mobileValue.Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(mobileParts[0], @"\d+$").Value));
                                                         }
                                                         catch
                                                         {
@@ -293,15 +293,15 @@ namespace ZimbraExpoprtnw
                                                         {
                                                             // company and jobTitle are extracted the same way as
                                                             // the address fields, with trailing digits removed.
-                                                            int i61 = metadata.IndexOf("company");
-                                                            string sdsds15 = metadata.Substring(i61);
-                                                            string[] words7 = sdsds15.Split(':');
-                                                            string col8 = words7[1];
-                                                            string stringToRemove4 = @"\d+$";
-                                                            string patternToMatch4 = "";
-                                                            System.Text.RegularExpressions.Regex regex4 = new System.Text.RegularExpressions.Regex(stringToRemove4);
-                                                            string outputText4 = regex4.Replace(col8, patternToMatch4);
-                                                            company = outputText4;
+                                                            int companyIndex = metadata.IndexOf("company");
+                                                            string companyText = metadata.Substring(companyIndex);
+                                                            string[] companyParts = companyText.Split(':');
+                                                            string companyValue = companyParts[1];
+                                                            string pattern = @"\d+$";
+                                                            string replacement = "";
+                                                            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                                                            string companyWithoutDigits = regex.Replace(companyValue, replacement);
+                                                            company = companyWithoutDigits;
                                                         }
                                                         catch
                                                         {
@@ -309,14 +309,14 @@ namespace ZimbraExpoprtnw
                                                         }
                                                         try
                                                         {
-                                                            int i71 = metadata.IndexOf("jobTitle");
-                                                            string sdsds16 = metadata.Substring(i71);
-                                                            string[] words8 = sdsds16.Split(':');
-                                                            string col9 = words8[1];
-                                                            string stringToRemove5 = @"\d+$";
-                                                            string patternToMatch5 = "";
-                                                            System.Text.RegularExpressions.Regex regex5 = new System.Text.RegularExpressions.Regex(stringToRemove5);
-                                                            title = regex5.Replace(col9, patternToMatch5);
+                                                            int jobTitleIndex = metadata.IndexOf("jobTitle");
+                                                            string jobTitleText = metadata.Substring(jobTitleIndex);
+                                                            string[] jobTitleParts = jobTitleText.Split(':');
+                                                            string jobTitleValue = jobTitleParts[1];
+                                                            string pattern = @"\d+$";
+                                                            string replacement = "";
+                                                            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
+                                                            title = regex.Replace(jobTitleValue, replacement);
                                                         }
                                                         catch
                                                         {
@@ -327,7 +327,7 @@ namespace ZimbraExpoprtnw
                                                         // quoting, so only city and street have commas
                                                         // replaced. Company and title are not part of the
                                                         // row.
-                                                        file.WriteLine(fname + "," + lname + "," + city + "," + country + "," + street + "," + email + "," + mobile);
+                                                        csvWriter.WriteLine(fname + "," + lname + "," + city + "," + country + "," + street + "," + email + "," + mobile);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -403,17 +403,17 @@ namespace ZimbraExpoprtnw
                                 // The output goes one level deeper than the CSV path, ending in
                                 // the mail folder name, and pst_path below points at this same
                                 // folder.
-                                DirectoryInfo df = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1] + "\\");
+                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1] + "\\");
                                 global_var.tgz_folder_name = global_var.chk_folder[i, i + 1];
                                 global_var.pst_path = global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1] + "\\";
-                                System.IO.DirectoryInfo directory1 = new System.IO.DirectoryInfo(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
+                                System.IO.DirectoryInfo sourceDir = new System.IO.DirectoryInfo(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
                                 // Both patterns are merged into one list. The Extension tests
                                 // below decide how each file is handled, and total_count is that
                                 // combined count.
-                                System.IO.FileInfo[] files = directory1.GetFiles("*.meta").Union(directory1.GetFiles("*.ics")).ToArray();
+                                System.IO.FileInfo[] files = sourceDir.GetFiles("*.meta").Union(sourceDir.GetFiles("*.ics")).ToArray();
                                 global_var.total_count = 0;
                                 global_var.mail_count = 0;
-                                global_var.total_count = directory1.GetFiles("*.meta").Union(directory1.GetFiles("*.ics")).ToArray().Length;
+                                global_var.total_count = sourceDir.GetFiles("*.meta").Union(sourceDir.GetFiles("*.ics")).ToArray().Length;
                                 foreach (System.IO.FileInfo fileTemp in files)
                                 {
                                     // .ics files are reloaded and saved again, and .meta files are
@@ -439,25 +439,25 @@ namespace ZimbraExpoprtnw
                                             {
                                                 Application.DoEvents();
                                             }
-                                            string metatext = fileTemp.Name;
+                                            string fileName = fileTemp.Name;
                                             // Load parses the source .ics file. A parse failure
                                             // ends the run through the outer catch, which shows
                                             // an error box for this folder.
-                                            Aspose.Email.Mail.Appointment app = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + metatext);
-                                            string subject = app.Summary;
-                                            string location = app.Location;
-                                            string description = app.Description;
-                                            DateTime startTime = app.StartDate;
-                                            DateTime endTime = app.EndDate;
+                                            Aspose.Email.Mail.Appointment appointment = Aspose.Email.Mail.Appointment.Load(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + fileName);
+                                            string subject = appointment.Summary;
+                                            string location = appointment.Location;
+                                            string description = appointment.Description;
+                                            DateTime startTime = appointment.StartDate;
+                                            DateTime endTime = appointment.EndDate;
                                             // A new appointment is built from the loaded summary,
                                             // location, description and times, with fixed
                                             // organizer and attendee strings. Other properties of
                                             // the source are not copied.
-                                            Aspose.Email.Mail.Appointment app2 = new Aspose.Email.Mail.Appointment(location, subject, description, startTime, endTime, "from@domain.com", "attendees@domain.com");
+                                            Aspose.Email.Mail.Appointment newAppointment = new Aspose.Email.Mail.Appointment(location, subject, description, startTime, endTime, "from@domain.com", "attendees@domain.com");
                                             // Output name is the folder name plus the running
                                             // counter. For example, the third file saved in a run
                                             // from a folder named Calendar is Calendar(2).ics.
-                                            app2.Save(global_var.pst_path + global_var.chk_folder[i, i + 1] + "(" + j + ")" + ".ics", AppointmentSaveFormat.Ics);
+                                            newAppointment.Save(global_var.pst_path + global_var.chk_folder[i, i + 1] + "(" + j + ")" + ".ics", AppointmentSaveFormat.Ics);
                                             j++;
                                         }
                                     }
@@ -480,10 +480,10 @@ namespace ZimbraExpoprtnw
                                                 Application.DoEvents();
                                             }
 
-                                            string emailDate = null;
-                                            var metatext = fileTemp.Name;
-                                            string extractText = File.ReadAllText(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + metatext);
-                                            dynamic json = JsonConvert.DeserializeObject(extractText);
+                                            string tzidPart = null;
+                                            var fileName = fileTemp.Name;
+                                            string metaText = File.ReadAllText(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + fileName);
+                                            dynamic json = JsonConvert.DeserializeObject(metaText);
                                             string subject = json["subject"];
                                             string sender = json["sender"];
                                             string date = json["date"];
@@ -494,13 +494,13 @@ namespace ZimbraExpoprtnw
                                             if (metadata.ToUpper().Contains("TZID"))
                                             {
                                                 {
-                                                    // stic collects up to 50 parsed timestamps in match
-                                                    // order; cmt_count is the next free slot.
-                                                    int cmt_count = 0;
-                                                    var stic = new string[50];
-                                                    System.Text.RegularExpressions.Regex regex10 = new System.Text.RegularExpressions.Regex("TZID");
+                                                    // times collects up to 50 parsed timestamps in match
+                                                    // order; timeCount is the next free slot.
+                                                    int timeCount = 0;
+                                                    var times = new string[50];
+                                                    System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("TZID");
 
-                                                    foreach (System.Text.RegularExpressions.Match pmcm1 in regex10.Matches(metadata))
+                                                    foreach (System.Text.RegularExpressions.Match match in regex.Matches(metadata))
                                                     {
                                                         try
                                                         {
@@ -508,22 +508,22 @@ namespace ZimbraExpoprtnw
                                                             // end of the text. Splitting on ':' then takes the
                                                             // text after the first colon as a compact
                                                             // timestamp.
-                                                            emailDate = metadata.Substring(pmcm1.Index);
-                                                            string[] cams4 = emailDate.Split(':');
-                                                            string cman = cams4[1];
+                                                            tzidPart = metadata.Substring(match.Index);
+                                                            string[] timeParts = tzidPart.Split(':');
+                                                            string compactTime = timeParts[1];
                                                             // Reads a 15-character compact stamp: characters 0–3
                                                             // are the year, 4–5 the month, 6–7 the day, 8 the
                                                             // separator, 9–10 the hour, 11–12 the minutes and
                                                             // 13–14 the seconds. These are rebuilt as
                                                             // year-month-day, separator, hour:minute:second.
                                                             // Shorter text throws, and that match is skipped.
-                                                            string dateml3 = cman.Substring(0, 4) + "-" + cman.Substring(4, 2) + "-" + cman.Substring(6, 2) + " " + cman.Substring(8, 1) + " " + cman.Substring(9, 2) + ":" + cman.Substring(11, 2) + ":" + cman.Substring(13, 2);
+                                                            string spacedTime = compactTime.Substring(0, 4) + "-" + compactTime.Substring(4, 2) + "-" + compactTime.Substring(6, 2) + " " + compactTime.Substring(8, 1) + " " + compactTime.Substring(9, 2) + ":" + compactTime.Substring(11, 2) + ":" + compactTime.Substring(13, 2);
                                                             // Removing T drops the separator character and
                                                             // leaves two spaces between date and time, which
                                                             // Convert.ToDateTime accepts.
-                                                            string dateml4 = dateml3.Replace("T", "");
-                                                            stic[cmt_count] = dateml4;
-                                                            cmt_count++;
+                                                            string timeText = spacedTime.Replace("T", "");
+                                                            times[timeCount] = timeText;
+                                                            timeCount++;
                                                         }
                                                         catch
                                                         {
@@ -534,18 +534,18 @@ namespace ZimbraExpoprtnw
                                                     // converts to DateTime.MinValue, while unparseable
                                                     // text throws and ends the run through the outer
                                                     // catch, which shows an error box.
-                                                    string dateml1 = stic[0];
-                                                    DateTime startTime = Convert.ToDateTime(dateml1);
-                                                    string dateml2 = stic[1];
-                                                    DateTime endTime = Convert.ToDateTime(dateml2);
+                                                    string endText = times[0];
+                                                    DateTime endTime = Convert.ToDateTime(endText);
+                                                    string startText = times[1];
+                                                    DateTime startTime = Convert.ToDateTime(startText);
                                                     // The subject is the summary, with the two parsed
                                                     // times in the order shown and the same fixed
                                                     // organizer and attendee strings as the .ics branch.
-                                                    Aspose.Email.Mail.Appointment app2 = new Aspose.Email.Mail.Appointment("", subject, "", endTime, startTime, "from@domain.com", "attendees@domain.com");
+                                                    Aspose.Email.Mail.Appointment newAppointment = new Aspose.Email.Mail.Appointment("", subject, "", startTime, endTime, "from@domain.com", "attendees@domain.com");
                                                     // Saved next to the reloaded .ics files and numbered
                                                     // with the same shared counter, so names from both
                                                     // branches never collide within a run.
-                                                    app2.Save(global_var.pst_path + global_var.chk_folder[i, i + 1] + "(" + j + ")" + ".ics", AppointmentSaveFormat.Ics);
+                                                    newAppointment.Save(global_var.pst_path + global_var.chk_folder[i, i + 1] + "(" + j + ")" + ".ics", AppointmentSaveFormat.Ics);
                                                     j++;
                                                     // Only this branch advances mail_count, which is
                                                     // what the 20-record cap checks.
