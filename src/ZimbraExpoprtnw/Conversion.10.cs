@@ -50,7 +50,7 @@ namespace ZimbraExpoprtnw
                 bool failed = false; int i = 0;
                 try
                 {
-                    string tempt = Path.GetTempPath();
+                    string tempPath = Path.GetTempPath();
                     if (global_var.convert_format2 == "VCF")
                     {
                         if (global_var.chk_file_extnsn == "META")
@@ -66,24 +66,24 @@ namespace ZimbraExpoprtnw
                                 global_var.chk_folder_name = global_var.chk_folder[i, i];
                                 // Creates output\output_name\VCF\tgz_name\folder, including any
                                 // missing parents, before contacts are written into it.
-                                DirectoryInfo dr = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1]);
-                                string pathh = (global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name +"\\" + global_var.chk_folder[i, i+ 1] + "\\");
+                                DirectoryInfo outputDirInfo = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1]);
+                                string outputPath = (global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name +"\\" + global_var.chk_folder[i, i+ 1] + "\\");
                                 // The source folder name is trimmed here but not in the output
                                 // path above, so a folder name with stray spaces keeps them on the
                                 // output side.
-                                DirectoryInfo dtm = new DirectoryInfo(tempt + @"BelvotoZimbraExport\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
-                                FileInfo[] ddtm = dtm.GetFiles("*.meta");
+                                DirectoryInfo sourceDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");
+                                FileInfo[] metaFiles = sourceDir.GetFiles("*.meta");
                                 // Both counters restart for every folder, so total_count and the
                                 // trial limit below apply per folder, not per run.
                                 global_var.total_count = 0;
                                 global_var.mail_count = 0;
-                                global_var.total_count = dtm.GetFiles("*.meta").Length;
+                                global_var.total_count = sourceDir.GetFiles("*.meta").Length;
 
-                                foreach (FileInfo row in ddtm)
+                                foreach (FileInfo file in metaFiles)
                                 {
                                     // Keeps only files whose extension is exactly ".meta"; the
                                     // comparison is case-sensitive.
-                                    if (row.Extension == ".meta")
+                                    if (file.Extension == ".meta")
                                     {
                                         // Ends this folder's loop; the check at the top of the
                                         // outer loop then ends the remaining folders.
@@ -106,23 +106,23 @@ namespace ZimbraExpoprtnw
                                             {
                                                 Application.DoEvents();
                                             }
-                                            string sub1 = row.Name;
-                                            string lines = System.IO.File.ReadAllText(tempt + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + sub1);
+                                            string fileName = file.Name;
+                                            string metaText = System.IO.File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\" + fileName);
                                             // The JSON is parsed dynamically, so a file without a
                                             // "metadata" string value throws here and ends the run
                                             // through the outer catch, without being counted.
-                                            dynamic stuff = JsonConvert.DeserializeObject(lines);
-                                            string curcity1 = stuff["subject"]; string ss = stuff["sender"]; string z = stuff["date"]; string y = stuff["metadata"];
+                                            dynamic json = JsonConvert.DeserializeObject(metaText);
+                                            string subject = json["subject"]; string sender = json["sender"]; string date = json["date"]; string metadata = json["metadata"];
                                             string fName = ""; string LName = "";
-                                            string Address = "";
-                                            string line1 = ""; string C = "";
-                                            string add1 = ""; string Email = "";
-                                            string pn = ""; string add2 = "";
-                                            string jb = "";
+                                            string company = "";
+                                            string cityText = ""; string country = "";
+                                            string city = ""; string email = "";
+                                            string mobile = ""; string street = "";
+                                            string jobTitle = "";
                                             // Files whose metadata mentions none of these keys
                                             // produce no contact and do not count toward
                                             // mail_count or the trial limit.
-                                            if (y.Contains("firstName") || y.Contains("lastName") || y.Contains("homeCity") || y.Contains("homeCountry") || y.Contains("homeStreet") || y.Contains("email") || y.Contains("mobilePhone") || y.Contains("company") || y.Contains("jobTitle"))
+                                            if (metadata.Contains("firstName") || metadata.Contains("lastName") || metadata.Contains("homeCity") || metadata.Contains("homeCountry") || metadata.Contains("homeStreet") || metadata.Contains("email") || metadata.Contains("mobilePhone") || metadata.Contains("company") || metadata.Contains("jobTitle"))
                                             {
                                                 // Any exception that escapes the per-field handlers
                                                 // abandons this contact with an error box, but the
@@ -135,11 +135,11 @@ namespace ZimbraExpoprtnw
                                                         // and takes the text between the first and second
                                                         // colon. Example: "firstName:Anna9:lastName" gives
                                                         // "Anna9", and stripping all digits leaves "Anna".
-                                                        int a = y.IndexOf("firstName");
-                                                        string string1 = y.Substring(a);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
-                                                        fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                        int firstNameIndex = metadata.IndexOf("firstName");
+                                                        string firstNameText = metadata.Substring(firstNameIndex);
+                                                        string[] firstNameParts = firstNameText.Split(':');
+                                                        string firstNameValue = firstNameParts[1];
+                                                        fName = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                                     }
                                                     catch
                                                     {
@@ -148,11 +148,11 @@ namespace ZimbraExpoprtnw
                                                         // throw, which leaves fName empty, as LName is.
                                                         try
                                                         {
-                                                            int a = y.IndexOf("firstName");
-                                                            string string1 = y.Substring(a, 20);
-                                                            string[] tmp1 = string1.Split(':');
-                                                            string tmp2 = tmp1[1];
-                                                            fName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                            int firstNameIndex = metadata.IndexOf("firstName");
+                                                            string firstNameText = metadata.Substring(firstNameIndex, 20);
+                                                            string[] firstNameParts = firstNameText.Split(':');
+                                                            string firstNameValue = firstNameParts[1];
+                                                            fName = System.Text.RegularExpressions.Regex.Replace(firstNameValue, "[0-9]", "");
                                                         }
                                                         catch { }
                                                     }
@@ -161,22 +161,22 @@ namespace ZimbraExpoprtnw
                                                     // a space.
                                                     try
                                                     {
-                                                        int b = y.IndexOf("lastName");
-                                                        string string1 = y.Substring(b);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
-                                                        LName = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]", "");
+                                                        int lastNameIndex = metadata.IndexOf("lastName");
+                                                        string lastNameText = metadata.Substring(lastNameIndex);
+                                                        string[] lastNameParts = lastNameText.Split(':');
+                                                        string lastNameValue = lastNameParts[1];
+                                                        LName = System.Text.RegularExpressions.Regex.Replace(lastNameValue, "[0-9]", "");
                                                     }                                                    
                                                     catch { }
-                                                    // IndexOf cannot throw, so c is found outside the
+                                                    // IndexOf cannot throw, so cityIndex is found outside the
                                                     // try; -1 makes the Substring inside it throw and
                                                     // selects the fallback.
-                                                    int c = y.IndexOf("homeCity");
+                                                    int cityIndex = metadata.IndexOf("homeCity");
                                                     try
                                                     {
-                                                        line1 = y.Substring(c);
-                                                        string[] tmp1 = line1.Split(':');
-                                                        string tmp2 = tmp1[1];
+                                                        cityText = metadata.Substring(cityIndex);
+                                                        string[] cityParts = cityText.Split(':');
+                                                        string cityValue = cityParts[1];
                                                         // \d+$ strips only trailing digits, unlike the name
                                                         // fields, which drop every digit. Example:
                                                         // "Lyon4,Rhône" stays as is, while "Lyon4" becomes
@@ -184,143 +184,143 @@ namespace ZimbraExpoprtnw
                                                         string pattern = @"\d+$";
                                                         string replacement = "";
                                                         System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                        string result = rgx.Replace(tmp2, replacement);
-                                                        add1 = result.Replace(",", " ");
+                                                        string result = rgx.Replace(cityValue, replacement);
+                                                        city = result.Replace(",", " ");
                                                     }
                                                     catch
                                                     {
                                                         // The "Not Available" fallbacks are real values and
                                                         // are written into the saved contact.
-                                                        add1 = "Not Available";
+                                                        city = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        int d = y.IndexOf("homeCountry");
-                                                        string string1 = y.Substring(d);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
+                                                        int countryIndex = metadata.IndexOf("homeCountry");
+                                                        string countryText = metadata.Substring(countryIndex);
+                                                        string[] countryParts = countryText.Split(':');
+                                                        string countryValue = countryParts[1];
                                                         string pattern = @"\d+$";
                                                         string replacement = "";
                                                         System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                        C = rgx.Replace(tmp2, replacement);
+                                                        country = rgx.Replace(countryValue, replacement);
 
                                                     }
                                                     catch
                                                     {
-                                                        C = "Not Available";
+                                                        country = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        int e = y.IndexOf("homeStreet");
-                                                        string string1 = y.Substring(e);
-                                                        string[] tmp1 = string1.Split(':');
+                                                        int streetIndex = metadata.IndexOf("homeStreet");
+                                                        string streetText = metadata.Substring(streetIndex);
+                                                        string[] streetParts = streetText.Split(':');
 
-                                                        string tmp2 = tmp1[1];
+                                                        string streetValue = streetParts[1];
                                                         string pattern = @"\d+$";
                                                         string replacement = "";
                                                         System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                        string result = rgx.Replace(tmp2, replacement);
-                                                        add2 = result.Replace(",", " ");
+                                                        string result = rgx.Replace(streetValue, replacement);
+                                                        street = result.Replace(",", " ");
                                                     }
                                                     catch
                                                     {
-                                                        add2 = "Not Available";
+                                                        street = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        int f = y.IndexOf("email");
+                                                        int emailIndex = metadata.IndexOf("email");
                                                         // Only the trailing digits, the next key's length, are
                                                         // removed, so digits in the address itself stay.
-                                                        string string1 = y.Substring(f);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
-                                                        Email = System.Text.RegularExpressions.Regex.Replace(tmp2, "[0-9]+$", "");
+                                                        string emailText = metadata.Substring(emailIndex);
+                                                        string[] emailParts = emailText.Split(':');
+                                                        string emailValue = emailParts[1];
+                                                        email = System.Text.RegularExpressions.Regex.Replace(emailValue, "[0-9]+$", "");
 
                                                     }
                                                     catch
                                                     {
-                                                        Email = "Not Available";
+                                                        email = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        int g = y.IndexOf("mobilePhone");
+                                                        int mobileIndex = metadata.IndexOf("mobilePhone");
                                                         // The phone keeps its own declared length, the
                                                         // digits before the colon, and is stored as the
                                                         // mobile number.
-                                                        string string1 = y.Substring(g);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        pn = tmp1[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(tmp1[0], @"\d+$").Value));
+                                                        string mobileText = metadata.Substring(mobileIndex);
+                                                        string[] mobileParts = mobileText.Split(':');
+                                                        mobile = mobileParts[1].Substring(0, int.Parse(System.Text.RegularExpressions.Regex.Match(mobileParts[0], @"\d+$").Value));
                                                     }
                                                     catch
                                                     {
-                                                        pn = "Not Available";
+                                                        mobile = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        // The company text lands in the variable Address. It
+                                                        // The company text lands in the variable company. It
                                                         // feeds the professional info, not the postal
                                                         // address.
-                                                        int h = y.IndexOf("company");
-                                                        string string1 = y.Substring(h);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
+                                                        int companyIndex = metadata.IndexOf("company");
+                                                        string companyText = metadata.Substring(companyIndex);
+                                                        string[] companyParts = companyText.Split(':');
+                                                        string companyValue = companyParts[1];
                                                         string pattern = @"\d+$";
                                                         string replacement = "";
                                                         System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                        Address = rgx.Replace(tmp2, replacement);
+                                                        company = rgx.Replace(companyValue, replacement);
                                                     }
                                                     catch
                                                     {
-                                                        Address = "Not Available";
+                                                        company = "Not Available";
                                                     }
                                                     try
                                                     {
-                                                        int i1 = y.IndexOf("jobTitle");
-                                                        string string1 = y.Substring(i1);
-                                                        string[] tmp1 = string1.Split(':');
-                                                        string tmp2 = tmp1[1];
+                                                        int jobTitleIndex = metadata.IndexOf("jobTitle");
+                                                        string jobTitleText = metadata.Substring(jobTitleIndex);
+                                                        string[] jobTitleParts = jobTitleText.Split(':');
+                                                        string jobTitleValue = jobTitleParts[1];
                                                         string pattern = @"\d+$";
                                                         string replacement = "";
                                                         System.Text.RegularExpressions.Regex rgx = new System.Text.RegularExpressions.Regex(pattern);
-                                                        jb = rgx.Replace(tmp2, replacement);
+                                                        jobTitle = rgx.Replace(jobTitleValue, replacement);
                                                     }
                                                     catch
                                                     {
-                                                        jb = "Not Available";
+                                                        jobTitle = "Not Available";
                                                     }
-                                                    MapiContact contacts = new MapiContact();
+                                                    MapiContact contact = new MapiContact();
                                                     // CompanyName is set again explicitly a few lines
                                                     // down, whatever this constructor does with its
                                                     // arguments.
-                                                    contacts.ProfessionalInfo = new MapiContactProfessionalPropertySet(Address, jb);
-                                                    contacts.NameInfo.DisplayName = fName + " " + LName;
-                                                    contacts.Telephones.MobileTelephoneNumber = pn;
-                                                    contacts.ProfessionalInfo.CompanyName = Address;
-                                                    contacts.ElectronicAddresses.Email1 = Email;
+                                                    contact.ProfessionalInfo = new MapiContactProfessionalPropertySet(company, jobTitle);
+                                                    contact.NameInfo.DisplayName = fName + " " + LName;
+                                                    contact.Telephones.MobileTelephoneNumber = mobile;
+                                                    contact.ProfessionalInfo.CompanyName = company;
+                                                    contact.ElectronicAddresses.Email1 = email;
                                                     // The parts are joined with a comma and a space.
                                                     // Example: "Lyon", "5 Main St" and "France" give
                                                     // "Lyon, 5 Main St, France".
-                                                    contacts.PhysicalAddresses.HomeAddress.Address = add1 + ", " + add2 + ", " + C;
+                                                    contact.PhysicalAddresses.HomeAddress.Address = city + ", " + street + ", " + country;
                                                     // The file name comes straight from the parsed name;
                                                     // a later contact with the same name is numbered, as
                                                     // "Anna Smith(1).vcf".
-                                                    string vcfPath = pathh + fName + " " + LName + ".vcf";
+                                                    string vcfPath = outputPath + fName + " " + LName + ".vcf";
                                                     for (int n = 1; File.Exists(vcfPath); n++)
-                                                        vcfPath = pathh + fName + " " + LName + "(" + n + ").vcf";
-                                                    string outputDir = Path.GetFullPath(pathh);
+                                                        vcfPath = outputPath + fName + " " + LName + "(" + n + ").vcf";
+                                                    string outputDir = Path.GetFullPath(outputPath);
                                                     // Saves only when the resolved path stays inside the
                                                     // folder's output directory; otherwise the contact
                                                     // is dropped silently and still counted.
                                                     if (Path.GetFullPath(vcfPath).StartsWith(outputDir, StringComparison.OrdinalIgnoreCase))
                                                     {
-                                                        contacts.Save(vcfPath, ContactSaveFormat.VCard);
+                                                        contact.Save(vcfPath, ContactSaveFormat.VCard);
                                                     }
                                                   
                                                 }
                                                 catch (Exception ex)
                                                 {
                                                     failed = true;
-                                                    MessageBox.Show(row.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                                    MessageBox.Show(file.Name + " could not be fully converted: " + ex.Message, "ZIMBRA Export", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                                 }
                                                 // Counts every file that reached parsing, whether or
                                                 // not its vCard was written, and this count is what
