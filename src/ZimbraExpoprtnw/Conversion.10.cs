@@ -66,7 +66,7 @@ namespace ZimbraExpoprtnw
                                 global_var.chk_folder_name = global_var.chk_folder[i, i];
                                 // Creates output\output_name\VCF\tgz_name\folder, including any
                                 // missing parents, before contacts are written into it.
-                                DirectoryInfo outputDirInfo = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1]);
+                                Directory.CreateDirectory(global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1]);
                                 string outputPath = (global_var.output + global_var.output_name + "\\VCF" + "\\" + global_var.tgz_name +"\\" + global_var.chk_folder[i, i+ 1] + "\\");
                                 // The source folder name is trimmed here but not in the output
                                 // path above, so a folder name with stray spaces keeps them on the

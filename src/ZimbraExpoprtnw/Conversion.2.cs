@@ -31,7 +31,7 @@ namespace ZimbraExpoprtnw
             if (!global_var.stop)
             {
                 string tempDir = System.IO.Path.GetTempPath();
-                System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments");
                 string attch_path = System.IO.Path.GetTempPath() + "\\TGZ_PDF_Attachments\\";
                 System.IO.Directory.CreateDirectory(tmp);
                 StringBuilder title_name = new StringBuilder();
@@ -48,14 +48,13 @@ namespace ZimbraExpoprtnw
                     global_var.tgz_folder_name = global_var.chk_folder[k, k + 1];
                     if (!global_var.chk_folder[k, k + 1].Trim().Contains("Calendar") && !global_var.chk_folder[k, k + 1].Trim().Contains("Contacts"))
                     {
-                        System.IO.DirectoryInfo di2 = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]);
+                        System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]);
                     }
                     output_path = global_var.output + global_var.output_name + "\\PDF\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\";
                     string pdfAttachmentsPath = global_var.output + global_var.output_name + "\\PDF\\Attachments\\";
                     string att_path = global_var.output + global_var.output_name + "\\Attachments\\";
                     System.IO.Directory.CreateDirectory(pdfAttachmentsPath);
                     System.IO.Directory.CreateDirectory(att_path);
-                    string del_path = System.IO.Path.GetTempPath() + "BelvoTo-PDF\\";
                     global_var.total_count = 0;
                     global_var.mail_count = 0;
                     if (global_var.chk_folder[k, k + 1] == "Calendar")
@@ -67,7 +66,6 @@ namespace ZimbraExpoprtnw
                     else
                     {
                         DirectoryInfo d = new DirectoryInfo(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\");
-                        int message_count = 0;
                         int count = 0;
                         Directory.CreateDirectory(System.IO.Path.Combine(tempDir + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1]));
                         FileInfo[] Files = d.GetFiles("*.eml").Union(d.GetFiles("*.meta")).Union(d.GetFiles("*.ics")).ToArray();
@@ -96,12 +94,8 @@ namespace ZimbraExpoprtnw
                                     }
                                     fileName = file.Name;
                                     MailMessage eml_msg = MailMessage.Load(tempDir + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[k, k + 1] + "\\" + fileName);
-                                    var subject = eml_msg.Subject;
-                                    var to = eml_msg.To;
                                     var from = eml_msg.From;
-                                    var htmlBody = eml_msg.HtmlBody;
                                     var dt = eml_msg.Date;
-                                    var body = eml_msg.Body;
                                     if (from == null)
                                     {
                                         from = "email@email.com";
@@ -114,7 +108,6 @@ namespace ZimbraExpoprtnw
                                             title_name.Append(mail_subject[i]);
                                         }
                                     }
-                                    string htmldata = "<span class='headerLineTitle'><b>From :</b></span><span class='headerLineText'>" + from + " &lt;" + from + "&gt;</span><br/><span class='headerLineTitle'><b>Sent :</b></span><span class='headerLineText'>" + dt + "</span><br/><span class='headerLineTitle'><b>To :</b></span><span class='headerLineText'>" + to + " &lt;" + to + "&gt;</span><br/><span class='headerLineTitle'><b>Subject :</b></span><span class='headerLineText'>&quot;" + subject + "&quot</span><br/><br/><br><center></center><br><hr>" + htmlBody;
 
                                     HtmlSaveOptions htmlsave = new HtmlSaveOptions()
                                     {
@@ -357,7 +350,6 @@ namespace ZimbraExpoprtnw
                                         {
                                             string date = dt.ToString("yyyy/MM/dd");
                                             date = date.Replace("/", "-").Replace("\\", "-");
-                                            var senderParts = from.ToString().Split('<');
                                             System.IO.File.WriteAllBytes(output_path + date + title_name.ToString() + ".pdf", pdfBytes);
                                             foreach (Attachment attachment_file in eml_msg.Attachments)
                                             {

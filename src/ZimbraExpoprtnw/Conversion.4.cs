@@ -40,9 +40,8 @@ namespace ZimbraExpoprtnw
             {
                 string folder_temp = Path.GetTempPath();
                 string attachtemp = Path.GetTempPath() + @"\ZIMBRA_Attachments\";
-                DirectoryInfo attachmentDir = Directory.CreateDirectory(attachtemp);
+                Directory.CreateDirectory(attachtemp);
                 int j;
-                int count1 = 0;
                 bool failed = false;
                 j = 0;
                 // Each pass handles one row j of global_var.chk_folder, and the loop stops when j
@@ -63,11 +62,10 @@ namespace ZimbraExpoprtnw
                         global_var.tgz_name = Path.GetFileNameWithoutExtension(global_var.chk_folder[j, j]);
                         // Scratch folder for the temporary .msg files used in the MSG round trip
                         // below.
-                        DirectoryInfo msgTempDir = Directory.CreateDirectory(folder_temp + @"MBOX");
+                        Directory.CreateDirectory(folder_temp + @"MBOX");
                         global_var.tgz_folder_name = global_var.chk_folder[j, j + 1];
                         global_var.chk_folder_name = global_var.chk_folder[j, j];
-                        string mboxAttachmentsPath = Path.GetTempPath() + "MBOX_Attachments";
-                        DirectoryInfo tempDir = Directory.CreateDirectory(folder_temp);
+                        Directory.CreateDirectory(folder_temp);
                         // The counts restart for every folder, so the licence limit below applies
                         // per folder rather than per run.
                         global_var.mail_count = 0;
@@ -85,13 +83,13 @@ namespace ZimbraExpoprtnw
                             // The output layout is output + output_name, then \MBOX\, then
                             // tgz_name, then the folder, and inside it a file named after the
                             // folder with a .mbox extension.
-                            DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1]);
+                            Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1]);
                             string destination = global_var.output + global_var.output_name + @"\MBOX\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\";
                             // sourceDir is the source folder holding this folder's extracted files. It
                             // is not created here, so if it is missing, GetFiles throws and the
                             // folder-level catch reports and skips this folder.
                             DirectoryInfo sourceDir = new DirectoryInfo(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\");
-                            DirectoryInfo conversionDir = Directory.CreateDirectory(folder_temp + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\");
+                            Directory.CreateDirectory(folder_temp + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[j, j + 1].Trim() + @"\");
                             // FileMode.Create truncates an existing MBOX of the same name, so
                             // running a conversion again replaces the file instead of appending to
                             // it.
@@ -145,12 +143,6 @@ namespace ZimbraExpoprtnw
                                                 // The path is rebuilt from the same parts as sourceDir, so
                                                 // it names the same file as file.FullName.
                                                 MailMessage loadedMail = MailMessage.Load(folder_temp + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[j, j + 1] + @"\" + fileName);
-                                                MailAddressCollection toAddresses = loadedMail.To;
-                                                MailAddress from = loadedMail.From;
-                                                string htmlBody = loadedMail.HtmlBody;
-                                                string body = loadedMail.Body;
-                                                string subject = loadedMail.Subject;
-                                                DateTime dt = loadedMail.Date;
                                                 StringBuilder sb = new StringBuilder();
                                                 // Only ASCII letters, digits, dot, underscore, space
                                                 // and hyphen are kept, so the subject can be used in

@@ -81,10 +81,8 @@ namespace ZimbraExpoprtnw
                 // replaced whenever a split happens and is disposed after the loop.
                 Aspose.Email.Outlook.Pst.PersonalStorage personalStorage = Aspose.Email.Outlook.Pst.PersonalStorage.Create(global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst", FileFormatVersion.Unicode);
                 global_var.pst_path = global_var.output + global_var.output_name + @"\PST\" + global_var.tgz_name + ".pst";
-                bool iscreate = true;
                 int folderNumber = 1;
                 string[] folders = new string[200];
-                bool cal_create = true;
                 // One pass per selected folder, with global_var.pos as the number of rows to read.
                 // The same diagonal row layout is re-read on each pass.
                 for (j = 0; j < global_var.pos; j++)
@@ -292,9 +290,7 @@ namespace ZimbraExpoprtnw
                             }
                         }
                         global_var.total_count = 0;
-                        // Builds an MSG output path for this archive and folder from the output
-                        // settings. chk_folder_name receives the archive entry of the current row.
-                        string outputPath = global_var.output + global_var.output_name + "\\MSG\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\";
+                        // chk_folder_name receives the archive entry of the current row.
                         global_var.chk_folder_name = global_var.chk_folder[j, j];
                         int count = 0;
                         // CreateDirectory returns the existing folder unchanged, or creates it
@@ -342,12 +338,6 @@ namespace ZimbraExpoprtnw
                                     // Loads the extracted message by rebuilding its path from the
                                     // archive and folder names rather than using file.FullName.
                                     Aspose.Email.Mail.MailMessage oMsg = Aspose.Email.Mail.MailMessage.Load(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
-                                    MailAddressCollection toAddresses = oMsg.To;
-                                    MailAddress fromAddress = oMsg.From;
-                                    string HtmlBody = oMsg.HtmlBody;
-                                    string Body = oMsg.Body;
-                                    string Subject = oMsg.Subject;
-                                    DateTime Date = oMsg.Date;
                                     // Keeps only digits, ASCII letters, dot, underscore, space and
                                     // hyphen from the subject. For example, "Re: Plan #2 (final)"
                                     // yields "Re Plan 2 final" as the temporary file stem.
@@ -590,8 +580,7 @@ namespace ZimbraExpoprtnw
 
                                     else if (global_var.chk_folder[j, j + 1].Contains("Tasks"))
                                     {
-                                        DirectoryInfo taskDir = System.IO.Directory.CreateDirectory(temp + "pst_mapitask");
-                                        int count1 = 0;
+                                        System.IO.Directory.CreateDirectory(temp + "pst_mapitask");
                                         filename = file.Name;
                                         string metaText = File.ReadAllText(temp + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[j, j + 1] + "\\" + filename);
                                         dynamic json = JsonConvert.DeserializeObject(metaText);
@@ -866,7 +855,6 @@ namespace ZimbraExpoprtnw
                                     }
                                     else if (isCalendar == "Cal")
                                     {
-                                        int count1 = 0;
 
                                         filename = file.Name;
                                         // The calendar entry is read from the JSON object by key;
@@ -942,8 +930,6 @@ namespace ZimbraExpoprtnw
                                                 }
                                             }
 
-                                                string startTimeText = startTime.ToString();
-                                                string endTimeText = endTime.ToString();
 
                                                 // The target is again the root-level folder with
                                                 // this folder's name. When adding there throws, the
@@ -981,7 +967,6 @@ namespace ZimbraExpoprtnw
                                         break;
                                     }
                                 }
-                                int count1 = 0;
                                 filename = file.Name;
                                 // The library's Appointment type parses the iCalendar file. Its
                                 // summary, location, description, start and end are copied into a
@@ -993,8 +978,6 @@ namespace ZimbraExpoprtnw
                                 string description = appointment.Description;
                                 DateTime startTime = appointment.StartDate;
                                 DateTime endTime = appointment.EndDate;
-                                string startTimeText = startTime.ToString();
-                                string endTimeText = endTime.ToString();
 
                                 // Every .ics item goes into the root-level folder named Calendars,
                                 // whichever selected folder it came from, created on first use.

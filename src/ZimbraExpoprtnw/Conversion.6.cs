@@ -69,7 +69,6 @@ namespace ZimbraExpoprtnw
                 // Split counters for mail and for .meta items; they run across the whole method,
                 // and both branches number a split-off PST from splitCount, so each gets a new "(n)".
                 int splitCount = 0, metaSplitCount = 0;
-                string file_extn = "";
                 FolderInfo myfolder = null;
                 // Working folder for the intermediate .msg files; it is (re)created at the start
                 // of every row, so it exists before any save.
@@ -92,7 +91,7 @@ namespace ZimbraExpoprtnw
                         // stays open until the dispose after the loop.
                         if (global_var.stop) break; //if user cancel the conversion it comes out of loop
 
-                        System.IO.DirectoryInfo msgTempDirInfo = System.IO.Directory.CreateDirectory(msgTempDir);
+                        System.IO.Directory.CreateDirectory(msgTempDir);
                         System.IO.Directory.CreateDirectory(attachmentDir);
                         System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + @"\PST\");
                         // These shared fields describe the folder in progress; mail_count and
@@ -144,7 +143,7 @@ namespace ZimbraExpoprtnw
                         myfolder = pst.RootFolder.GetSubFolder(global_var.chk_folder[row, row + 1]);
                       
                         //////////////////////////  Html conversion //////////////////
-                        DirectoryInfo htmlExportDir = Directory.CreateDirectory(tempPath + "BelvotoZimbraExportHTML\\");
+                        Directory.CreateDirectory(tempPath + "BelvotoZimbraExportHTML\\");
                         // Source files for this folder are expected under the temp export tree at
                         // archive name \ folder name \, already extracted before this method runs.
                         DirectoryInfo folderpath = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row,row+1] + @"\");
@@ -191,12 +190,6 @@ namespace ZimbraExpoprtnw
                                         fileName = file.Name;
 
                                         var msg = Aspose.Email.Mail.MailMessage.Load(tempPath + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row,row+1]+ "\\"  + fileName);
-                                        MailAddressCollection toAddresses = msg.To;
-                                        MailAddress fromAddress = msg.From;
-                                        string htmlBody=msg.HtmlBody;
-                                        string body = msg.Body;
-                                        string subject = msg.Subject;
-                                        DateTime dt = msg.Date;
                                         // Keeps only ASCII letters, digits, '.', '_', space and
                                         // '-' so the subject can be used as a file name; for
                                         // example, "Re: Q3/Budget?" becomes "Re Q3Budget" and an
@@ -208,7 +201,6 @@ namespace ZimbraExpoprtnw
                                                 subjectName.Append(c);
                                             }
                                         }
-                                        int abc = 0;
                                     
                                         #region Original
                                         // A new MailMessage receives only recipients, sender, both
@@ -521,7 +513,6 @@ namespace ZimbraExpoprtnw
                                         string city = "";
                                         string country = "";
                                         string street = "";
-                                        string workPhone = "";
                                         string email = "";
                                         string mobilephone = "";
                                         string company = "";
@@ -761,8 +752,6 @@ namespace ZimbraExpoprtnw
                                             DateTime endTime = Convert.ToDateTime(endText);
                                             string startText = times[1];
                                             DateTime startTime = Convert.ToDateTime(startText);
-                                            string startTimeText = startTime.ToString();
-                                            string endTimeText = endTime.ToString();
                                             // Calendar items go to the predefined Calendars folder,
                                             // created here when no folder name containing Calendar
                                             // has made it yet.
@@ -785,7 +774,6 @@ namespace ZimbraExpoprtnw
                             {
                                 // .ics files are converted without the stop, pause or trial checks
                                 // used above, and they do not advance mail_count.
-                                int ictds = 0;
                                 string icsFileName = file.Name;
                                 // Aspose parses the iCalendar file directly; a parse failure
                                 // reaches the outer catch and ends this folder.
@@ -795,8 +783,6 @@ namespace ZimbraExpoprtnw
                                 string description = appointment.Description;
                                 DateTime startDate = appointment.StartDate;
                                 DateTime endDate = appointment.EndDate;
-                                string startText = startDate.ToString();
-                                string endText = endDate.ToString();
                                 myfolder = pst.CreatePredefinedFolder("Calendars", StandardIpmFolder.Appointments);
                                 // The MapiCalendar constructor takes location, summary,
                                 // description, start and end in that order, filled here from the

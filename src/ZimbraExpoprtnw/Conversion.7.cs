@@ -37,13 +37,12 @@ namespace ZimbraExpoprtnw
 				// nsfSizeText holds the current database size text used by the split check.
 				string nsfSizeText = "";
 				bool failed = false;
-				FolderInfo folderInfo = null;
 				string tempPath = Path.GetTempPath();
 				int index = 0;
-				DirectoryInfo nsfOutputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\NSF");
+				Directory.CreateDirectory(global_var.output + global_var.output_name + @"\NSF");
 				// Each attachment is written into this temp folder before being embedded, so the
 				// folder must exist first.
-				DirectoryInfo attachmentTempDir = Directory.CreateDirectory(Path.GetTempPath() + @"\TGZ_NSF_Attachments");
+				Directory.CreateDirectory(Path.GetTempPath() + @"\TGZ_NSF_Attachments");
 				string attachmentTempPath = Path.GetTempPath() + @"\TGZ_NSF_Attachments\";
 				string nsfOutputPath = global_var.output + global_var.output_name + @"\NSF\";
 				NotesSession session = new NotesSession();
@@ -55,7 +54,6 @@ namespace ZimbraExpoprtnw
 				NotesMIMEHeader header;
 				NotesMIMEEntity entity;
 				NotesStream stream;
-				NotesEmbeddedObject embeddedObject;
 				NotesDatabase mailTemplate = null;
 				// An empty server name gives the local data directory, where the mail templates
 				// are looked up.
@@ -166,7 +164,7 @@ namespace ZimbraExpoprtnw
 						global_var.chk_folder_name = global_var.chk_folder[index, index];
 						global_var.tgz_folder_name = global_var.chk_folder[index, index + 1];
 						int htmlIndex = 0;
-						DirectoryInfo htmlTempDir = Directory.CreateDirectory(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim());
+						Directory.CreateDirectory(tempPath + @"BelvotoZimbraExportHTML\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim());
 						DirectoryInfo sourceDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						DirectoryInfo metaScanDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						// Scans the folder's .meta files only to set the calendar and contact
@@ -225,16 +223,12 @@ namespace ZimbraExpoprtnw
 									}
 									fileName = stagedFile.Name;
 									Aspose.Email.Mail.MailMessage message = Aspose.Email.Mail.MailMessage.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\" + fileName);
-									MailAddressCollection to = message.To;
 									MailAddress sender = message.From;
 									if (sender == null)
 									{
 										sender = (MailAddress)"example@example.com";
 									}
-									string htmlBody = message.HtmlBody;
-									string body = message.Body;
 									string subject = message.Subject;
-									DateTime date = message.Date;
 									// Keeps only ASCII letters, digits, '.', '_', ' ' and '-' for
 									// a file-system-safe name. For example, "Re: Q3/Plan" becomes
 									// "Re Q3Plan", saved as "Re Q3Plan0.html" when htmlIndex is 0.
@@ -310,7 +304,7 @@ namespace ZimbraExpoprtnw
 									{
 										string attachmentName = Path.GetFileName(attachment.Name.Replace(":", ""));
 										attachment.Save(attachmentTempPath + attachmentName);
-										embeddedObject = item.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", attachmentTempPath + attachmentName, "Attachment");
+										item.EmbedObject(EMBED_TYPE.EMBED_ATTACHMENT, "", attachmentTempPath + attachmentName, "Attachment");
 									}
 									// Forces the save, and PutInFolder then creates the target
 									// folder if it is missing.
@@ -346,7 +340,7 @@ namespace ZimbraExpoprtnw
 									// skipped without counting.
 									if (global_var.chk_folder[index, index + 1].Contains("Tasks"))
 									{
-										DirectoryInfo tasksTempDir = Directory.CreateDirectory(tempPath + @"NSF_tasks");
+										Directory.CreateDirectory(tempPath + @"NSF_tasks");
 										fileName = stagedFile.Name;
 										string metaText = File.ReadAllText(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\" + fileName);
 										dynamic json = JsonConvert.DeserializeObject(metaText);
@@ -475,7 +469,6 @@ namespace ZimbraExpoprtnw
 								string icsFileName = stagedFile.Name;
 								Aspose.Email.Mail.Appointment appointment = Aspose.Email.Mail.Appointment.Load(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1].Trim() + @"\" + icsFileName);
 								string summary = appointment.Summary;
-								string location = appointment.Location;
 								string description = appointment.Description;
 								DateTime startDate = appointment.StartDate;
 								DateTime endDate = appointment.EndDate;

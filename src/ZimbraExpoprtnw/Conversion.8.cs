@@ -31,19 +31,16 @@ namespace ZimbraExpoprtnw
             // A stop requested before the call skips everything, so no database is created.
             if (global_var.stop == false)
             {
-                string nsfSize = "";
-                Aspose.Email.Outlook.Pst.FolderInfo f_info = null;
                 string path = System.IO.Path.GetTempPath();
 
                 int row = 0;
 
                 // CreateDirectory does nothing if the folder already exists, so repeated runs
                 // reuse the same output folder.
-                System.IO.DirectoryInfo directory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
+                System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
 
-                System.IO.DirectoryInfo attachmentDirectory = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
 
-                string tempPath = System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments\\";
                 string finalPath = global_var.output + global_var.output_name + "\\NSF\\";
                 // One session serves the whole method, and every database and document below is
                 // opened through it.
@@ -99,12 +96,10 @@ namespace ZimbraExpoprtnw
                         global_var.chk_folder_name = global_var.chk_folder[row, row];
 
                         global_var.tgz_folder_name = global_var.chk_folder[row, row + 1];
-                        int count_inner = 0;
                         // The source folder is built as temp path + extraction folder + archive
                         // name + folder name, the same layout the message converter reads from.
                         System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(path + "BelvotoZimbraExport\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1] + "\\");
 
-                        System.Text.StringBuilder newFileName = new System.Text.StringBuilder();
 
                         // total_count counts .eml, .meta and .ics files together, but the loop
                         // below acts only on .meta files, so it can be larger than the number of
@@ -112,7 +107,6 @@ namespace ZimbraExpoprtnw
                         System.IO.FileInfo[] files = (from f in di.GetFiles("*.eml").Union(di.GetFiles("*.meta")).Union(di.GetFiles("*.ics")) select f).ToArray();
                         global_var.total_count = (from f in di.GetFiles("*.eml").Union(di.GetFiles("*.meta")).Union(di.GetFiles("*.ics")) select f).ToArray().Length;
 
-                        string strSender = "";
                         foreach (System.IO.FileInfo fileInfo in files)
                         {
                             if (fileInfo.Extension == ".meta")
@@ -347,7 +341,7 @@ namespace ZimbraExpoprtnw
                                             }
 
 
-                                            Domino.NotesStream stream = session.CreateStream();
+                                            session.CreateStream();
                                             // Each contact becomes one new document in the
                                             // reopened contacts database.
                                             Domino.NotesDocument document = database.CreateDocument();
@@ -450,7 +444,7 @@ namespace ZimbraExpoprtnw
 
                 // Clearing tgz_path makes sure the first row always creates or opens a database.
                 global_var.tgz_path = "";
-                System.IO.DirectoryInfo finalDirectory = System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
+                System.IO.Directory.CreateDirectory(global_var.output + global_var.output_name + "\\NSF");
 
                 row = 0;
                 // Each pass handles one row of chk_folder, read as in nsf_contact: [row,row] is the
@@ -469,7 +463,7 @@ namespace ZimbraExpoprtnw
 
                         global_var.tgz_name = System.IO.Path.GetFileNameWithoutExtension(global_var.chk_folder[row, row]);
 
-                        System.IO.DirectoryInfo attachmentDirectory = System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments");
                         string tempPath = System.IO.Path.GetTempPath() + "\\TGZ_NSF_Attachments\\";
                         string finalPath = global_var.output + global_var.output_name + "\\NSF\\";
                         // A new Notes session and database directory are created on every row, while
@@ -633,14 +627,10 @@ namespace ZimbraExpoprtnw
                                 // Load an existing Email Message
                                 Aspose.Email.Mail.MailMessage msg = Aspose.Email.Mail.MailMessage.Load(path + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[row, row + 1] + "\\" + fileName);
 
-                                Aspose.Email.Mail.MailAddressCollection to_address = msg.To;
                                 Aspose.Email.Mail.MailAddress from_address = msg.From;
-                                string htmlBody = msg.HtmlBody;
-                                string body = msg.Body;
 
                                 string subject = msg.Subject;
 
-                                DateTime date = msg.Date;
 
                                 // The file name for the HTML copy keeps only ASCII letters,
                                 // digits, '.', '_', '-' and spaces from the subject; for example
@@ -693,7 +683,7 @@ namespace ZimbraExpoprtnw
 
                                 // HTML copies go to a separate folder tree under the temp path,
                                 // following the same archive and folder layout as the source.
-                                System.IO.DirectoryInfo htmlDirectory = System.IO.Directory.CreateDirectory(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1]);
+                                System.IO.Directory.CreateDirectory(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1]);
 
                                 // count_inner is appended to the cleaned subject so messages with
                                 // the same subject get different file names, for example "Re Q3
@@ -766,8 +756,7 @@ namespace ZimbraExpoprtnw
                                         // The attachment must exist on disk before EmbedObject can
                                         // read it from that path.
                                         data.Save(atcPath);
-                                        Domino.NotesEmbeddedObject embeddedObject;
-                                        embeddedObject = item.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", atcPath, "Attachment");
+                                        item.EmbedObject(Domino.EMBED_TYPE.EMBED_ATTACHMENT, "", atcPath, "Attachment");
                                     }
                                 }
                                 catch

@@ -63,7 +63,7 @@ namespace ZimbraExpoprtnw
                                 // CreateDirectory also creates any missing parents and does
                                 // nothing if the folder exists, so re-running into the same output
                                 // location needs no cleanup first.
-                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name);
+                                Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "CSV" + "\\" + convert_folder_name);
                                 // CreateText overwrites an existing CSV of the same name, and the
                                 // using block closes the file even when the outer catch ends the
                                 // run early.
@@ -403,7 +403,7 @@ namespace ZimbraExpoprtnw
                                 // The output goes one level deeper than the CSV path, ending in
                                 // the mail folder name, and pst_path below points at this same
                                 // folder.
-                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1] + "\\");
+                                Directory.CreateDirectory(global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1] + "\\");
                                 global_var.tgz_folder_name = global_var.chk_folder[i, i + 1];
                                 global_var.pst_path = global_var.output + global_var.output_name + "\\" + "ICS" + "\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[i, i + 1] + "\\";
                                 System.IO.DirectoryInfo sourceDir = new System.IO.DirectoryInfo(temp + "BelvotoZimbraExport" + "\\" + global_var.tgz_name + "\\" + global_var.chk_folder[i, i + 1].Trim() + "\\");

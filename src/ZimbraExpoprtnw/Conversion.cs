@@ -48,7 +48,7 @@ namespace ZimbraExpoprtnw
                 // Shared scratch folder for attachments: each attachment is written here under the
                 // name from AttachmentFileName and then read back by path into the new message, so
                 // two attachments with the same cleaned name reuse one file.
-                DirectoryInfo scratchDir = Directory.CreateDirectory(Path.GetTempPath() + @"\ZIMBRA_Attachments");
+                Directory.CreateDirectory(Path.GetTempPath() + @"\ZIMBRA_Attachments");
                 string atchpath = Path.GetTempPath() + @"\ZIMBRA_Attachments\";
                 // Holds the filtered subject of the current .eml file; it is reused across files
                 // and folders and emptied after each converted message, so every name built from
@@ -94,7 +94,7 @@ namespace ZimbraExpoprtnw
                             // exact-name checks below decide which folders are skipped.
                             if (!global_var.chk_folder[row, (row + 1)].Trim().Contains("Calendar") && !global_var.chk_folder[row, (row + 1)].Trim().Contains("Contacts"))
                             {
-                                DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim());
+                                Directory.CreateDirectory(global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim());
                             }
                             string outputPath = global_var.output + global_var.output_name + @"\MSG\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\";
                             // The current archive path and folder name are copied into shared
@@ -102,8 +102,7 @@ namespace ZimbraExpoprtnw
                             // progress.
                             global_var.chk_folder_name = global_var.chk_folder[row, row];
                             global_var.tgz_folder_name = global_var.chk_folder[row, (row + 1)];
-                            string msgAttachmentPath = Path.GetTempPath() + @"MSG_Attachments";
-                            DirectoryInfo tempDir = Directory.CreateDirectory(temp_path);
+                            Directory.CreateDirectory(temp_path);
                             // Both counters restart per folder, so the item limit below applies to
                             // each folder separately: in limited mode, two folders of 30 mails
                             // each yield 20 converted mails from each.
@@ -120,7 +119,7 @@ namespace ZimbraExpoprtnw
                             }
                             else
                             {
-                                DirectoryInfo conversionDir = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\");
+                                Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[row, (row + 1)].Trim() + @"\");
                                 // Source directory in the staging area under the temp path, keyed
                                 // by archive name and trimmed folder name; if it is missing,
                                 // GetFiles throws and the folder-level catch skips the folder.
@@ -182,11 +181,7 @@ namespace ZimbraExpoprtnw
                                             // unreadable file throws here and ends this folder
                                             // through the folder-level catch.
                                             MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + fileName);
-                                            MailAddressCollection recipients = mail.To;
                                             Aspose.Email.Mail.MailAddress emailfrom = mail.From;
-                                            string htmlBody = mail.HtmlBody;
-                                            string textBody = mail.Body;
-                                            string mailSubject = mail.Subject;
                                             // The message date feeds the date parts of the SUBDATE
                                             // and FROM_SUB_DATEy names; the other schemes read
                                             // mail.Date again.
@@ -558,7 +553,6 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
 
-                                                        string[] senderParts = emailfrom.ToString().Split('<');
                                                         // Probe for the first free numbered name.
                                                         if (File.Exists(outputPath + dateString + sb.ToString() + ".msg"))
                                                         {
@@ -823,7 +817,7 @@ namespace ZimbraExpoprtnw
                         // Contacts gets no output directory.
                         if (!global_var.chk_folder[i, (i + 1)].Trim().Contains("Calendar") && !global_var.chk_folder[i, (i + 1)].Trim().Contains("Contacts"))
                         {
-                            DirectoryInfo outputDir = Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim());
+                            Directory.CreateDirectory(global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim());
                         }
                         global_var.tgz_folder_name = global_var.chk_folder[i, (i + 1)];
                         string outputPath = global_var.output + global_var.output_name + @"\EML\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\";
@@ -839,12 +833,11 @@ namespace ZimbraExpoprtnw
                         }
                         else
                         {
-                            string emlAttachmentPath = Path.GetTempPath() + @"EML_Attachments";
-                            DirectoryInfo tempDir = Directory.CreateDirectory(temp_path);
+                            Directory.CreateDirectory(temp_path);
                             // Source folder under the staging root; here the folder name is used
                             // untrimmed, while the MSG path trims it.
                             DirectoryInfo eml_zimbra_export = new DirectoryInfo(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\");
-                            DirectoryInfo conversionDir = Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\");
+                            Directory.CreateDirectory(temp_path + @"BelvotoZimbraConversion\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[i, (i + 1)].Trim() + @"\");
                             // .eml files come first, then .meta, then .ics; .ics files are counted
                             // in total_count but reach no branch.
                             FileInfo[] files = ((eml_zimbra_export.GetFiles("*.eml")).Union(eml_zimbra_export.GetFiles("*.meta")).Union(eml_zimbra_export.GetFiles("*.ics"))).ToArray();
@@ -889,11 +882,7 @@ namespace ZimbraExpoprtnw
                                         // Loads the staged .eml; a failure here is outside the
                                         // per-message try.
                                         MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[i, (i + 1)] + @"\" + fileName);
-                                        MailAddressCollection recipients = mail.To;
                                         Aspose.Email.Mail.MailAddress emailfrom = mail.From;
-                                        string htmlBody = mail.HtmlBody;
-                                        string textBody = mail.Body;
-                                        string mailSubject = mail.Subject;
                                         DateTime mailDate = mail.Date;
                                         // Sender fallback, as in the MSG path.
                                         if (emailfrom == null)
@@ -1115,7 +1104,6 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
 
-                                                        string[] duplicateSenderParts = emailfrom.ToString().Split('<');
                                                         // The name is date, subject, then address, e.g.
                                                         // "03-05-2024Re Q3Planaddr.eml".
                                                         if (File.Exists(outputPath + dateString + sb.ToString() + senderParts[1].Replace(">", "") + ".eml"))
@@ -1202,7 +1190,6 @@ namespace ZimbraExpoprtnw
                                                     try
                                                     {
 
-                                                        string[] senderParts = emailfrom.ToString().Split('<');
                                                         if (File.Exists(outputPath + dateString + sb.ToString() + ".eml"))
                                                         {
                                                             // Probe for the first free numbered name.
