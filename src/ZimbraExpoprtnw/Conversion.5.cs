@@ -136,17 +136,17 @@ namespace ZimbraExpoprtnw
                         // calendar entries are added.
                         if (isCalendar == "Cal")
                         {
-                            folders[folderNumber] = global_var.chk_folder[j, j + 1].ToString();
+                            folders[folderNumber] = global_var.chk_folder[j, j + 1];
                             try
                             {
-                                targetFolder = personalStorage.CreatePredefinedFolder(global_var.chk_folder[j, j + 1].ToString(), Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
+                                targetFolder = personalStorage.CreatePredefinedFolder(global_var.chk_folder[j, j + 1], Aspose.Email.Outlook.Pst.StandardIpmFolder.Appointments);
                             }
 
                             catch
                             {
                                 try
                                 {
-                                    fi_subcal = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1].ToString(), "IPF.Appointment");
+                                    fi_subcal = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1], "IPF.Appointment");
                                 }
                                 catch { }
                             }
@@ -168,7 +168,7 @@ namespace ZimbraExpoprtnw
                                 {
                                     if (!global_var.chk_folder[j, j + 1].Contains("\\"))
                                     {
-                                        fi_contact = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1].ToString(), "IPF.Contact");
+                                        fi_contact = personalStorage.RootFolder.AddSubFolder(global_var.chk_folder[j, j + 1], "IPF.Contact");
                                     }
                                 }
                                 catch
@@ -221,7 +221,7 @@ namespace ZimbraExpoprtnw
                                     {
                                         parentFolder = targetFolder.GetSubFolder(segments[a]);
                                         if (parentFolder != null)
-                                            break; ;
+                                            break;
                                     }
                                     if (parentFolder == null)
                                     {
@@ -298,7 +298,7 @@ namespace ZimbraExpoprtnw
                         DirectoryInfo dInfo = System.IO.Directory.CreateDirectory(temp + "BelvotoZimbraExport\\" + global_var.tgz_name.Trim() + "\\" + global_var.chk_folder[j, j + 1].Trim() + "\\");
                         // Items are handled in the order .eml, then .meta, then .ics, with each
                         // group in the order the file system lists it.
-                        FileInfo[] files = ((DirectoryInfo)dInfo).GetFiles("*.eml").Union(dInfo.GetFiles("*.meta")).Union(dInfo.GetFiles("*.ics")).ToArray();
+                        FileInfo[] files = dInfo.GetFiles("*.eml").Union(dInfo.GetFiles("*.meta")).Union(dInfo.GetFiles("*.ics")).ToArray();
 
                         string filename = "";
 

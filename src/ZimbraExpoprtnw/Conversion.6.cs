@@ -214,7 +214,7 @@ namespace ZimbraExpoprtnw
                                             // address is used so the message can still be saved.
                                             newMail.From = msg.From;
                                         }
-                                        catch { newMail.From = (MailAddress)"example@example.com"; }
+                                        catch { newMail.From = "example@example.com"; }
                                         newMail.HtmlBody = msg.HtmlBody;
                                         newMail.Body = msg.Body;
 
@@ -236,15 +236,15 @@ namespace ZimbraExpoprtnw
                                         // by up to one message.
                                         if (global_var.split_size != "")
                                         {
-                                            FileInfo pstFile = new FileInfo(@global_var.pst_path.ToString());
-                                            if (@global_var.split_size.Contains("MB"))
+                                            FileInfo pstFile = new FileInfo(global_var.pst_path);
+                                            if (global_var.split_size.Contains("MB"))
                                             {
                                                 // Bytes are turned into the unit named in
                                                 // split_size: 524,288,000 bytes / 1,048,576 gives
                                                 // 500.00, formatted as "500.00 MB".
                                                 file_size = ((Convert.ToDouble(pstFile.Length)) / 1048576).ToString(".00") + " MB";
                                             }
-                                            else if (@global_var.split_size.Contains("GB"))
+                                            else if (global_var.split_size.Contains("GB"))
                                             {
                                                 file_size = ((Convert.ToDouble(pstFile.Length)) / 1073741824).ToString(".00") + " GB";
                                             }
@@ -254,7 +254,7 @@ namespace ZimbraExpoprtnw
                                             // triggers a new PST. Both the format and the parse
                                             // use the current culture, so decimal separators
                                             // match.
-                                            if (Convert.ToDouble((file_size.Replace(" MB", "")).Replace(" GB", "")) >= Convert.ToDouble((@global_var.split_size.Replace(" MB", "")).Replace(" GB", "")))
+                                            if (Convert.ToDouble((file_size.Replace(" MB", "")).Replace(" GB", "")) >= Convert.ToDouble((global_var.split_size.Replace(" MB", "")).Replace(" GB", "")))
                                             {
                                                 // The full PST is disposed before its successor is
                                                 // created, which closes the file before writing
@@ -391,16 +391,16 @@ namespace ZimbraExpoprtnw
                                             // next "(n)" suffix from the same counter.
                                             if (global_var.split_size != "")
                                             {
-                                                FileInfo pstFile = new FileInfo(@global_var.pst_path.ToString());
-                                                if (@global_var.split_size.Contains("MB"))
+                                                FileInfo pstFile = new FileInfo(global_var.pst_path);
+                                                if (global_var.split_size.Contains("MB"))
                                                 {
                                                     file_size = ((Convert.ToDouble(pstFile.Length)) / 1048576).ToString(".00") + " MB";
                                                 }
-                                                else if (@global_var.split_size.Contains("GB"))
+                                                else if (global_var.split_size.Contains("GB"))
                                                 {
                                                     file_size = ((Convert.ToDouble(pstFile.Length)) / 1073741824).ToString(".00") + " GB";
                                                 }
-                                                if ((Convert.ToDouble((file_size.Replace(" MB", "")).Replace(" GB", "")) >= Convert.ToDouble((@global_var.split_size.Replace(" MB", "")).Replace(" GB", ""))))
+                                                if ((Convert.ToDouble((file_size.Replace(" MB", "")).Replace(" GB", "")) >= Convert.ToDouble((global_var.split_size.Replace(" MB", "")).Replace(" GB", ""))))
                                                 {
                                                     pst.Dispose();
                                                     metaSplitCount = ++splitCount;

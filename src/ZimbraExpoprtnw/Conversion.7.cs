@@ -226,7 +226,7 @@ namespace ZimbraExpoprtnw
 									MailAddress sender = message.From;
 									if (sender == null)
 									{
-										sender = (MailAddress)"example@example.com";
+										sender = "example@example.com";
 									}
 									string subject = message.Subject;
 									// Keeps only ASCII letters, digits, '.', '_', ' ' and '-' for

@@ -688,7 +688,7 @@ namespace ZimbraExpoprtnw
                                 // count_inner is appended to the cleaned subject so messages with
                                 // the same subject get different file names, for example "Re Q3
                                 // plan0.html" and "Re Q3 plan1.html".
-                                msg.Save(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[row, row + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
+                                msg.Save(path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1] + "\\" + newFileName.ToString()+count_inner + ".html", Aspose.Email.Mail.SaveOptions.DefaultHtml);
 
                                 Domino.NotesStream stream = session.CreateStream();
                                 
@@ -719,7 +719,7 @@ namespace ZimbraExpoprtnw
 
                                 // The stream reads back the HTML file saved just above, so the
                                 // Save call must finish before this line.
-                                stream.Open((path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name.ToString() + "\\" + global_var.chk_folder[row, row + 1].ToString() + "\\" + newFileName.ToString()+count_inner + ".html"), "");
+                                stream.Open((path + "BelvotoZimbraExportHTML\\" + global_var.tgz_name + "\\" + global_var.chk_folder[row, row + 1] + "\\" + newFileName.ToString()+count_inner + ".html"), "");
 
                                 // The default value of the encoding enum is passed to
                                 // SetContentFromText.

@@ -461,7 +461,7 @@ namespace ZimbraExpoprtnw
                                             j++;
                                         }
                                     }
-                                    else if ((fileTemp.Extension == ".meta") && !(global_var.chk_folder[i, i + 1].ToString() == "Inbox") && !(global_var.chk_folder[i, i + 1].ToString() == "Sent"))
+                                    else if ((fileTemp.Extension == ".meta") && !(global_var.chk_folder[i, i + 1] == "Inbox") && !(global_var.chk_folder[i, i + 1] == "Sent"))
                                     {
                                         if (global_var.stop == true) { break; }
                                         if (global_var.lic == "ZGVtbw" || global_var.lic == "Expired")
