@@ -450,8 +450,7 @@ namespace ZimbraExpoprtnw
 
                                                 string[] dateParts = dateText.Split(':');
 
-                                                string dateValue = dateParts[1];
-                                                string compactDate = dateValue;
+                                                string compactDate = dateParts[1];
 
                                                 // Eight digits such as 20240115 are rearranged to
                                                 // 2024-01-15, which Convert.ToDateTime then parses
@@ -732,9 +731,7 @@ namespace ZimbraExpoprtnw
                                                 tzidPart = metadata.Substring(match.Index);
                                                 string[] timeParts = tzidPart.Split(':');
 
-                                                string timeValue = timeParts[1];
-
-                                                string compactTime = timeValue;
+                                                string compactTime = timeParts[1];
 
                                                 // The stamp 20240115T093000 is rebuilt as
                                                 // "2024-01-15 T 09:30:00"; removing T on the next

@@ -182,9 +182,7 @@ namespace ZimbraExpoprtnw
                                             // through the folder-level catch.
                                             MailMessage mail = MailMessage.Load(temp_path + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[row, (row + 1)] + @"\" + fileName);
                                             Aspose.Email.Mail.MailAddress emailfrom = mail.From;
-                                            // The message date feeds the date parts of the SUBDATE
-                                            // and FROM_SUB_DATEy names; the other schemes read
-                                            // mail.Date again.
+                                            // The message date feeds the date parts of the names.
                                             DateTime mailDate = mail.Date;
                                             // Aspose's MailAddress accepts a string by implicit
                                             // conversion, so a message with no sender still gets
@@ -396,8 +394,7 @@ namespace ZimbraExpoprtnw
                                                     // DATE_SUB_FROM puts a day-first date, then the bare
                                                     // sender address, then the subject, e.g.
                                                     // "05-03-2024addrRe Q3Plan.msg".
-                                                    DateTime date4 = mail.Date;
-                                                    string dateString = date4.ToString("dd/MM/yyyy");
+                                                    string dateString = mailDate.ToString("dd/MM/yyyy");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
@@ -445,8 +442,7 @@ namespace ZimbraExpoprtnw
                                                     // DATEm_SUB_FROM puts a month-first date before the
                                                     // subject and the address: 5 March 2024 gives
                                                     // "03-05-2024Re Q3Planaddr.msg".
-                                                    DateTime date3 = mail.Date;
-                                                    string dateString = date3.ToString("MM/dd/yyyy");
+                                                    string dateString = mailDate.ToString("MM/dd/yyyy");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
@@ -491,8 +487,7 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     // DATEy_SUB_FROM: year-first date, subject, then
                                                     // address, e.g. "2024-03-05Re Q3Planaddr.msg".
-                                                    DateTime date2 = mail.Date;
-                                                    string dateString = date2.ToString("yyyy/MM/dd");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
@@ -538,8 +533,7 @@ namespace ZimbraExpoprtnw
                                                     // DATEy_SUB uses only the year-first date and the
                                                     // subject, e.g. "2024-03-05Re Q3Plan.msg"; the
                                                     // sender plays no part in the name.
-                                                    DateTime date1 = mail.Date;
-                                                    string dateString = date1.ToString("yyyy/MM/dd");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     try
                                                     {
@@ -687,15 +681,14 @@ namespace ZimbraExpoprtnw
                                                 if (metadata.Contains("VALUE=DATE"))
                                                 {
                                                     string subject = json["subject"];
-                                                    string metadataText = metadata;
                                                     Regex myRegex = new Regex("VALUE=DATE");
                                                     int dateCount = 0;
                                                     // Room for 50 dates; each "VALUE=DATE" occurrence
                                                     // fills the next slot in order of appearance.
                                                     string[] dates = new string[50];
-                                                    foreach (Match match in myRegex.Matches(metadataText))
+                                                    foreach (Match match in myRegex.Matches(metadata))
                                                     {
-                                                        string dateText = metadataText.Substring(match.Index);
+                                                        string dateText = metadata.Substring(match.Index);
                                                         // The text after the first ':' in the slice is read
                                                         // as a compact date whose first eight characters are
                                                         // year, month and day: "20240305" becomes
@@ -1047,8 +1040,7 @@ namespace ZimbraExpoprtnw
 
                                                     // DATE_SUB_FROM: day-first date, address, then
                                                     // subject, e.g. "05-03-2024addrRe Q3Plan.eml".
-                                                    DateTime date4 = mail.Date;
-                                                    string dateString = date4.ToString("dd/MM/yyyy");
+                                                    string dateString = mailDate.ToString("dd/MM/yyyy");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     foreach (Attachment data in mail.Attachments)
@@ -1089,8 +1081,7 @@ namespace ZimbraExpoprtnw
                                                 else if (global_var.email_format == "DATEm_SUB_FROM")
                                                 {
                                                     // Month-first date: 5 March 2024 gives "03-05-2024".
-                                                    DateTime date3 = mail.Date;
-                                                    string dateString = date3.ToString("MM/dd/yyyy");
+                                                    string dateString = mailDate.ToString("MM/dd/yyyy");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
                                                     // This split runs before the try, but index 1 is
                                                     // only read inside it, so a sender text without '<'
@@ -1134,8 +1125,7 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     // DATEy_SUB_FROM: year-first date, subject, then
                                                     // address, e.g. "2024-03-05Re Q3Planaddr.eml".
-                                                    DateTime date2 = mail.Date;
-                                                    string dateString = date2.ToString("yyyy/MM/dd");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     foreach (Attachment data in mail.Attachments)
@@ -1178,8 +1168,7 @@ namespace ZimbraExpoprtnw
                                                 {
                                                     // DATEy_SUB uses the date and subject only, e.g.
                                                     // "2024-03-05Re Q3Plan.eml".
-                                                    DateTime date1 = mail.Date;
-                                                    string dateString = date1.ToString("yyyy/MM/dd");
+                                                    string dateString = mailDate.ToString("yyyy/MM/dd");
                                                     dateString = dateString.Replace("/", "-").Replace("\\", "-");
 
                                                     foreach (Attachment data in mail.Attachments)
@@ -1317,15 +1306,14 @@ namespace ZimbraExpoprtnw
                                                 if (metadata.Contains("VALUE=DATE"))
                                                 {
                                                     string subject = json["subject"];
-                                                    string metadataText = metadata;
                                                     Regex myRegex = new Regex("VALUE=DATE");
                                                     int dateCount = 0;
                                                     string[] dates = new string[50];
                                                     // Each occurrence fills the next of the 50 date
                                                     // slots, in order of appearance.
-                                                    foreach (Match match in myRegex.Matches(metadataText))
+                                                    foreach (Match match in myRegex.Matches(metadata))
                                                     {
-                                                        string dateText = metadataText.Substring(match.Index);
+                                                        string dateText = metadata.Substring(match.Index);
                                                         string[] dateParts = dateText.Split(':');
                                                         string compactDate = dateParts[1];
                                                         // The first eight characters after ':' are read as
