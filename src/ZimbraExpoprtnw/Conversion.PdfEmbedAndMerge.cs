@@ -1,7 +1,7 @@
 /*
  * Rewrites mail PDFs with iTextSharp so that they carry embedded attachments, and joins a folder
  * of PDFs into one file. The two embedding methods share the static tmp folder and a scratch copy
- * named attachment.pdf; tmp (declared in Conversion.10.cs) must end with a path separator and the
+ * named attachment.pdf; tmp (declared in Conversion.Vcf.cs) must end with a path separator and the
  * folder must exist before either runs. Each copies the target PDF to the
  * scratch file, reads pages from that copy and builds a new document in memory, then overwrites
  * the target. A failure while a PDF is built is shown in an error box.
