@@ -529,8 +529,8 @@ namespace ZimbraExpoprtnw
                                                         {
                                                         }
                                                     }
-                                                    // The first parsed stamp is taken as the start and
-                                                    // the second as the end. An empty slot is null and
+                                                    // The first parsed stamp is taken as the end and
+                                                    // the second as the start. An empty slot is null and
                                                     // converts to DateTime.MinValue, while unparseable
                                                     // text throws and ends the run through the outer
                                                     // catch, which shows an error box.

@@ -168,7 +168,7 @@ namespace ZimbraExpoprtnw
 						DirectoryInfo sourceDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						DirectoryInfo metaScanDir = new DirectoryInfo(tempPath + @"BelvotoZimbraExport\" + global_var.tgz_name.Trim() + @"\" + global_var.chk_folder[index, index + 1] + @"\");
 						// Scans the folder's .meta files only to set the calendar and contact
-						// markers; value becomes "Cal" once one of them contains TZID.
+						// markers; isCalendar becomes "Cal" once one of them contains TZID.
 						string isCalendar = "";
 						string isContact = "";
 						FileInfo[] files = metaScanDir.GetFiles("*.meta");

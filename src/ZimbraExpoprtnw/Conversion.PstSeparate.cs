@@ -193,7 +193,7 @@ namespace ZimbraExpoprtnw
                                         // Keeps only ASCII letters, digits, '.', '_', space and
                                         // '-' so the subject can be used as a file name; for
                                         // example, "Re: Q3/Budget?" becomes "Re Q3Budget" and an
-                                        // empty subject leaves result empty.
+                                        // empty subject leaves subjectName empty.
                                         foreach (char c in msg.Subject)
                                         {
                                             if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '.' || c == '_' || c == ' ' || c == '-')
@@ -412,7 +412,7 @@ namespace ZimbraExpoprtnw
                                                 }
                                             }
 
-                                            // The .msg name is whatever result holds, normally
+                                            // The .msg name is whatever subjectName holds, normally
                                             // empty after the last mail was stored, plus the
                                             // counter, such as 0.msg.
                                             newMail.Save(msgTempDir + subjectName.ToString() + metaSplitCount + ".msg", Aspose.Email.Mail.SaveOptions.DefaultMsgUnicode);

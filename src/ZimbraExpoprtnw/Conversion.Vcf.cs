@@ -257,9 +257,8 @@ namespace ZimbraExpoprtnw
                                                     }
                                                     try
                                                     {
-                                                        // The company text lands in the variable company. It
-                                                        // feeds the professional info, not the postal
-                                                        // address.
+                                                        // The company text feeds the professional info, not
+                                                        // the postal address.
                                                         int companyIndex = metadata.IndexOf("company");
                                                         string companyText = metadata.Substring(companyIndex);
                                                         string[] companyParts = companyText.Split(':');
